@@ -1,0 +1,6 @@
+using UnityEngine;
+using JalraTra.Core.Common;
+
+public class GachaScreenPopup : MonoBehaviour
+{
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Spine.Unity;
+using System.Collections;
+using DG.Tweening;
+
+public class LoadingScreenController : MonoBehaviour
+{
+    #region inspector
+    [Header("Basic")]
+    [SerializeField]
+    private SkeletonGraphic _FidgetSpinner;
+    #endregion
+
+    private float _Time;
+
+    public void Reset()
+    {
+        _Time = 0.0f;
+        StopAllCoroutines();
+    }
+
+    public void HandleLoadingStarted()
+    {
+        if (gameObject.activeInHierarchy)
+        {
+            StartCoroutine(FidgetSpin());
+        }
+    }
+
+    private IEnumerator FidgetSpin()
+    {
+        float time = 0.1f;
+
+        while (true)
+        {
+            _Time += Time.deltaTime;
+            float offsetTime = _Time / _FidgetSpinner.AnimationState.GetCurrent(0).AnimationEnd;
+            _FidgetSpinner.AnimationState.GetCurrent(0).TrackTime = _Time;
+            _FidgetSpinner.Update(0f);
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class StoreBannerView : MonoBehaviour
+{
+    public void HandleClick()
+    {
+        Destroy(this.gameObject);
+    }
+}
