@@ -429,7 +429,7 @@ public class PrideRixSave : Singleton<PrideRixSave>
 
 		if (CurrentScenario != null) {
 		writer.WritePropertyName ("CurrentScenario");
-		writer.Write (CurrentScenario.Data);
+		writer.Write (CurrentScenario.Data.ID);
 		}
 
 		writer.WriteObjectEnd();

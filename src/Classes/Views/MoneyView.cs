@@ -33,7 +33,7 @@ public class MoneyView : MonoBehaviour
         }
 
         string symbol;
-        string name;
+        string name = "";
         _MoneyText.text = Truncate ? ((double)Quadruple.Quad.Truncate( _DisplayedAmount )).ToString( "0" ) : FormattingHelpers.SudCountToString( _DisplayedAmount, out symbol, out name );
         if ( _NameText != null )
         {

@@ -290,7 +290,7 @@ public class FocusedGeneratorView : MonoBehaviour
 
             UpgradeData upgradeDetails = Singleton<PrideRixSave>.Instance.CurrentScenario.Upgrades["all"].Find(x => x.ID == _FocusedGenerator.Data.Info.Upgrades[i]);
 
-            if (upgradeDetails != null && upgradeDetails.Type == UpgradeData.UpgradeType.Regrow && _FocusedGenerator.Data.UpgradeResetLevel > 0)
+            if (upgradeDetails != null && upgradeDetails.Type == UpgradeData.UpgradeType.ResetUpgrades && _FocusedGenerator.Data.UpgradeResetLevel > 0)
             {
                 continue;
             }

@@ -171,7 +171,7 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
                         if (Type == BubbleType.Burst)
                             SetColor(_SkeletalAnimation, varied, "Reward_Bubble_Premium");
 
-                        _LootAmount = Loot.Quantity * Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(saveIntermediateState: true) * sudsMultiplier;
+                        _LootAmount = Loot.Quantity * Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true) * sudsMultiplier;
                         
                         string currentStringCheck = null;
                         string nextStringCheck = null;
@@ -632,7 +632,7 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
                 break;
         }
 
-            Quadruple.Quad amount = (double)Loot.Quantity * (Loot.RewardID == "suds" ? Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(saveIntermediateState: true) : 1);
+            Quadruple.Quad amount = (double)Loot.Quantity * (Loot.RewardID == "suds" ? Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true) : 1);
         yield return Singleton<BasicAnswerPopup>.Instance.OpenLocalizedPopupAndWait("string_Flyby_Title",
             Singleton<StringLocalization>.Instance.GetStringWithStringReplacement("string_Flyby_Watch", "{reward}", iconString + " " 
             + FormattingHelpers.SudCountToString(_LootAmount, out symbol, out name, false) + symbol), "string_Flyby_Nevermind", "string_Flyby_Yes");

@@ -355,7 +355,7 @@ public class GeneratorInstance
 			return data.Cost * Singleton<PrideRixSave>.Instance.CurrentScenario.PermanentPerkPriceMultiplier;
 		}
 		var unlockQuantity = GetUpgradeUnlockQuantity(data, resetLevel);
-		var cost = Info.GetNextCost(unlockQuantity);
+		var cost = Info.GetNextCost(unlockQuantity, 1);
 		return cost * 4 * Singleton<PrideRixSave>.Instance.CurrentScenario.PermanentPerkPriceMultiplier;
 	}
 

@@ -1,0 +1,12 @@
+// JalraTra core: the base of everything that reads itself from, and writes itself to, LitJson.
+using LitJson;
+
+namespace JalraTra.Core.Common
+{
+	public abstract class JsonSerializable
+	{
+		public abstract bool LoadFromJSON(JsonData jsonData);
+
+		public abstract bool SaveToJSON(JsonWriter jsonWriter);
+	}
+}

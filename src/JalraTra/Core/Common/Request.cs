@@ -1,0 +1,58 @@
+// JalraTra core: a request that is sent once and ends in success or error; its Send coroutine runs while it is active.
+using System.Collections;
+
+namespace JalraTra.Core.Common
+{
+	public abstract class Request
+	{
+		public enum State
+		{
+			Active,
+			Success,
+			Error,
+			Failed
+		}
+
+		private bool _Activated;
+
+		protected Request()
+		{
+			CurrentState = State.Error;
+		}
+
+		public State CurrentState { get; protected set; }
+
+		public bool IsError
+		{
+			get { return CurrentState == State.Error || CurrentState == State.Failed; }
+		}
+
+		public string ErrorMessage
+		{
+			get { return IsError ? GetType().Name + " ended in " + CurrentState + "." : null; }
+		}
+
+		public bool Activate()
+		{
+			if (_Activated)
+			{
+				return false;
+			}
+
+			_Activated = true;
+			CurrentState = State.Active;
+			return true;
+		}
+
+		public IEnumerator Send()
+		{
+			if (Activate())
+			{
+				while (CurrentState == State.Active)
+				{
+					yield return null;
+				}
+			}
+		}
+	}
+}
