@@ -26,9 +26,13 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (GameObject go in LiveObjects())
+			// OnDestroy may bring a singleton back: destroy until nothing is left.
+			for (int pass = 0; pass < 10 && LiveObjects().Count > 0; pass++)
 			{
-				DestroyNow(go);
+				foreach (GameObject go in LiveObjects())
+				{
+					DestroyNow(go);
+				}
 			}
 			_Objects.Clear();
 			_Behaviours.Clear();
@@ -40,6 +44,7 @@ namespace UnityEngine
 			Resources.ClearCache();
 			PlayerPrefs.Clear();
 			Time.Reset();
+			Random.InitState(Random.DefaultSeed);
 		}
 
 		// One frame in Unity's order: due async work, Start, Update, coroutines, LateUpdate, end of frame, destroys.
