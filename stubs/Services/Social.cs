@@ -10,6 +10,7 @@ namespace UnityEngine.SocialPlatforms
 	{
 		string id { get; }
 		bool authenticated { get; }
+		void Authenticate(Action<bool> callback) => callback(authenticated);
 	}
 
 	public interface IScore

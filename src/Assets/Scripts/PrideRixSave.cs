@@ -429,7 +429,7 @@ public class PrideRixSave : Singleton<PrideRixSave>
 
 		if (CurrentScenario != null) {
 		writer.WritePropertyName ("CurrentScenario");
-		writer.Write (CurrentScenario.Data.ID);
+		writer.Write (CurrentScenario.Data);
 		}
 
 		writer.WriteObjectEnd();
@@ -509,5 +509,6 @@ public class PrideRixSave : Singleton<PrideRixSave>
 		double leaderboardProgress = (double) rankingProgress;
 
 		Debug.Log("New Guava Ranking is: " + leaderboardProgress.ToString() + " from " + LifetimeEarnedCurrency.ToString());
+		LeaderboardController.Instance.UpdatedHighscore(leaderboardProgress);
 	}
 }

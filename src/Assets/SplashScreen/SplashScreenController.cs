@@ -28,6 +28,8 @@ public class SplashScreenController : MonoBehaviour
 		_Source.volume = PrideRixSave.Instance.SoundEnabled == true ? 1 : 0;
 
 		_Source.Play();
+
+		Social.localUser.Authenticate(OnAuthenticationSuccess);
 	
 		_Skeleton.AnimationState.Complete += Complete;
 	

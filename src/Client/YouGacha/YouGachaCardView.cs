@@ -132,7 +132,7 @@ public class YouGachaCardView : MonoBehaviour {
 			this._RewardText.gameObject.SetActive (true);
 			this._CostumeObject.SetActive (false);
 
-			Quad newQSudCount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS ();
+			Quad newQSudCount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS (false, true);
 			string scoreScale = string.Empty;
 			string scoreLabel = string.Empty;
 			string formattedSudCount = FormattingHelpers.SudCountToString (newQSudCount * Reward.Quantity, out scoreScale, out scoreLabel);
@@ -215,7 +215,7 @@ public class YouGachaCardView : MonoBehaviour {
 	public void AwardReward(){
 		switch (this._Reward.Type) {
 		case GachaDataObject.RewardType.Currency:
-			Quad newQSudCount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS ();
+			Quad newQSudCount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS (false, true);
 			Singleton<PrideRixSave>.Instance.CurrentScenario.ChangeCurrency(newQSudCount * Reward.Quantity);
 			break;
 		case GachaDataObject.RewardType.Ducks :

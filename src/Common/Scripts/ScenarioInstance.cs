@@ -1500,7 +1500,7 @@ public class ScenarioInstance
 
     public void IncreaseTapTimeMeterByTap(int taps)
     {
-        TapTimeMeterFillAmount += (float)taps / (float)Data.TapTimeData.TapsToFill;
+        TapTimeMeterFillAmount = (float)Math.Round(TapTimeMeterFillAmount * Data.TapTimeData.TapsToFill + taps) / (float)Data.TapTimeData.TapsToFill;
         _ShouldSave = true;
     }
     

@@ -32,7 +32,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			Played.Add(clip);
+			Record(clip);
 			_Started = true;
 			_Paused = false;
 		}
@@ -41,8 +41,14 @@ namespace UnityEngine
 		{
 			if (clip != null)
 			{
-				Played.Add(clip);
+				Record(clip);
 			}
+		}
+
+		private void Record(AudioClip played)
+		{
+			Played.Add(played);
+			Debug.Log("[Audio] " + gameObject.name + " plays " + played.name + (volume == 0f ? " (muted)" : ""));
 		}
 
 		public void Stop()

@@ -253,6 +253,7 @@ public class SFXController : Singleton<SFXController>
         yield return LoadAudioBank("PerkPurchase");
         yield return LoadAudioBank("Store");
         yield return LoadAudioBank("HostVO");
+        yield return LoadAudioBank("RoiVO");
         yield return LoadAudioBank("Ghosts");
 
         _IsLoaded = true;

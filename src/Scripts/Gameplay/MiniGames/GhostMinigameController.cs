@@ -52,7 +52,7 @@ public class GhostMinigameController : MonoBehaviour
     {
         gameObject.SetActive(show);
 
-        SpawnGhost(Vector3.zero, 2);
+        if (show) SpawnGhost(Vector3.zero, 2);
 
         if (show)
         {

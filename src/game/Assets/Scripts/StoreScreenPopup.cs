@@ -92,7 +92,7 @@ public class StoreScreenPopup : MonoBehaviour
 
 		foreach(StoreTabView tab in _Tabs)
 		{
-			tab.Select(tab.TabName == _DefaultTabName);
+			if (tab.Select(tab.TabName == _DefaultTabName).IsSelected) _SelectedTab = tab;
 		}
 
 		PurchasingManager.Instance.OnVerificationSucceeded += OnPurchaseSuccessful;
@@ -377,7 +377,7 @@ public class StoreScreenPopup : MonoBehaviour
 		{
 			_CostumeTabView.FocusCostume = id;
 		}
-		this.HandleSelectTab("costumes");
+		this.HandleSelectTab("costume");
 
 		if (!this.PopupOpen)
 		{

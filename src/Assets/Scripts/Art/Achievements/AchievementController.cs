@@ -16,10 +16,12 @@ public class AchievementController : Singleton<AchievementController> {
     #region PUBLIC METHODS ######################################################################################
 
     public void Initialize() {
+        LoadAchievements();
     }
 
     public void UpdatedAchievement(string id, double progress) {
         Debug.Log( "[GC] Setting achievement " + id + " to " + progress );
+        Social.ReportProgress(id, progress, null);
     }
 
     #endregion

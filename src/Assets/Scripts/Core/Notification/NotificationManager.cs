@@ -85,7 +85,7 @@ namespace JalraTra.Core.Notifications
 				} 
 		}
 		
-		private int _CurrentID = 0;
+		private int _CurrentID = 1;
 		private List<ScheduledNotification> _ScheduledNotifications = new List<ScheduledNotification>();
 		
 		// Java NotificationManager for Android communication

@@ -15,7 +15,7 @@ public class FindPerkCountAction : Action
 
     public override bool LoadFromJSON(LitJson.JsonData jsonData)
     {
-        return false;
+        return true;
     }
 
     public override bool SaveToJSON(LitJson.JsonWriter jsonWriter)

@@ -48,7 +48,7 @@ public class LogEventAction : Action
             }
         }
 
-        Finish();
+        AnalyticsManager.Instance.TrackEvent(FindStringParameter("eventName"), nameValue); Finish();
         yield break;
     }
 

@@ -281,7 +281,7 @@ public class FlyByView : MonoBehaviour
 		if (!RewardIsOnScreen(reward))
 		{
 			Destroy(reward.gameObject);
-			yield return null;
+			yield break;
 		}
 
 		FlybyDataObject[] flybyTables = flybyData.BurstTables;
@@ -369,7 +369,7 @@ public class FlyByView : MonoBehaviour
 
 		FlybyDataList flybyData = CurrentScenario.Data.FlybyData;
 
-		while (true)
+		while (!CanSpawn)
 		{
 			_SpawnDelay = UnityEngine.Random.Range(flybyData.MinSpawnTime, flybyData.MaxSpawnTime);
 			while (_ElapsedSpawnDelayTime < _SpawnDelay || CurrentScenario.InMiniGame)
