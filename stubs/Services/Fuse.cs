@@ -35,8 +35,8 @@ namespace FuseMisc
 
 public static class FuseSDK
 {
-	// Test switch: the next sessions fail to start (SessionLoginError), so the game falls back to its backup ads.
-	public static bool SessionFails;
+	// Test switch: the next sessions fail to start (SessionLoginError), so the game falls back to its backup ads. A player run sets it with FUSE_SESSION_FAILS=1.
+	public static bool SessionFails = Environment.GetEnvironmentVariable("FUSE_SESSION_FAILS") == "1";
 
 	// What the Fuse dashboard would hold: the reward of each zone ID, and the game configuration.
 	public static readonly Dictionary<string, RewardedInfo> ZoneRewards = new Dictionary<string, RewardedInfo>();
