@@ -1,6 +1,6 @@
 // The start: does Unity's part of running PrideRix (see shared DESIGN and README): scenes, the player loop and a command line for taps.
 using System;
-using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -53,6 +53,7 @@ public static class Program
 	public static bool Run(string line)
 	{
 		string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		_Names = null;
 		if (words.Length == 0 || words[0].StartsWith("#"))
 		{
 			return true;
@@ -65,11 +66,11 @@ public static class Program
 					EngineHost.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
 					Say("waited " + words[1] + "s, game time " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + "s");
 					break;
-				case "call":
-					Say("called " + words[1] + " " + words[2] + Call(Target(words[1], out Type type), type, words[2], words.Skip(3).ToArray()));
-					break;
 				case "tap":
-					Say("tapped " + words[1] + ": " + Tap(Target(words[1], out _)) + " handlers");
+					Say("tapped " + words[1] + ": " + Tap(Find(words[1])));
+					break;
+				case "drag":
+					Say("dragged " + words[1] + " to " + words[2] + ": " + Drag(Find(words[1]), Find(words[2])));
 					break;
 				case "screen":
 					ShowScreen();
@@ -93,80 +94,75 @@ public static class Program
 
 	private static void Say(string text) => Console.WriteLine("> " + text);
 
-	// A visual-scripting ID or a component type name (an active one first).
-	private static GameObject Target(string name, out Type type)
+	private static Dictionary<Transform, string[]> _Names;
+
+	private static IEnumerable<GameObject> Active() => EngineHost.AllGameObjects.Where(go => go.activeInHierarchy);
+
+	// The one active object a name picks: segments of its path in order, the last its own; a segment is an object's name, its visual-scripting ID,
+	// or its name with #k where same-named siblings are active.
+	private static GameObject Find(string name)
 	{
-		Component found = EngineHost.AllGameObjects.OrderBy(go => go.activeInHierarchy ? 0 : 1)
-			.SelectMany(go => go.GetComponents<Component>()).FirstOrDefault(c => c.GetType().Name == name);
-		type = found?.GetType();
-		GameObject target = found != null ? found.gameObject : VisualScriptingManager.Initialized ? VisualScriptingManager.Instance.FindRegisteredGameObject(name) : null;
-		return target != null ? target : throw new ArgumentException("unknown target " + name);
+		string[] pattern = name.Split('/');
+		GameObject[] found = Active().Where(go => Matches(pattern, go.transform)).ToArray();
+		return found.Length == 1 ? found[0] : throw new ArgumentException((found.Length == 0 ? "no active object " : found.Length + " active objects are ") + name);
 	}
 
-	// Component.Method or Method: a public method by name whose parameters take the arguments (event data and optional ones may be left out).
-	private static string Call(GameObject target, Type preferred, string name, string[] args)
+	private static bool Matches(string[] pattern, Transform t)
 	{
-		string[] parts = name.Split('.');
-		foreach (Component c in target.GetComponents<Component>().OrderBy(c => c.GetType() == preferred ? 0 : 1))
+		int next = pattern.Length - 2;
+		for (Transform at = t.parent; at != null && next >= 0; at = at.parent)
 		{
-			if (parts.Length == 2 && !IsNamed(c.GetType(), parts[0]))
+			if (Names(at).Contains(pattern[next]))
 			{
-				continue;
+				next--;
 			}
-			foreach (MethodInfo method in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == parts[parts.Length - 1]))
+		}
+		return next < 0 && Names(t).Contains(pattern[pattern.Length - 1]);
+	}
+
+	// What a path segment may call each active object: its ID (registered for visual scripting), its name with #k where same-named siblings are active, its name.
+	private static string[] Names(Transform t)
+	{
+		if (_Names == null)
+		{
+			_Names = new Dictionary<Transform, string[]>();
+			foreach (Transform[] same in Active().Select(go => go.transform).GroupBy(x => (x.parent, x.name)).Select(g => g.OrderBy(x => x.parent != null ? x.GetSiblingIndex() : 0).ToArray()))
 			{
-				object[] values = Arguments(method.GetParameters(), args, target);
-				if (values != null)
+				for (int i = 0; i < same.Length; i++)
 				{
-					object result = method.Invoke(c, values);
-					if (result is IEnumerator routine && c is MonoBehaviour mb)
-					{
-						mb.StartCoroutine(routine);
-						return ": started";
-					}
-					return method.ReturnType == typeof(void) ? ": ok" : ": " + (result ?? "null");
+					RegisterForVisualScripting id = same[i].GetComponent<RegisterForVisualScripting>();
+					string numbered = same.Length > 1 ? same[i].name + "#" + (i + 1) : same[i].name;
+					_Names[same[i]] = id != null ? new[] { id.ID, numbered, same[i].name } : new[] { numbered, same[i].name };
 				}
 			}
 		}
-		throw new ArgumentException("no public " + name + " taking " + args.Length + " arguments on " + target.name);
+		return _Names[t];
 	}
 
-	private static bool IsNamed(Type type, string name) => type != null && (type.Name == name || IsNamed(type.BaseType, name));
-
-	private static object[] Arguments(ParameterInfo[] parameters, string[] args, GameObject target)
+	// The name screen shows for an object: its ID, or its own segment after the nearest ancestor's ID, or alone, or after the nearest ancestor's that makes it the only one;
+	// else its whole path.
+	public static string Label(GameObject go)
 	{
-		object[] values = new object[parameters.Length];
-		int next = 0;
-		for (int i = 0; i < parameters.Length; i++)
+		_Names = null;
+		return LabelOf(go);
+	}
+
+	private static string LabelOf(GameObject go)
+	{
+		List<string> path = new List<string>();
+		for (Transform t = go.transform; t != null; t = t.parent)
 		{
-			Type t = parameters[i].ParameterType;
-			if (t != typeof(object) && t.IsAssignableFrom(typeof(PointerEventData)) && (next >= args.Length || parameters.Length - i > args.Length - next))
-			{
-				values[i] = Pointer(target);
-			}
-			else if (next < args.Length)
-			{
-				values[i] = ToType(args[next++], t);
-			}
-			else if (parameters[i].IsOptional)
-			{
-				values[i] = parameters[i].DefaultValue;
-			}
-			else
-			{
-				return null;
-			}
+			path.Insert(0, Names(t)[0]);
 		}
-		return next == args.Length ? values : null;
-	}
-
-	private static object ToType(string text, Type t)
-	{
-		MethodInfo fromDouble = t.GetMethod("op_Implicit", new[] { typeof(double) });
-		return t == typeof(string) || t == typeof(object) ? text
-			: t.IsEnum ? Enum.Parse(t, text, true)
-			: fromDouble != null && fromDouble.ReturnType == t ? fromDouble.Invoke(null, new object[] { double.Parse(text, CultureInfo.InvariantCulture) })
-			: System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+		string own = path[path.Count - 1];
+		Transform owner = go.transform.parent;
+		while (owner != null && owner.GetComponent<RegisterForVisualScripting>() == null)
+		{
+			owner = owner.parent;
+		}
+		IEnumerable<string> tries = (owner != null && go.GetComponent<RegisterForVisualScripting>() == null ? new[] { Names(owner)[0] + "/" + own } : new string[0]).Append(own)
+			.Concat(path.Take(path.Count - 1).Reverse().Select(a => a + "/" + own));
+		return tries.FirstOrDefault(t => Active().Count(o => Matches(t.Split('/'), o.transform)) == 1) ?? string.Join("/", path);
 	}
 
 	private static PointerEventData Pointer(GameObject target)
@@ -174,28 +170,63 @@ public static class Program
 		return new PointerEventData(EventSystem.current) { position = target.transform.position, pressPosition = target.transform.position, pointerPress = target, pointerEnter = target, clickCount = 1 };
 	}
 
-	// A finger tap on the object, or on its children when the object itself takes no pointer events.
-	private static int Tap(GameObject target)
+	// The object's own handlers of a pointer event: components, and EventTriggers with an entry for it.
+	private static T[] Handlers<T>(GameObject go, EventTriggerType entry)
 	{
-		Component[] handlers = target.GetComponents<Component>().Where(c => c is IEventSystemHandler).ToArray();
-		if (handlers.Length == 0)
-		{
-			handlers = target.GetComponentsInChildren<Component>().Where(c => c is IEventSystemHandler).ToArray();
-		}
-		PointerEventData data = Pointer(target);
-		handlers.OfType<IPointerDownHandler>().ToList().ForEach(h => h.OnPointerDown(data));
-		handlers.OfType<IPointerUpHandler>().ToList().ForEach(h => h.OnPointerUp(data));
-		handlers.OfType<IPointerClickHandler>().ToList().ForEach(h => h.OnPointerClick(data));
-		return handlers.Length;
+		return go.GetComponents<Component>().Where(c => c is T && (!(c is EventTrigger trigger) || trigger.triggers.Any(e => e.eventID == entry))).Cast<T>().ToArray();
 	}
 
+	// A finger tap on the object: its own pointer handlers, EventTrigger entries and Button.onClick.
+	private static string Tap(GameObject target)
+	{
+		IPointerDownHandler[] down = Handlers<IPointerDownHandler>(target, EventTriggerType.PointerDown);
+		IPointerUpHandler[] up = Handlers<IPointerUpHandler>(target, EventTriggerType.PointerUp);
+		IPointerClickHandler[] click = Handlers<IPointerClickHandler>(target, EventTriggerType.PointerClick);
+		PointerEventData data = Pointer(target);
+		Array.ForEach(down, h => h.OnPointerDown(data));
+		Array.ForEach(up, h => h.OnPointerUp(data));
+		Array.ForEach(click, h => h.OnPointerClick(data));
+		int pressed = down.Union<IEventSystemHandler>(up).Union(click).Count();
+		return pressed == 0 ? "nothing to press there" : pressed + " handlers";
+	}
+
+	// A finger drags FROM over TO and lets go: begin-drag on FROM, pointer-enter on TO, end-drag.
+	private static string Drag(GameObject from, GameObject to)
+	{
+		IBeginDragHandler[] begin = Handlers<IBeginDragHandler>(from, EventTriggerType.BeginDrag);
+		if (begin.Length == 0)
+		{
+			return "nothing to drag there";
+		}
+		PointerEventData data = Pointer(from);
+		data.pointerDrag = from;
+		Array.ForEach(begin, h => h.OnBeginDrag(data));
+		data.position = to.transform.position;
+		data.pointerEnter = to;
+		IPointerEnterHandler[] enter = Handlers<IPointerEnterHandler>(to, EventTriggerType.PointerEnter);
+		Array.ForEach(enter, h => h.OnPointerEnter(data));
+		Array.ForEach(Handlers<IEndDragHandler>(from, EventTriggerType.EndDrag), h => h.OnEndDrag(data));
+		return enter.Length + " handlers on the target";
+	}
+
+	// Each active text with its object's path, each active object a finger can tap or drag by the name tap and drag take, the open popups.
 	private static void ShowScreen()
 	{
-		foreach (TMP_Text text in EngineHost.AllGameObjects.Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<TMP_Text>()))
+		foreach (TMP_Text text in Active().SelectMany(go => go.GetComponents<TMP_Text>()))
 		{
 			if (text.enabled && !string.IsNullOrEmpty(text.text))
 			{
 				Say(PathOf(text.transform) + ": " + text.text.Replace("\n", " / "));
+			}
+		}
+		foreach (GameObject go in Active().ToArray())
+		{
+			bool tap = Handlers<IPointerDownHandler>(go, EventTriggerType.PointerDown).Length + Handlers<IPointerUpHandler>(go, EventTriggerType.PointerUp).Length
+				+ Handlers<IPointerClickHandler>(go, EventTriggerType.PointerClick).Length > 0;
+			bool drag = Handlers<IBeginDragHandler>(go, EventTriggerType.BeginDrag).Length > 0;
+			if (tap || drag)
+			{
+				Say("can " + (tap && drag ? "tap, drag" : tap ? "tap" : "drag") + ": " + LabelOf(go));
 			}
 		}
 		string open = string.Join(", ", EngineHost.AllGameObjects.SelectMany(go => go.GetComponents<Popup>()).Where(p => p.IsOpen).Select(p => PathOf(p.transform)));
@@ -203,10 +234,11 @@ public static class Program
 		Say("popups open: " + (open.Length > 0 ? open : "none") + "; active: " + (active != null ? PathOf(active.transform) : "none"));
 	}
 
-	// The object's path, with the visual-scripting ID it is registered under.
+	// The object's path: names, with #k among same-named active siblings and the visual-scripting ID it is registered under.
 	private static string PathOf(Transform t)
 	{
 		RegisterForVisualScripting id = t.GetComponent<RegisterForVisualScripting>();
-		return (t.parent == null ? "" : PathOf(t.parent) + "/") + t.name + (id != null ? "[" + id.ID + "]" : "");
+		string name = t.gameObject.activeInHierarchy && id == null ? Names(t)[0] : t.name;
+		return (t.parent == null ? "" : PathOf(t.parent) + "/") + name + (id != null ? "[" + id.ID + "]" : "");
 	}
 }

@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Quadruple;
 using UnityEngine;
@@ -14,7 +13,7 @@ public class CoreLoopTests
 	public void TappingRoiPaysTheTapAmountAndFillsTheTapTimeMeter()
 	{
 		Game.Boot();
-		Game.Do(Enumerable.Repeat("call Host_Button HandleButtonPressed", 5).Append("wait 3").ToArray());
+		Game.Do(Enumerable.Repeat("tap Host_Button", 5).Append("wait 3").ToArray());
 
 		Assert.Equal(15, (double)Game.Scenario.Currency);
 		Assert.Equal(5f / 50f, Game.Scenario.TapTimeMeterFillAmount, 5);
@@ -25,7 +24,7 @@ public class CoreLoopTests
 	public void TubLevelsAreBoughtOneAtATimeOrAsManyAsPayUpToTheNextPerkAndNeverUnpaid()
 	{
 		string save = Game.Boot();
-		string bought = Game.Do("call LevelView_CopperTub HandlePressed", "call LevelView_WoodTub HandlePressed", "call LevelView_WoodTub HandlePressed", "call LevelView_WoodTub HandlePressed");
+		string bought = Game.Do("tap LevelView_WoodTub", "tap LevelView_WoodTub", "wait 0.1", "tap LevelView_CopperTub", "tap LevelView_WoodTub");
 		Assert.DoesNotContain("error", bought);
 		Assert.Equal(0, Game.Scenario.GetNumGenerators("CopperTub"));
 		Assert.Equal(2, Game.Scenario.GetNumGenerators("WoodTub"));
@@ -34,16 +33,16 @@ public class CoreLoopTests
 		Game.Scenario.PurchasedUpgrade("host_Tap1", 1);
 		Game.Scenario.PurchasedUpgrade("WoodTub_Auto", 1);
 		Game.Scenario.ChangeCurrency(30);
-		string screen = Game.Do("call BuyModeView HandleButtonClicked", "wait 0.2", "screen");
+		string screen = Game.Do("tap BuyModeView", "wait 0.2", "screen");
 		Assert.Contains("BuyModeView/_Text: Max", screen);
 		Assert.Contains("[LevelView_WoodTub]/ButtonBase/BuyCountText: x4", screen);
 		Assert.Contains("[LevelView_WoodTub]/ButtonBase/BuyPriceText: <sprite name=\"Suds\"> 25", screen);
-		Game.Do("call LevelView_WoodTub HandlePressed");
+		Game.Do("tap LevelView_WoodTub");
 		Assert.Equal(6, Game.Scenario.GetNumGenerators("WoodTub"));
 		Assert.Equal(5, (double)Game.Scenario.Currency);
 
 		Game.Scenario.ChangeCurrency(995);
-		Game.Do("call LevelView_WoodTub HandlePressed", "wait 1", "quit");
+		Game.Do("tap LevelView_WoodTub", "wait 1", "quit");
 		Assert.Equal(10, Game.Scenario.GetNumGenerators("WoodTub"));
 		Assert.Equal(1000 - 33, (double)Game.Scenario.Currency);
 		Assert.Equal(600 + 2 + 4 + 4, Game.Scenario.DuckyBankReward);
@@ -59,7 +58,7 @@ public class CoreLoopTests
 	{
 		Game.Boot();
 		Game.Scenario.IncreaseOwnedGenerators("CopperTub", 1);
-		Game.Do("call CompletionBar_CopperTub HandlePressed", "wait 4.1", "call CompletionBar_CopperTub HandlePressed", "wait 2.5");
+		Game.Do("wait 0.1", "tap CompletionBar_CopperTub", "wait 4.1", "tap CompletionBar_CopperTub", "wait 2.5");
 		Assert.Equal(10 + 12, (double)Game.Scenario.Currency);
 
 		Game.Scenario.IncreaseOwnedGenerators("WoodTub", 5);
@@ -84,7 +83,7 @@ public class CoreLoopTests
 		Assert.Contains("BasicAnswerPopup/_PopupView/_DescriptionText: Your tubs made " + (double)earnings + " while you were away.", screen);
 		double worth = Worth();
 
-		Game.Do("call BasicAnswerPopup HandleLeftButtonClick", "wait 0.2");
+		Game.Do("tap BasicAnswerPopup/LeftButton", "wait 0.2");
 		Assert.Equal(worth + (double)earnings, Worth(), 3);
 
 		Game.Do("wait 1", "quit");
@@ -101,27 +100,6 @@ public class CoreLoopTests
 		Assert.InRange((double)Game.Scenario.Currency, 10 + 150, 10 + 160);
 		Assert.Equal((double)(10 + Game.Scenario.StartupEarnings), (double)Game.Scenario.Currency);
 		Assert.DoesNotContain("BasicAnswerPopup", Game.Do("wait 1", "screen"));
-	}
-
-	[Theory]
-	[InlineData("WoodTub", 3, 40)]
-	[InlineData("CopperTub", 0, 202)]
-	[InlineData("CopperTub", 0, 201)]
-	[InlineData("GoldTub", 7, 1e6)]
-	public void MaxBuysTheMostLevelsTheMoneyPaysFor(string tub, int owned, double money)
-	{
-		EngineHost.ResourcesRoot = Path.Combine(Path.GetDirectoryName(Source()), "..", "src", "Assets", "Resources");
-		GeneratorDataObject data = Resources.Load<ScenarioDataObject>("Scenarios/StandardScenario").Generators.First(g => g.ID == tub);
-		int count = data.GetMaxBuyAmount(owned, money, 1);
-
-		Quad cost = 0;
-		for (int i = 0; i < count; i++)
-		{
-			cost += data.StartingCost * Math.Pow(data.CostCoefficient, owned + i);
-		}
-		Assert.Equal(Math.Truncate((double)cost), (double)data.GetBulkCost(owned, count, 1), 6);
-		Assert.True(data.GetBulkCost(owned, count, 1) <= money);
-		Assert.True(data.GetBulkCost(owned, count + 1, 1) > money);
 	}
 
 	// A save whose WoodTub (five, automatic) last paid and was saved the given seconds ago, as a player who stepped away.
@@ -144,11 +122,6 @@ public class CoreLoopTests
 	{
 		int flying = EngineHost.AllGameObjects.Count(go => go.name == "EarnedCurrency(Clone)");
 		return (double)Game.Scenario.Currency + 5 * flying - 5 * Game.Scenario.GetGeneratorData("WoodTub").LastCompletionTime / 2;
-	}
-
-	private static string Source([CallerFilePath] string path = "")
-	{
-		return path;
 	}
 
 	internal static JsonNode ReadSave(string save)

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Quadruple;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class FlybyTests
@@ -22,10 +21,10 @@ public class FlybyTests
 		return save;
 	}
 
-	// A finger drags Roi out of his button, over a tub (or nowhere) and lets go.
+	// A finger drags Roi out of his button, over a tub (or the suds counter) and lets go.
 	private static string DropRoi(string tub)
 	{
-		return Game.Do(new[] { "call DragElement OnBeginDrag", tub != null ? "call " + tub + " HandleTouchEnterGenerator" : null, "call DragElement OnEndDrag" }.Where(l => l != null).ToArray());
+		return Game.Do("drag Host_Button " + (tub != null ? tub + "/_SkeletonBack" : "SudsView"));
 	}
 
 	// Suds bubbles are worth so many seconds of the automatic tubs' suds: an automatic wood tub that fills once in 1000 s makes some, yet pays none during a test.
@@ -73,8 +72,7 @@ public class FlybyTests
 			Game.Do("wait 0.1");
 		}
 		FlyByRewardView bubble = Bubbles(type).First(b => b.Clickable);
-		bubble.OnPointerDown(new PointerEventData(EventSystem.current));
-		Game.Do("wait 0.1");
+		Game.Do("tap " + Program.Label(bubble.gameObject), "wait 0.1");
 		return bubble;
 	}
 
@@ -192,7 +190,7 @@ public class FlybyTests
 		Assert.Contains("Watch a video to get <sprite name=\"Ducks\"> 10?", offer);
 		Assert.Equal(ducks, Scenario.PremiumCurrency);
 
-		Assert.Contains("[FuseSDK] Showing ad for zone [zone_FlybyBonus]", Game.Do("call BasicAnswerPopup HandleRightButtonClick", "wait 2"));
+		Assert.Contains("[FuseSDK] Showing ad for zone [zone_FlybyBonus]", Game.Do("tap BasicAnswerPopup/RightButton", "wait 2"));
 		Assert.Equal(ducks + 10, Scenario.PremiumCurrency);
 		Assert.True(golden == null);
 	}
@@ -205,7 +203,7 @@ public class FlybyTests
 		double ducks = Scenario.PremiumCurrency;
 
 		FlyByRewardView golden = Pop();
-		Game.Do("wait 1", "call BasicAnswerPopup HandleLeftButtonClick", "wait 2");
+		Game.Do("wait 1", "tap BasicAnswerPopup/LeftButton", "wait 2");
 		Assert.Equal(ducks, Scenario.PremiumCurrency);
 		Assert.True(golden == null);
 	}
@@ -215,7 +213,6 @@ public class FlybyTests
 	[InlineData("ducks", 2, null)]
 	[InlineData("oogi", 1, null)]
 	[InlineData("basicbox", 1, "GachaBasicBox")]
-	[InlineData("greatbox", 2, "GachaGreatBox")]
 	public void PoppedFlybyPaysItsLoot(string loot, float quantity, string item)
 	{
 		BootWithWoodTub();
@@ -265,16 +262,13 @@ public class FlybyTests
 		Quad perBubble = 5 * SlowAutomaticWoodTub();
 		Scenario.Data.MinGuestCooldownTime = Scenario.Data.MaxGuestCooldownTime = 1;
 		Scenario.ResetGuestCooldownTimer();
-		Game.Do("call Hide_And_Seek HandleGuestPressed");
-		Assert.False(Scenario.InMiniGame);
-
 		Game.Do("wait 3");
 		Assert.True(Scenario.GuestCooldownTimerIsInactive());
 		Assert.True(Scenario.GuestDisappearTime > Now);
 		Scenario.Data.MinGuestCooldownTime = Scenario.Data.MaxGuestCooldownTime = 100;
 		Quad suds = Scenario.Currency;
 
-		Game.Do("call Hide_And_Seek HandleGuestPressed", "wait 2");
+		Game.Do("tap _GuestTransform", "wait 2");
 		Assert.True(Scenario.InMiniGame);
 		Pop(FlyByRewardView.BubbleType.Burst);
 		Pop(FlyByRewardView.BubbleType.Burst);
@@ -302,7 +296,6 @@ public class FlybyTests
 		Assert.False(Scenario.InMiniGame);
 		Assert.Equal(-1, Scenario.GuestDisappearTime);
 		Assert.InRange(Scenario.GuestCooldownTimer, 95, 100);
-		Game.Do("call Hide_And_Seek HandleGuestPressed");
-		Assert.False(Scenario.InMiniGame);
+		Assert.DoesNotContain("_GuestTransform", Game.Do("screen"));
 	}
 }

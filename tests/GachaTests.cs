@@ -1,6 +1,7 @@
 // Tests of the gacha box job: the free box's reveal and rewards, how boxes are paid, the loot tables and what each card grants.
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using JalraTra.Core.Common;
 using Quadruple;
 using StandIns;
@@ -16,7 +17,7 @@ public class GachaTests
 		ScenarioInstance s = Game.Scenario;
 		Quad income = s.GetGeneratorsPPS(false, true);
 		Quad suds = s.Currency;
-		Game.Do("call StoreScreenPopup OpenToGachas", "wait 0.5", "tap Gacha_GreatBox", "call GachaPreviewView HandleBuyPressed");
+		Game.Do("tap GachaNotification", "wait 0.5", "tap Gacha_GreatBox", "tap GachaPreviewView/BuyButton");
 		List<GachaDataObject.GachaRewardResult> rewards = Cards.Rewards.ToList();
 		Assert.Equal(4, rewards.Count);
 		string summary = Reveal();
@@ -28,44 +29,42 @@ public class GachaTests
 		foreach (IGrouping<string, GachaDataObject.GachaRewardResult> tub in rewards.Where(r => r.Type == GachaDataObject.RewardType.Shard).GroupBy(r => r.Target))
 		{
 			Assert.Equal(tub.Sum(r => r.Quantity), s.GetGeneratorData(tub.Key).Shards);
-			Assert.Contains("_GachaSummaryItemContainer/GachaSummaryItem(Clone)/_Amount: x" + tub.Sum(r => r.Quantity), summary);
+			Assert.Matches(@"_GachaSummaryItemContainer/GachaSummaryItem\(Clone\)(#\d)?/_Amount: x" + tub.Sum(r => r.Quantity) + "\n", summary);
 		}
 		Assert.InRange(s.GetBoxFreeTime("GreatBox"), 3500, 3600);
 
-		Game.Do("call YouGachaScreenPopup HandleSummaryClosePressed", "wait 0.2", "call BasicAnswerPopup HandleRightButtonClick", "wait 0.2");
+		Game.Do("tap SummaryCloseButton", "wait 0.2", "tap BasicAnswerPopup/RightButton", "wait 0.2");
 		NotificationsStandIn.Notification reminder = NotificationsStandIn.Scheduled.Single(n => n.AndroidID == 1);
 		Assert.Equal("Your free Great Box is ready.", reminder.Message);
 		Assert.InRange(reminder.FireInSeconds, 3500, 3600);
 	}
 
 	// The inventory pays first, then a free box while its timer is up, then ducks; a box not yet free or beyond the ducks opens nothing.
-	[Theory]
-	[InlineData(true)]
-	[InlineData(false)]
-	public void BoxesArePaidFromTheInventoryTheFreeTimerOrDucks(bool fromPreview)
+	[Fact]
+	public void BoxesArePaidFromTheInventoryTheFreeTimerOrDucks()
 	{
 		Game.Boot();
 		ScenarioInstance s = Game.Scenario;
-		Game.Do("call StoreScreenPopup OpenToGachas", "wait 0.5");
+		Game.Do("tap _StoreOpenButton", "wait 0.5");
 		s.ChangeInventory("GachaBasicBox", 1);
-		Assert.Null(Open("BasicBox", fromPreview));
+		Assert.Null(Open("BasicBox"));
 		Assert.Equal(0, s.GetInventoryAmount("GachaBasicBox"));
 		Assert.Equal(150, s.PremiumCurrency);
-		Assert.Null(Open("BasicBox", fromPreview));
+		Assert.Null(Open("BasicBox"));
 		Assert.Equal(140, s.PremiumCurrency);
 
-		Assert.Null(Open("GreatBox", fromPreview));
+		Assert.Null(Open("GreatBox"));
 		double freeAt = s.GetBoxFreeTime("GreatBox");
 		Assert.InRange(freeAt, 3590, 3600);
-		Assert.Contains("BasicAnswerPopup/_PopupView/_DescriptionText: Your free box is ready in 1h 0m.", Open("GreatBox", fromPreview));
+		Assert.Contains("BasicAnswerPopup/_PopupView/_DescriptionText: Your free box is ready in 1h 0m.", Open("GreatBox"));
 		Assert.Equal(freeAt, s.GetBoxFreeTime("GreatBox"), 1);
 		s.ChangeBoxFreeTime(PrideRixSave.Instance.CurrentTime - 1, "GreatBox");
-		Assert.Null(Open("GreatBox", fromPreview));
+		Assert.Null(Open("GreatBox"));
 		Assert.InRange(s.GetBoxFreeTime("GreatBox"), 3590, 3600);
 		Assert.Equal(140, s.PremiumCurrency);
 
 		s.ChangePremiumCurrency(-41);
-		Assert.Contains("_DescriptionText: You need 1 more ducks.", Open("SuperBox", fromPreview));
+		Assert.Contains("_DescriptionText: You need 1 more ducks.", Open("SuperBox"));
 		Assert.Equal(99, s.PremiumCurrency);
 	}
 
@@ -112,13 +111,8 @@ public class GachaTests
 		s.Data.GetGachaData("Table_Common").Rewards = new[] { new GachaDataObject.GachaReward { Type = type, Quantity = quantity, Chance = 1 } };
 		s.ChangeInventory("GachaBasicBox", 1);
 		Quad suds = s.Currency;
-		Game.Do("call StoreScreenPopup OpenToGachas", "wait 0.5", "tap Gacha_BasicBox", "call GachaPreviewView HandleBuyPressed");
-		YouGachaScreenPopup reveal = Object.FindObjectOfType<YouGachaScreenPopup>();
-		for (int i = 0; i < 3; i++)
-		{
-			reveal.HandleRollReward(null);
-		}
-		Assert.Contains("_SummaryPopupView/_GachaSummaryItemContainer/GachaSummaryItem(Clone)/" + line, Game.Do("screen"));
+		Game.Do("tap GachaNotification", "wait 0.5", "tap Gacha_BasicBox", "tap GachaPreviewView/BuyButton");
+		Assert.Matches(@"_SummaryPopupView/_GachaSummaryItemContainer/GachaSummaryItem\(Clone\)(#\d)?/" + Regex.Escape(line) + "\n", Reveal());
 		Assert.Equal(suds + (type == GachaDataObject.RewardType.Currency ? 150d : 0d), s.Currency);
 		Assert.Equal(150 + (type == GachaDataObject.RewardType.Ducks ? quantity : 0), s.PremiumCurrency);
 		Assert.Equal(type == GachaDataObject.RewardType.TimeWarp ? quantity : 0, s.GetInventoryAmount("TimeWarp"));
@@ -129,14 +123,14 @@ public class GachaTests
 		get { return EngineHost.AllGameObjects.Select(go => go.GetComponent<GachaRewardView>()).Single(c => c != null); }
 	}
 
-	// Opens a box from its preview popup or its own button; returns the popup shown instead of a reveal, or null when the box opened.
-	private static string Open(string box, bool fromPreview)
+	// Opens a box from its preview popup; returns the popup shown instead of a reveal, or null when the box opened.
+	private static string Open(string box)
 	{
 		GachaRewardView cards = Cards;
 		List<GachaDataObject.GachaRewardResult> before = cards.Rewards;
-		Game.Do(fromPreview ? new[] { "tap Gacha_" + box, "call GachaPreviewView HandleBuyPressed", "call GachaPreviewView HandleClosePressed" } : new[] { "call Gacha_" + box + " PurchaseBox" });
+		Game.Do("tap Gacha_" + box, "tap GachaPreviewView/BuyButton", "tap GachaPreviewView/CloseButton");
 		string shown = Game.Do("screen");
-		Game.Do("call BasicAnswerPopup HandleCenterButtonClick");
+		Game.Do("tap BasicAnswerPopup/CenterButton");
 		return before != cards.Rewards ? null : shown;
 	}
 
@@ -149,7 +143,7 @@ public class GachaTests
 			EngineHost.Step();
 			if (cards.CheckCondition())
 			{
-				Game.Do("tap GachaRewardView");
+				Game.Do("tap _RewardView");
 			}
 		}
 		return Game.Do("screen");

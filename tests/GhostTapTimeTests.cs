@@ -18,10 +18,10 @@ public class GhostTapTimeTests
 		Assert.InRange((double)Game.Scenario.StartupEarnings, 295, 305);
 		Quad before = Game.Scenario.Currency;
 
-		Game.Do("call GhostMinigameAboveView HandleSmokeClick");
+		Game.Do("tap _SmokeScreen");
 		for (int taps = 0; taps < 30 && Ghosts().Any(); taps++)
 		{
-			Game.Do("tap GhostInstance", "wait 0.7");
+			TapGhost("wait 0.7");
 		}
 		Game.Do("wait 2");
 		Assert.Empty(Ghosts());
@@ -29,9 +29,9 @@ public class GhostTapTimeTests
 		Assert.Equal((double)Game.Scenario.StartupEarnings, counted, 6);
 		Assert.Contains("popups open: GhostMinigameController/_AboveView/_Popup", Game.Do("screen"));
 
-		Game.Do("call GhostMinigameAboveView HandleYesPressed", "wait 4");
+		Game.Do("tap _AboveView/YesButton", "wait 4");
 		Assert.InRange((double)(Game.Scenario.Currency - before - counted * 2), 0, 12);
-		Assert.Contains("Scheduling notification [GhostsReady]", Game.Do("call BasicAnswerPopup HandleRightButtonClick", "wait 1"));
+		Assert.Contains("Scheduling notification [GhostsReady]", Game.Do("tap BasicAnswerPopup/RightButton", "wait 1"));
 		Assert.True(PrideRixSave.Instance.CheckedNotificationsForGhostsMinigame);
 
 		Quad suds = Game.Scenario.Currency;
@@ -43,30 +43,33 @@ public class GhostTapTimeTests
 	[Fact]
 	public void TheBigGhostSplitsByItsTiersIntoSixSmallOnesThatPayTheStartupEarningsAndNoneCarriesOver()
 	{
-		BootWithoutTutorial();
-		Game.Scenario.StartupEarnings = 600;
-		Game.Do("call GhostMinigameController ShowMinigame true", "call GhostMinigameController PlayMinigame", "call GhostMinigameAboveView HandleSmokeClick", "wait 0.1");
+		BootAfterAbsence(3600);
+		Quad earnings = Game.Scenario.StartupEarnings;
+		Game.Do("tap _SmokeScreen", "wait 0.1");
 		Assert.Equal(new[] { 2 }, Ghosts());
-		Game.Do("tap GhostInstance", "tap GhostInstance", "wait 0.7");
+		TapGhost();
+		TapGhost("wait 0.7");
 		Assert.Equal(new[] { 2 }, Ghosts());
-		Game.Do("tap GhostInstance", "wait 0.7");
+		TapGhost("wait 0.7");
 		Assert.Equal(new[] { 1, 1 }, Ghosts());
-		Game.Do("tap GhostInstance", "tap GhostInstance", "wait 0.7");
+		TapGhost();
+		TapGhost("wait 0.7");
 		Assert.Equal(new[] { 0, 0, 0, 1 }, Ghosts());
-		Game.Do("tap GhostInstance", "tap GhostInstance", "wait 0.7");
+		TapGhost();
+		TapGhost("wait 0.7");
 		Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, Ghosts());
 		for (int i = 0; i < 6; i++)
 		{
-			Game.Do("tap GhostInstance", "wait 0.7");
+			TapGhost("wait 0.7");
 		}
 		Assert.Empty(Ghosts());
 
 		Quad before = Game.Scenario.Currency;
 		Game.Do("wait 4");
-		Assert.Equal(600, (double)(Game.Scenario.Currency - before), 6);
+		Assert.Equal((double)earnings, (double)Counter<GhostMinigameController>().TotalAmount, 6);
+		Game.Do("tap _AboveView/NoButton", "wait 4");
+		Assert.InRange((double)(Game.Scenario.Currency - before - earnings), 0, 12);
 		Assert.DoesNotContain(EngineHost.AllGameObjects, go => go.GetComponent<GhostInstance>() != null && go.name.EndsWith("(Clone)"));
-		Game.Do("call GhostMinigameController ShowMinigame true", "wait 0.1");
-		Assert.Equal(new[] { 2 }, Ghosts());
 	}
 
 	[Fact]
@@ -86,7 +89,7 @@ public class GhostTapTimeTests
 		{
 			Game.Do("tap Host_Button", "wait 0.2");
 		}
-		Assert.Contains("_ButtonEarnedContainer/BathBomb(Clone)/_EarnedText", Game.Do("screen"));
+		Assert.Matches(@"_ButtonEarnedContainer/BathBomb\(Clone\)(#\d+)?/_EarnedText", Game.Do("screen"));
 		Game.Do("wait 3");
 		Assert.Equal(before, Game.Scenario.Currency);
 		MiniGameCurrencyCounter counter = Counter<HostBonusButtonView>();
@@ -155,6 +158,12 @@ public class GhostTapTimeTests
 	private static JsonObject Json(string save)
 	{
 		return JsonNode.Parse(File.ReadAllText(Path.Combine(save, "StandardScenario.json"))).AsObject();
+	}
+
+	// A finger taps the first ghost on screen.
+	private static void TapGhost(params string[] then)
+	{
+		Game.Do(then.Prepend("tap " + Program.Label(EngineHost.AllGameObjects.First(go => go.activeInHierarchy && go.GetComponent<GhostInstance>() != null))).ToArray());
 	}
 
 	// The strengths of the ghosts on screen.

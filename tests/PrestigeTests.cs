@@ -34,9 +34,9 @@ public class PrestigeTests
 	// From the revealed UFO: buy it with its price button, drop Roi on it; returns what the drop paid.
 	private static long BuyAndBoard()
 	{
-		Game.Do("tap Prestige_Price", "wait 1", "call DragElement OnBeginDrag", "call PrestigeObjectView HandleTouchEnter");
+		Game.Do("tap Prestige_Price", "wait 1");
 		long expected = Earnings(S.TotalCurrencyEarned);
-		Game.Do("call DragElement OnEndDrag", "wait 1");
+		Game.Do("drag Host_Button PrestigeObjectView", "wait 1");
 		return expected;
 	}
 
@@ -55,24 +55,24 @@ public class PrestigeTests
 		Assert.Equal(5, Tub("WoodTub").Owned);
 		Assert.Equal(23, (double)S.Currency);
 
-		string focused = Game.Do("wait 0.1", "tap Tub_WoodTub", "wait 1", "screen");
+		string focused = Game.Do("wait 0.1", "tap Tub_WoodTub/_SkeletonBack", "wait 1", "screen");
 		Assert.True(FindObject<ScenarioView>().GeneratorFocused);
 		Assert.Contains("FocusedGeneratorView/_GeneratorName: Wooden Tub", focused);
-		Assert.Contains("[Upgrade_WoodTub_Auto]/_CostText: <sprite name=\"Suds\"> 30", focused);
-		Assert.Contains("[Upgrade_WoodTub_Income1]/_CostText: Requires level 10", focused);
+		Assert.Contains("[Upgrade_WoodTub_Auto]/_Cost/_CostText: <sprite name=\"Suds\"> 30", focused);
+		Assert.Contains("[Upgrade_WoodTub_Income1]/_Cost/_CostText: Requires level 10", focused);
 
-		Game.Do("tap Upgrade_WoodTub_Auto");
+		Game.Do("tap Upgrade_WoodTub_Auto/_Button");
 		Assert.Equal(0, S.GetUpgradeCount("WoodTub_Auto"));
 		Assert.Equal(23, (double)S.Currency);
 
 		S.ChangeCurrency(1000);
-		Game.Do("wait 0.1", "tap Upgrade_WoodTub_Income1", "tap Upgrade_WoodTub_Auto", "wait 0.1");
+		Game.Do("wait 0.1", "tap Upgrade_WoodTub_Income1/_Button", "tap Upgrade_WoodTub_Auto/_Button", "wait 0.1");
 		Assert.Equal(0, S.GetUpgradeCount("WoodTub_Income1"));
 		Assert.Equal(1, S.GetUpgradeCount("WoodTub_Auto"));
 		Assert.Equal(993, (double)S.Currency);
 		Assert.True(Tub("WoodTub").AutoCompletes);
 
-		Game.Do("call FocusedGeneratorView HandleCloseClick", "wait 1");
+		Game.Do("tap FocusedGeneratorView/CloseButton", "wait 1");
 		Assert.False(FindObject<ScenarioView>().GeneratorFocused);
 		Assert.DoesNotContain("FocusedGeneratorView", Game.Do("screen"));
 	}
@@ -83,12 +83,12 @@ public class PrestigeTests
 		Game.Boot();
 		Game.Do("tap LevelView_WoodTub");
 		Tub("WoodTub").AddShards(3);
-		Game.Do("call StoreScreenPopup HandleOpenClick", "wait 0.5", "call StoreScreenPopup HandleCloseClick", "wait 2");
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap _StoreCloseButton", "wait 2");
 
 		Assert.Equal(2, Tub("WoodTub").SeenShardLevel);
 		CostumeBankNotification notice = FindObject<CostumeBankNotification>();
 		Assert.Contains("Open", notice.GetComponentsInChildren<Animator>(true).SelectMany(a => a.Triggers));
-		string focused = Game.Do("wait 0.1", "tap Tub_WoodTub", "wait 1", "screen");
+		string focused = Game.Do("wait 0.1", "tap Tub_WoodTub/_SkeletonBack", "wait 1", "screen");
 		Assert.Contains("FocusedGeneratorView/_ShardCurrentLevel: 2", focused);
 		Assert.Contains("FocusedGeneratorView/_ShardsProgress: <sprite name=\"Token\">0/5", focused);
 	}
@@ -107,15 +107,15 @@ public class PrestigeTests
 		Game.Do("tap Prestige_Price");
 		Assert.True(S.BoughtPrestige);
 		Assert.Equal((double)suds - 10000, (double)S.Currency, 6);
-		Game.Do("wait 1", "call DragElement OnBeginDrag", "call PrestigeObjectView HandleTouchEnter");
+		Game.Do("wait 1");
 		long earned = Earnings(S.TotalCurrencyEarned);
-		string store = Game.Do("call DragElement OnEndDrag", "wait 2", "screen");
+		string store = Game.Do("drag Host_Button PrestigeObjectView", "wait 2", "screen");
 		Assert.Equal(1, S.PrestigeCount);
 		Assert.Equal(earned, S.PrestigeCurrency);
 		Assert.Contains("_EarnedPrestige: You earned <sprite name=\"Golden\">" + earned.ToString("N0"), store);
 		Assert.Contains("CosmicStorePopup", store.Split('\n').Last(l => l.Contains("popups open")));
 
-		Game.Do("call Cosmic_Store HandleCloseClick", "wait 6", "quit");
+		Game.Do("tap Cosmic_Store/_CloseButton", "wait 6", "quit");
 		Assert.All(S.Data.Generators, g => Assert.Equal(0, Tub(g.ID).Owned));
 		Assert.Equal(0, (double)S.Currency);
 		Assert.Equal(0, S.GetPurchasedUpgradeCount());
@@ -137,10 +137,10 @@ public class PrestigeTests
 		long earned = BuyAndBoard();
 		Game.Do("wait 1");
 
-		CosmicPerk("Galactic Foam").HandleClicked();
+		Game.Do("tap " + Program.Label(CosmicPerk("Galactic Foam").GetComponentsInChildren<UnityEngine.UI.Button>().Single().gameObject));
 		Assert.True(S.HasPermanentUpgrade("cosmic_TubIncome"));
 		Assert.Equal(earned - 50, S.PrestigeCurrency);
-		Game.Do("call Cosmic_Store HandleCloseClick", "wait 6");
+		Game.Do("tap Cosmic_Store/_CloseButton", "wait 6");
 
 		S.ChangeCurrency(5);
 		Game.Do("wait 0.1", "tap LevelView_WoodTub", "wait 0.1");
@@ -182,21 +182,21 @@ public class PrestigeTests
 
 		Own("GoldTub", 1);
 		S.ChangeCurrency(-S.Currency);
-		Game.Do("wait 3", "tap Prestige_Price", "call ScenarioView OnPrestigeBuyClicked");
+		Game.Do("wait 3", "tap Prestige_Price");
 		Assert.True(S.CanPrestige);
 		Assert.False(S.BoughtPrestige);
 
-		Game.Do("call DragElement OnBeginDrag", "call PrestigeObjectView HandleTouchEnter", "call DragElement OnEndDrag", "wait 1");
+		Game.Do("drag Host_Button PrestigeObjectView", "wait 1");
 		Assert.Equal(0, S.PrestigeCount);
 		Assert.Equal(0, S.PrestigeCurrency);
 
 		S.ChangePrestigeCurrency(200);
 		Assert.Equal(30000, (double)S.Data.GetPrestigeCost(S.PrestigeCurrency));
 		S.ChangeCurrency(29999 - (double)S.Currency);
-		Game.Do("call ScenarioView OnPrestigeBuyClicked");
+		Game.Do("wait 0.1", "tap Prestige_Price");
 		Assert.False(S.BoughtPrestige);
 		S.ChangeCurrency(1);
-		Game.Do("call ScenarioView OnPrestigeBuyClicked");
+		Game.Do("wait 0.1", "tap Prestige_Price");
 		Assert.True(S.BoughtPrestige);
 		Assert.Equal(0, (double)S.Currency);
 	}
@@ -243,7 +243,7 @@ public class PrestigeTests
 		Assert.Equal(2 / 1.25 / 1.25, Tub("WoodTub").GetCompletionTime(), 6);
 		Tub("WoodTub").AddShards(1000);
 		S.UpdateUpgrades();
-		Assert.Contains("_ShardsProgress: Max Level", Game.Do("wait 0.1", "tap Tub_WoodTub", "wait 1", "screen"));
+		Assert.Contains("_ShardsProgress: Max Level", Game.Do("wait 0.1", "tap Tub_WoodTub/_SkeletonBack", "wait 1", "screen"));
 		Assert.Equal(10, Tub("WoodTub").Info.GetLevel(Tub("WoodTub").Shards));
 		Assert.Equal(2 / Math.Pow(1.25, 9), Tub("WoodTub").GetCompletionTime(), 6);
 	}

@@ -14,7 +14,7 @@ public class RewardedAdsTests
 		Game.Boot(save);
 		double expected = CoreLoopTests.Worth() + 2 * (double)Game.Scenario.StartupEarnings;
 
-		string shown = Game.Do("call BasicAnswerPopup HandleRightButtonClick", "wait 0.2");
+		string shown = Game.Do("tap BasicAnswerPopup/RightButton", "wait 0.2");
 
 		Assert.Contains("[FuseSDK] Showing ad for zone [zone_ReturnBonus]", shown);
 		Assert.Equal(expected, CoreLoopTests.Worth(), 3);
@@ -27,9 +27,9 @@ public class RewardedAdsTests
 	{
 		string save = Game.Boot();
 		Game.Scenario.IncreaseOwnedGenerators("WoodTub", 3);
-		Assert.Contains("_Popup/_PopupView", Game.Do("call DailyBonusAdsButton HandleButtonPressed", "wait 0.2", "screen"));
+		Assert.Contains("_Popup/_PopupView", Game.Do("tap DailyBonusAdsButton", "wait 0.2", "screen"));
 
-		Game.Do("call BonusTimeAdPopup HandleYesPressed", "wait 0.2");
+		Game.Do("tap DailyBonusAdsButton/YesButton", "wait 0.2");
 		double now = PrideRixSave.Instance.CurrentTime;
 		Assert.InRange(Game.Scenario.DailyBonusAdsMultiplierExpiryTime - now, 14399, 14400);
 		Assert.Equal(6, (double)Game.Scenario.GetProductionAmount("WoodTub"));
@@ -40,9 +40,9 @@ public class RewardedAdsTests
 		Assert.InRange(doubleSuds.FireInSeconds, 14399, 14400);
 		Assert.Contains("DailyBonusAdsButton/TimerText: 3h 59m", Game.Do("screen"));
 
-		Game.Do("call BonusTimeAdPopup HandleYesPressed", "wait 0.2");
+		Game.Do("tap DailyBonusAdsButton/YesButton", "wait 0.2");
 		Assert.InRange(Game.Scenario.DailyBonusAdsMultiplierExpiryTime - now, 28799, 28800);
-		Game.Do("call BonusTimeAdPopup HandleYesPressed", "wait 0.2");
+		Game.Do("tap DailyBonusAdsButton/YesButton", "wait 0.2");
 		now = PrideRixSave.Instance.CurrentTime;
 		Assert.InRange(Game.Scenario.DailyBonusAdsMultiplierExpiryTime - now, 43199, 43200);
 		Game.Do("wait 1", "quit");
@@ -62,9 +62,9 @@ public class RewardedAdsTests
 		Assert.Equal("cooldown", Game.Scenario.HostDrag.Target);
 		Assert.Contains("HostButton[Host_Button]/_TimerText:", Game.Do("screen"));
 
-		Game.Do("call Host_Button HandleWakeUpPressed", "wait 0.2");
+		Game.Do("tap Host_Button/_TimerButton", "wait 0.2");
 		Assert.Contains("BasicAnswerPopup/_PopupView/_TitleText: Wake Roi up?", Game.Do("screen"));
-		Game.Do("call BasicAnswerPopup HandleRightButtonClick", "wait 0.5");
+		Game.Do("tap BasicAnswerPopup/RightButton", "wait 0.5");
 
 		Assert.Equal("idle", Game.Scenario.HostDrag.Target);
 		Assert.DoesNotContain("_TimerText", Game.Do("screen"));
@@ -81,12 +81,12 @@ public class RewardedAdsTests
 			Assert.True(AdBackupManager.Instance.UsingAdBackup);
 			double expected = CoreLoopTests.Worth() + 2 * (double)Game.Scenario.StartupEarnings;
 
-			string shown = Game.Do("call BasicAnswerPopup HandleRightButtonClick", "wait 0.2");
+			string shown = Game.Do("tap BasicAnswerPopup/RightButton", "wait 0.2");
 			Assert.Contains("[Advertisement] Showing ad for placement [zone_ReturnBonus]", shown);
 			Assert.DoesNotContain("[FuseSDK] Showing ad", shown);
 			Assert.Equal(expected, CoreLoopTests.Worth(), 3);
 
-			Game.Do("call DailyBonusAdsButton HandleButtonPressed", "wait 0.2", "call BonusTimeAdPopup HandleYesPressed", "wait 0.2");
+			Game.Do("tap DailyBonusAdsButton", "wait 0.2", "tap DailyBonusAdsButton/YesButton", "wait 0.2");
 			Assert.InRange(Game.Scenario.DailyBonusAdsMultiplierExpiryTime - PrideRixSave.Instance.CurrentTime, 14399, 14400);
 		}
 		finally
@@ -105,11 +105,11 @@ public class RewardedAdsTests
 			AdBackupManager.Instance.AdServices[0].Initialized = false;
 			double expected = CoreLoopTests.Worth() + (double)Game.Scenario.StartupEarnings;
 
-			string screen = Game.Do("call BasicAnswerPopup HandleRightButtonClick", "wait 6", "screen");
+			string screen = Game.Do("tap BasicAnswerPopup/RightButton", "wait 6", "screen");
 			Assert.Contains("No videos are available right now.", screen);
 			Assert.Contains("BasicAnswerPopup/_PopupView/_TitleText: Welcome back!", screen);
 
-			Game.Do("call BasicAnswerPopup HandleLeftButtonClick", "wait 0.2");
+			Game.Do("tap BasicAnswerPopup/LeftButton", "wait 0.2");
 			Assert.Equal(expected, CoreLoopTests.Worth(), 3);
 		}
 		finally

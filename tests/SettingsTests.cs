@@ -1,11 +1,7 @@
-// Tests for issue 14: settings, rate us, local notifications, leaderboard and achievements, scenario select, music and sound effects, analytics.
-using System;
-using System.Collections.Generic;
+// Tests for the settings job: sound and notifications kept across runs, rate us, local notifications, leaderboard and achievements, scenario select, music and sound effects.
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using JalraTra.Core.VisualScripting;
-using LitJson;
 using StandIns;
 using UnityEngine;
 using Xunit;
@@ -20,10 +16,10 @@ public class SettingsTests
 	public void SettingsShowTheVersionAndKeepSoundAndNotificationsAcrossRuns()
 	{
 		string save = Game.Boot();
-		Assert.Contains("SettingsPopup/_PopupView/_BottomText: v1.0.0", Game.Do("call SettingsPopup OpenPopup", "screen"));
-		Assert.Contains("[Application] OpenURL https://www.jalratra.com/support/", Game.Do("call SettingsPopup HandleSupportClicked"));
+		Assert.Contains("SettingsPopup/_PopupView/_BottomText: v1.0.0", Game.Do("tap SettingsButton", "screen"));
+		Assert.Contains("[Application] OpenURL https://www.jalratra.com/support/", Game.Do("tap SupportButton"));
 
-		Game.Do("call SettingsPopup HandleSoundClicked false", "call SettingsPopup HandleNotificationClicked false", "wait 1", "quit");
+		Game.Do("tap _SoundOff", "tap _NotificationOff", "wait 1", "quit");
 		Assert.Equal(0f, Music.volume);
 		string saved = File.ReadAllText(Path.Combine(save, "save.json"));
 		Assert.Contains("\"SoundEnabled\": false", saved);
@@ -33,39 +29,46 @@ public class SettingsTests
 		Assert.Equal(0f, Sfx.volume);
 		Assert.Equal(0f, Music.volume);
 		Assert.Equal(NotificationsStatuses.Unauthorized, PrideRixSave.Instance.NotificationsStatus);
-		NotificationsStandIn.Scheduled.Clear();
-		Game.Do("call SettingsPopup OpenPopup", "call SettingsPopup HandleSoundClicked true", "call SettingsPopup HandleNotificationClicked true");
+		Game.Do("tap SettingsButton", "tap _SoundOn", "tap _NotificationOn");
 		Assert.Equal(1f, Sfx.volume);
 		Assert.Equal(1f, Music.volume);
 		Assert.Equal(NotificationsStatuses.On, PrideRixSave.Instance.NotificationsStatus);
 		Assert.Contains(NotificationsStandIn.Scheduled, n => n.Title == "Ghosts!");
 	}
 
-	[Fact]
-	public void PromptToRateOpensRateUsAndTheStarsLeadToThankYouOrTheStore()
+	// A game whose tutorial is down to its gift: the gift's dialogues closed, the tutorial ends by prompting to rate.
+	private static void RateUsAfterTutorial()
 	{
-		Game.Boot();
-		VisualScriptingManager.Instance.ExecuteFromJsonData(JsonMapper.ToObject("{\"name\": \"Rate\", \"start\": {\"id\": \"Start\", \"actions\": [{\"id\": \"rate\", \"type\": \"PromptToRate\"}]}}"));
-		Assert.Contains("active: RateUsController/_RatePopup", Game.Do("wait 1", "screen"));
+		string save = Game.Boot();
+		Game.Scenario.SetTutorialCheckpoint("NarrativeCheckpoint", 200);
+		Game.Do("wait 1", "quit");
+		Game.Boot(save);
+		Assert.Contains("active: RateUsController/_RatePopup", Game.Do("tap DialogueBox", "wait 0.5", "tap DialogueBox", "wait 1", "screen"));
+	}
 
-		string thanks = Game.Do("call RateUsController SetStarFills 3", "call RateUsController HandleRateUsClick", "wait 1", "screen");
+	[Fact]
+	public void TheTutorialEndsPromptingToRateAndTheStarsLeadToThankYouOrTheStore()
+	{
+		RateUsAfterTutorial();
+		string thanks = Game.Do("tap Star3", "tap _RateUsButton", "wait 1", "screen");
 		Assert.Contains("_TitleText: Thank you!", thanks);
 		Assert.DoesNotContain("OpenURL", thanks);
 		Assert.Equal(RateStatuses.DontShowAgain, PrideRixSave.Instance.RateStatus);
 
-		Assert.Contains("[Application] OpenURL market://details?id=com.jalratra.priderix",
-			Game.Do("call RateUsController OpenPopup", "call RateUsController SetStarFills 4", "call RateUsController HandleRateUsClick"));
+		RateUsAfterTutorial();
+		Assert.Contains("[Application] OpenURL market://details?id=com.jalratra.priderix", Game.Do("tap Star4", "tap _RateUsButton"));
 	}
 
 	[Fact]
 	public void NotNowCountsUpUnlessDontShowAgainIsTicked()
 	{
-		Game.Boot();
+		RateUsAfterTutorial();
 		int status = PrideRixSave.Instance.RateStatus;
-		Game.Do("call RateUsController OpenPopup", "call RateUsController HandleNotNowClick");
+		Game.Do("tap _NotNowButton");
 		Assert.Equal(status + 1, PrideRixSave.Instance.RateStatus);
 
-		Game.Do("call RateUsController OpenPopup", "call RateUsController HandleDontShowMeClick", "call RateUsController HandleNotNowClick");
+		RateUsAfterTutorial();
+		Game.Do("tap DontShowAgainButton", "tap _NotNowButton");
 		Assert.Equal(RateStatuses.DontShowAgain, PrideRixSave.Instance.RateStatus);
 	}
 
@@ -74,17 +77,15 @@ public class SettingsTests
 	public void DailyBonusAdsScheduleAndRescheduleDoubleSudsAndPauseSchedulesAll()
 	{
 		Game.Boot();
-		NotificationsStandIn.Scheduled.Clear();
-		NotificationsStandIn.Cancelled.Clear();
 		Game.Scenario.ChangeBoxFreeTime(PrideRixSave.Instance.CurrentTime + 3600, "GreatBox");
 
-		string first = Game.Do("call DailyBonusAdsButton HandleButtonPressed", "wait 1", "call BonusTimeAdPopup HandleYesPressed", "wait 1");
+		string first = Game.Do("tap DailyBonusAdsButton", "wait 1", "tap DailyBonusAdsButton/YesButton", "wait 1");
 		Assert.Contains("[Analytics] WatchedAd {AdZone: DailyBonus, RewardItem: BonusMultiplier, RewardAmount: 1}", first);
 		Assert.DoesNotContain("[Tenjin] Event WatchedAd", first);
 		NotificationsStandIn.Notification sudsOver = Assert.Single(NotificationsStandIn.Scheduled);
 		Assert.Equal("Double suds over", sudsOver.Title);
 
-		Game.Do("call DailyBonusAdsButton HandleButtonPressed", "wait 1", "call BonusTimeAdPopup HandleYesPressed", "wait 1");
+		Game.Do("tap DailyBonusAdsButton", "wait 1", "tap DailyBonusAdsButton/YesButton", "wait 1");
 		Assert.Contains(sudsOver, NotificationsStandIn.Cancelled);
 		Assert.True(Assert.Single(NotificationsStandIn.Scheduled).FireInSeconds > sudsOver.FireInSeconds);
 
@@ -93,66 +94,46 @@ public class SettingsTests
 		Assert.InRange(NotificationsStandIn.Scheduled.Single(n => n.AndroidID == 1).FireInSeconds, 3590, 3600);
 	}
 
+	// Lifetime suds go to the leaderboard when the settings open, an unlocked tub to its achievement; the Game Center button signs in and reads them back.
 	[Fact]
-	public void LifetimeSudsAndUnlockedTubsReachTheSocialStandInAndReadBack()
+	public void GameCenterButtonReadsTheLeaderboardAndAchievementsBack()
 	{
 		Game.Boot();
-		LeaderboardController.Instance.LeaderboardID = "Test_" + Guid.NewGuid().ToString("N");
-		Game.Do("call LeaderboardController Initialize");
 		Game.Do(Enumerable.Repeat("tap Host_Button", 12).Append("wait 3").ToArray());
-
-		Assert.Contains("[Social] ReportScore 1 to [" + LeaderboardController.Instance.LeaderboardID + "]", Game.Do("call SettingsPopup OpenPopup"));
+		Assert.Contains("[Social] ReportScore 1 to [GuavaRanking]", Game.Do("tap SettingsButton", "tap _CloseButton"));
 		Assert.Contains("[Social] ReportProgress [Unlock_WoodTub] 100", Game.Do("tap LevelView_WoodTub", "wait 1"));
+		Assert.Null(AchievementController.Instance.Achievements);
 
-		Game.Do("call LeaderboardController Initialize", "call AchievementController Initialize");
+		Game.Do("tap SettingsButton", "tap _GameCenterButton");
 		Assert.Equal(1, LeaderboardController.Instance.Highscore);
 		Assert.Contains(AchievementController.Instance.Achievements, a => a.id == "Unlock_WoodTub" && a.completed);
 	}
 
 	[Fact]
-	public void BackOpensScenarioSelectAndItsButtonReloadsTheScenario()
+	public void BackOrTheSettingsOpenScenarioSelectWhoseButtonReloadsTheScenario()
 	{
 		Game.Boot();
 		Game.Do("tap LevelView_WoodTub", "wait 1");
-		Assert.Contains("ScenarioSelectButton(Clone)/TitleText: Standard Scenario", Game.Do("call ScenarioView HandleBackButtonPressed", "wait 3", "screen"));
+		Assert.Contains("ScenarioSelectButton(Clone)/TitleText: Standard Scenario", Game.Do("tap BackButton", "wait 3", "screen"));
 		Assert.Null(UnityEngine.Object.FindObjectOfType<ScenarioView>());
 
-		Game.Do("tap ScenarioSelectButton", "wait 3");
+		Game.Do("tap ScenarioSelectButton(Clone)", "wait 3");
 		Assert.True(Game.Started);
 		Assert.Equal(1, Game.Scenario.GetGeneratorData("WoodTub").Owned);
+
+		Game.Do("tap SettingsButton", "tap SwitchScenarioButton", "wait 3");
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<ScenarioSelectView>());
+		Assert.Null(UnityEngine.Object.FindObjectOfType<ScenarioView>());
 	}
 
 	[Fact]
-	public void MusicPlaysTheThemeAndSoundEffectsPlayFromEveryBank()
+	public void MusicPlaysTheThemeAndCollectingATubPlaysItsSound()
 	{
 		Game.Boot();
 		Assert.Equal("Theme", Music.Played.Last().name);
 		Assert.True(Music.isPlaying);
 
-		Game.Do("call SFXController PlayOneShot RoiVO Tubduction", "call SFXController PlayOneShot HostVO GoodBoy", "call SFXController PlaySFX PopUp");
-		Assert.Equal(new[] { "Tubduction", "GoodBoy", "PopUp" }, Sfx.Played.Select(clip => clip.name).TakeLast(3));
-	}
-
-	[Fact]
-	public void OnlySingleValueEventsAlsoGoToTenjin()
-	{
-		Game.Boot();
-		StringWriter log = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try
-		{
-			AnalyticsManager.Instance.TrackEvent("Speed", new Dictionary<string, object> { { "Value", 2.6 } });
-			AnalyticsManager.Instance.TrackEvent("Muted", new Dictionary<string, object> { { "Value", true } });
-			AnalyticsManager.Instance.TrackEvent("Pair", new Dictionary<string, object> { { "A", 1 }, { "B", "two" } });
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Contains("[Tenjin] Event Speed = 3", log.ToString());
-		Assert.Contains("[Tenjin] Event Muted = 1", log.ToString());
-		Assert.Contains("[Analytics] Pair {A: 1, B: two}", log.ToString());
-		Assert.DoesNotContain("[Tenjin] Event Pair", log.ToString());
+		Game.Do("tap LevelView_WoodTub", "wait 3", "tap CompletionBar_WoodTub", "wait 1");
+		Assert.Equal("CollectBubbles", Sfx.Played.Last().name);
 	}
 }

@@ -15,17 +15,17 @@ public class StoreTests
 	public void StoreOpensOnItsTabsWithBillingPricesAndAnUnpaidPurchaseGrantsNothing()
 	{
 		string save = Game.Boot();
-		string costumes = Game.Do("call StoreScreenPopup OpenToCostumes costume_tier3_DinosaurOnesie", "wait 0.5", "screen");
+		string costumes = Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "screen");
 		Assert.Contains("Tab_costume/_Container/CostumeTabView/_CostumeContainer/Costume(Clone)[Costume_costume_tier3_DinosaurOnesie]/_NameText: Dinosaur Onesie", costumes);
 		Assert.DoesNotContain("Tab_duck/_Container/_Content", costumes);
 
-		string ducks = Game.Do("call StoreScreenPopup HandleSelectTab duck", "wait 0.5", "screen");
+		string ducks = Game.Do("tap Tab_duck/_TabOffButton", "wait 0.5", "screen");
 		Assert.Contains("_DucksArea/Product_DucksSmall[Product_DucksSmall]/PriceText: $0.99", ducks);
 		Assert.Contains("_GachaArea/Product_TimeWarp[Product_TimeWarp]/PriceText: <sprite name=\"Ducks\">25", ducks);
 		Assert.Contains("_GachaArea/Gacha_SuperBox[Gacha_SuperBox]/_CostPanel/_CostText: <sprite name=\"Ducks\"> 100", ducks);
 		Assert.DoesNotContain("CostumeTabView/_CostumeContainer", ducks);
 
-		string failed = Game.Do("tap Product_DucksSmall", "wait 0.5", "screen", "call ErrorAnswerPopup HandleCenterButtonClick", "tap Product_StarterPack", "wait 0.5", "quit");
+		string failed = Game.Do("tap Product_DucksSmall", "wait 0.5", "screen", "tap ErrorAnswerPopup/CenterButton", "tap Product_StarterPack", "wait 0.5", "quit");
 		Assert.Contains("ErrorAnswerPopup/_PopupView/_TitleText: Purchase failed", failed);
 		Assert.Contains("[Billing] Purchase of [com.jalratra.priderix.starterpack_sale] not paid", failed);
 		Assert.False(PrideRixSave.Instance.HasMadePurchase);
@@ -41,7 +41,7 @@ public class StoreTests
 	{
 		Game.Boot();
 		ScenarioInstance s = Game.Scenario;
-		Game.Do("call StoreScreenPopup HandleOpenClick", "wait 0.5");
+		Game.Do("tap _StoreOpenButton", "wait 0.5");
 
 		BuyPaid("DucksSmall");
 		Assert.Equal(250, s.PremiumCurrency);
@@ -65,7 +65,7 @@ public class StoreTests
 		Assert.Equal(1300, s.PremiumCurrency);
 		Assert.Equal(s.MinimumDuckyBank, s.DuckyBankReward);
 
-		Assert.Contains("not paid", Game.Do("call BasicAnswerPopup HandleCenterButtonClick", "tap Product_DucksSmall", "wait 0.5"));
+		Assert.Contains("not paid", Game.Do("tap BasicAnswerPopup/CenterButton", "tap Product_DucksSmall", "wait 0.5"));
 		Assert.Equal(1300, s.PremiumCurrency);
 	}
 
@@ -75,7 +75,7 @@ public class StoreTests
 		Game.Boot();
 		ScenarioInstance s = Game.Scenario;
 		Quad expected = s.Currency + s.GetGeneratorsPPS(true, true) * 3600d * 8d;
-		Game.Do("call StoreScreenPopup HandleOpenClick", "wait 0.5", "tap Product_TimeWarp", "wait 3");
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Product_TimeWarp", "wait 3");
 		Assert.Equal(125, s.PremiumCurrency);
 		Assert.Equal(0, s.GetInventoryAmount("TimeWarp"));
 		Assert.Equal(expected, s.Currency);
@@ -90,7 +90,7 @@ public class StoreTests
 		Quad warp = s.GetGeneratorsPPS(true, true) * 3600d * 8d;
 		Quad suds = s.Currency;
 		s.ChangeInventory("TimeWarp", 1);
-		Game.Do("call StoreScreenPopup HandleOpenClick", "wait 0.5", "tap Product_TimeWarp", "wait 3");
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Product_TimeWarp", "wait 3");
 		Assert.Equal(150, s.PremiumCurrency);
 		Assert.Equal(0, s.GetInventoryAmount("TimeWarp"));
 		Assert.Equal(suds + warp, s.Currency);
@@ -117,7 +117,7 @@ public class StoreTests
 		string reminder = Game.Do("tap LevelView_WoodTub", "wait 0.5", "screen");
 		Assert.Equal(1000, s.DuckyBankReward);
 		Assert.Contains("DuckyBankNotification/_ReminderPopup/_PopupView/_MessageText: Your Ducky Bank holds 1000 ducks.", reminder);
-		Assert.Contains("StoreScreenPopup/_PopupView", Game.Do("call DuckyReminderPopup HandleGoPressed", "wait 0.5", "screen"));
+		Assert.Contains("StoreScreenPopup/_PopupView", Game.Do("tap GoButton", "wait 0.5", "screen"));
 	}
 
 	[Fact]
@@ -131,10 +131,10 @@ public class StoreTests
 		int swaps = 0;
 		Object.FindObjectOfType<RoiOutfitSwitcher>().OnChangedOutfit += () => swaps++;
 
-		Game.Do("call StoreScreenPopup OpenToCostumes costume_tier3_DinosaurOnesie", "wait 0.5", "tap Costume_costume_tier3_DinosaurOnesie");
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "tap Costume_costume_tier3_DinosaurOnesie/_Button");
 		Assert.True(s.CheckCostumeEquipped("costume_tier3_DinosaurOnesie"));
 		Assert.False(s.CheckCostumeOwned(GoldenRoi));
-		Game.Do("tap Costume_costume_tier2_Snorkel", "tap Costume_costume_tier1_ShowerCap", "call CostumeTabView HandleGoldenRoiClicked", "call StoreScreenPopup HandleCloseClick", "wait 0.5", "quit");
+		Game.Do("tap Costume_costume_tier2_Snorkel/_Button", "tap Costume_costume_tier1_ShowerCap/_Button", "tap GoldenRoiButton", "tap _StoreCloseButton", "wait 0.5", "quit");
 		Assert.Equal(30, s.PremiumCurrency);
 		Assert.True(s.CheckCostumeOwned(GoldenRoi));
 		Assert.True(s.CheckCostumeEquipped(GoldenRoi));
@@ -149,8 +149,8 @@ public class StoreTests
 		Game.Boot();
 		ScenarioInstance s = Game.Scenario;
 		s.ChangePremiumCurrency(-100);
-		string shown = Game.Do("call StoreScreenPopup OpenToCostumes costume_tier1_ShowerCap", "wait 0.5", "tap Costume_costume_tier1_ShowerCap", "wait 0.5", "screen",
-			"tap Costume_costume_tier3_DinosaurOnesie", "wait 0.5", "screen");
+		string shown = Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "tap Costume_costume_tier1_ShowerCap/_Button", "wait 0.5", "screen",
+			"tap Costume_costume_tier3_DinosaurOnesie/_Button", "wait 0.5", "screen");
 		Assert.Contains("Costume(Clone)[Costume_costume_tier1_ShowerCap]/_RequiredText: Tub rank required", shown);
 		Assert.Contains("BasicAnswerPopup/_PopupView/_DescriptionText: You need 10 more ducks for this costume.", shown);
 		Assert.False(s.CheckCostumeOwned("costume_tier1_ShowerCap"));

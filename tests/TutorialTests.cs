@@ -182,17 +182,17 @@ public class TutorialTests
 		Assert.Equal(4, Checkpoint("Step"));
 
 		Game.Scenario.ShouldPlayGhostMinigame = true;
-		Game.Do("call StoreScreenPopup ClosePopup", "wait 0.2");
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap _StoreCloseButton", "wait 0.2");
 		Assert.Equal(5, Checkpoint("Step"));
 
 		Assert.Contains("Container/Text: Great job!", Game.Do("tap DialogueBox", "wait 0.5", "screen"));
 		Game.Do("wait 0.6", "tap DialogueBox", "wait 0.2");
 		Assert.Equal(6, Checkpoint("Step"));
 		Assert.Contains("Container/ButtonText: OK", Game.Do("tap DialogueBox", "wait 0.2", "screen"));
-		Game.Do("call DialogueBox HandleDialogueButtonClick", "wait 0.2");
+		Game.Do("tap ButtonContainer", "wait 0.2");
 		Assert.Equal(7, Checkpoint("Step"));
 		Assert.True(NotificationsController.Instance.IsPopupOpen());
-		Game.Do("call BasicAnswerPopup HandleRightButtonClick", "wait 0.2");
+		Game.Do("tap BasicAnswerPopup/RightButton", "wait 0.2");
 		Assert.Equal(8, Checkpoint("Step"));
 		Assert.False(VisualScriptingManager.Instance.IsActive());
 	}

@@ -43,6 +43,12 @@ namespace UnityEngine
 
 		public static ILocalUser localUser { get; } = new LocalUser();
 
+		internal static void Reset()
+		{
+			_Scores.Clear();
+			_Progress.Clear();
+		}
+
 		public static ILeaderboard CreateLeaderboard()
 		{
 			return new Leaderboard();

@@ -5,6 +5,7 @@ using TMPro;
 
 using JalraTra.Core.Common;
 using JalraTra.Core.Notifications;
+using JalraTra.Core.SceneManagement;
 
 public class SettingsPopup : MonoBehaviour
 {
@@ -96,6 +97,8 @@ public class SettingsPopup : MonoBehaviour
 
 	public void HandleSwitchScenarioClicked()
 	{
+		PrideRixSave.Instance.CurrentScenario.SaveData();
+		SceneLoader.Instance.LoadScene(new SceneLoader.SceneLoadDefinition("ScenarioSelect"));
 	}
 
 	public void HandleNotificationClicked(bool on)
@@ -128,6 +131,7 @@ public class SettingsPopup : MonoBehaviour
 
 	public void HandleGameCenterPressed()
 	{
+		Social.localUser.Authenticate(OnAuthenticationSuccess);
 	}
 
 	private void OnAuthenticationSuccess(bool success)

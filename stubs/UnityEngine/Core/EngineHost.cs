@@ -45,6 +45,9 @@ namespace UnityEngine
 			PlayerPrefs.Clear();
 			Time.Reset();
 			Random.InitState(Random.DefaultSeed);
+			Social.Reset();
+			StandIns.NotificationsStandIn.Scheduled.Clear();
+			StandIns.NotificationsStandIn.Cancelled.Clear();
 		}
 
 		// One frame in Unity's order: due async work, Start, Update, coroutines, LateUpdate, end of frame, destroys.
