@@ -1,6 +1,4 @@
 // JalraTra core: a request that is sent once and ends in success or error; its Send coroutine runs while it is active.
-using System.Collections;
-
 namespace JalraTra.Core.Common
 {
 	public abstract class Request
@@ -42,17 +40,6 @@ namespace JalraTra.Core.Common
 			_Activated = true;
 			CurrentState = State.Active;
 			return true;
-		}
-
-		public IEnumerator Send()
-		{
-			if (Activate())
-			{
-				while (CurrentState == State.Active)
-				{
-					yield return null;
-				}
-			}
 		}
 	}
 }
