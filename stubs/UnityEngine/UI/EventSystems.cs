@@ -25,16 +25,8 @@ namespace UnityEngine.EventSystems
 		PointerClick = 4,
 		Drag = 5,
 		Drop = 6,
-		Scroll = 7,
-		UpdateSelected = 8,
-		Select = 9,
-		Deselect = 10,
-		Move = 11,
-		InitializePotentialDrag = 12,
 		BeginDrag = 13,
-		EndDrag = 14,
-		Submit = 15,
-		Cancel = 16
+		EndDrag = 14
 	}
 
 	public abstract class UIBehaviour : MonoBehaviour
@@ -71,27 +63,13 @@ namespace UnityEngine.EventSystems
 		public BaseEventData(EventSystem eventSystem)
 		{
 		}
-
-		public bool used { get; private set; }
-
-		public void Use()
-		{
-			used = true;
-		}
-	}
-
-	public struct RaycastResult
-	{
-		public GameObject gameObject;
 	}
 
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton
 		{
-			Left = 0,
-			Right = 1,
-			Middle = 2
+			Left = 0
 		}
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
@@ -107,7 +85,6 @@ namespace UnityEngine.EventSystems
 		public GameObject pointerEnter { get; set; }
 		public GameObject pointerPress { get; set; }
 		public GameObject pointerDrag { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
 		public Camera pressEventCamera { get; set; }
 	}
 

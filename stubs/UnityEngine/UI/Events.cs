@@ -13,7 +13,6 @@ namespace UnityEngine.Events
 	public enum UnityEventCallState
 	{
 		Off = 0,
-		EditorAndRuntime = 1,
 		RuntimeOnly = 2
 	}
 
@@ -43,11 +42,6 @@ namespace UnityEngine.Events
 		public void SetPersistentListenerState(int index, UnityEventCallState state)
 		{
 			_PersistentCalls[index].State = state;
-		}
-
-		public void RemoveAllListeners()
-		{
-			Listeners.Clear();
 		}
 
 		internal void AddPersistentDelegate(Delegate call)
@@ -119,14 +113,6 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0, T1> call) { AddDelegate(call); }
 		public void RemoveListener(UnityAction<T0, T1> call) { RemoveDelegate(call); }
-
-		public void Invoke(T0 arg0, T1 arg1)
-		{
-			foreach (Delegate listener in Snapshot())
-			{
-				((UnityAction<T0, T1>)listener)(arg0, arg1);
-			}
-		}
 	}
 
 	[Serializable]
@@ -134,14 +120,6 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0, T1, T2> call) { AddDelegate(call); }
 		public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveDelegate(call); }
-
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-		{
-			foreach (Delegate listener in Snapshot())
-			{
-				((UnityAction<T0, T1, T2>)listener)(arg0, arg1, arg2);
-			}
-		}
 	}
 
 	[Serializable]
@@ -149,14 +127,6 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0, T1, T2, T3> call) { AddDelegate(call); }
 		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { RemoveDelegate(call); }
-
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
-		{
-			foreach (Delegate listener in Snapshot())
-			{
-				((UnityAction<T0, T1, T2, T3>)listener)(arg0, arg1, arg2, arg3);
-			}
-		}
 	}
 }
 
