@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -13,24 +12,12 @@ namespace UnityEngine
 		internal SceneData _Scene;
 		private readonly RectTransform _Transform;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name)
 		{
 			this.name = name;
 			_Scene = Scenes.Current;
 			EngineHost.Register(this);
 			_Transform = (RectTransform)AddComponent(typeof(RectTransform));
-		}
-
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type type in components)
-			{
-				AddComponent(type);
-			}
 		}
 
 		public Transform transform => _Transform;
@@ -40,8 +27,6 @@ namespace UnityEngine
 		public bool activeSelf => _ActiveSelf;
 
 		public bool activeInHierarchy => _ActiveSelf && (_Transform._Parent == null || _Transform._Parent.gameObject.activeInHierarchy);
-
-		public Scene scene => new Scene(SceneData);
 
 		internal SceneData SceneData => _Transform.root.gameObject._Scene;
 

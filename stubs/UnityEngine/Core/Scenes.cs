@@ -140,8 +140,6 @@ namespace UnityEngine.SceneManagement
 
 		public bool isLoaded => _Data != null && _Data.Loaded;
 
-		public bool IsValid() => _Data != null;
-
 		public GameObject[] GetRootGameObjects()
 		{
 			SceneData data = _Data;
