@@ -18,10 +18,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) => _Seconds = seconds;
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
 	// As in Unity, an IEnumerator: the coroutine runs it as a nested routine that yields while keepWaiting.
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -34,33 +30,6 @@ namespace UnityEngine
 		public virtual void Reset()
 		{
 		}
-	}
-
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		private readonly double _Until;
-
-		public WaitForSecondsRealtime(float time) => _Until = Time._Time + time;
-
-		public override bool keepWaiting => Time._Time + 1e-9 < _Until;
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		private readonly Func<bool> _Predicate;
-
-		public WaitUntil(Func<bool> predicate) => _Predicate = predicate;
-
-		public override bool keepWaiting => !_Predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		private readonly Func<bool> _Predicate;
-
-		public WaitWhile(Func<bool> predicate) => _Predicate = predicate;
-
-		public override bool keepWaiting => _Predicate();
 	}
 
 	public sealed class Coroutine : YieldInstruction
@@ -134,7 +103,7 @@ namespace UnityEngine
 
 		internal static void Clear() => _Running.Clear();
 
-		// Called twice a frame: after Update (everything but WaitForEndOfFrame) and at the end of the frame.
+		// Called twice a frame: after Update, and at the end of the frame, where it only ends the coroutines of destroyed or inactive owners.
 		internal static void Resume(bool endOfFrame)
 		{
 			foreach (Coroutine c in _Running.ToArray())
@@ -157,10 +126,6 @@ namespace UnityEngine
 
 		private static bool IsReady(Coroutine c, bool endOfFrame)
 		{
-			if (c._Waiting is WaitForEndOfFrame)
-			{
-				return endOfFrame;
-			}
 			if (endOfFrame || c._LastFrame == Time.frameCount)
 			{
 				return false;
