@@ -10,13 +10,7 @@ namespace FuseMisc
 	public enum FuseError
 	{
 		NONE,
-		NOT_CONNECTED,
-		REQUEST_FAILED,
-		SERVER_ERROR,
-		BAD_DATA,
-		SESSION_FAILURE,
-		INVALID_REQUEST,
-		UNDEFINED
+		NOT_CONNECTED
 	}
 
 	public struct Product
@@ -38,9 +32,8 @@ public static class FuseSDK
 	// Test switch: the next sessions fail to start (SessionLoginError), so the game falls back to its backup ads. A player run sets it with FUSE_SESSION_FAILS=1.
 	public static bool SessionFails = Environment.GetEnvironmentVariable("FUSE_SESSION_FAILS") == "1";
 
-	// What the Fuse dashboard would hold: the reward of each zone ID, and the game configuration.
+	// What the Fuse dashboard would hold: the reward of each zone ID.
 	public static readonly Dictionary<string, RewardedInfo> ZoneRewards = new Dictionary<string, RewardedInfo>();
-	public static readonly Dictionary<string, string> GameConfiguration = new Dictionary<string, string>();
 
 	public static event Action SessionStartReceived;
 	public static event Action<FuseError> SessionLoginError;
@@ -68,7 +61,7 @@ public static class FuseSDK
 
 	public static Dictionary<string, string> GetGameConfiguration()
 	{
-		return new Dictionary<string, string>(GameConfiguration);
+		return new Dictionary<string, string>();
 	}
 
 	public static void PreloadAdForZoneID(string zoneId)
