@@ -265,13 +265,6 @@ namespace DG.Tweening
 
 	public class TweenParams
 	{
-		internal Ease? EaseType;
-
-		public TweenParams SetEase(Ease ease)
-		{
-			EaseType = ease;
-			return this;
-		}
 	}
 
 	public static class TweenSettingsExtensions
@@ -303,7 +296,6 @@ namespace DG.Tweening
 
 		public static T SetAs<T>(this T tween, TweenParams tweenParams) where T : Tween
 		{
-			tween.EaseType = tweenParams.EaseType ?? tween.EaseType;
 			return tween;
 		}
 

@@ -83,10 +83,7 @@ namespace UnityEngine.UI
 	{
 		public enum Transition
 		{
-			None,
-			ColorTint,
-			SpriteSwap,
-			Animation
+			ColorTint
 		}
 
 		protected enum SelectionState
@@ -248,14 +245,6 @@ namespace UnityEngine.UI
 	}
 
 	public abstract class LayoutGroup : UIBehaviour
-	{
-	}
-
-	public class HorizontalLayoutGroup : LayoutGroup
-	{
-	}
-
-	public class VerticalLayoutGroup : LayoutGroup
 	{
 	}
 
