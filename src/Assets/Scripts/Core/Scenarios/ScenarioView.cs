@@ -1215,7 +1215,8 @@ public class ScenarioView : MonoBehaviour
     private IEnumerator PlayGhostMinigame()
     {
         CurrentScenario.InMiniGame = true;
-        _GhostMinigame.ShowMinigame(true); OnGhostAppear?.Invoke();
+        _GhostMinigame.ShowMinigame(true);
+        OnGhostAppear?.Invoke();
         ShowExtraButtons(false);
         yield return _GhostMinigame.PlayMinigame();
         _GhostMinigame.ShowMinigame(false);

@@ -48,7 +48,8 @@ public class LogEventAction : Action
             }
         }
 
-        AnalyticsManager.Instance.TrackEvent(FindStringParameter("eventName"), nameValue); Finish();
+        AnalyticsManager.Instance.TrackEvent(FindStringParameter("eventName"), nameValue);
+        Finish();
         yield break;
     }
 
