@@ -1,4 +1,3 @@
-// The game's common settings asset (Resources "PRCommonSettings"): the version the settings popup shows.
 using UnityEngine;
 
 [CreateAssetMenu]

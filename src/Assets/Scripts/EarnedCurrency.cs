@@ -1,4 +1,3 @@
-// The game's floating earned amount: shows it over its target, rises, flies to the counter it is bound for, pays it and destroys itself.
 using System.Collections;
 using JalraTra.Core.Common;
 using Quadruple;

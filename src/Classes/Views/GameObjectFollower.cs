@@ -1,4 +1,3 @@
-// The game's follower: keeps this UI element over its target object on screen.
 using UnityEngine;
 
 public class GameObjectFollower : MonoBehaviour

@@ -1,4 +1,3 @@
-// JalraTra audio: the app's audio session; the game mixes its sound with other apps' audio (on this host the setting is only kept).
 using JalraTra.Core.Common;
 
 namespace JalraTra.Audio

@@ -1,4 +1,3 @@
-// The game's minigame counter: shown while a minigame runs, it counts up what the minigame earns and pays the total when closed.
 using JalraTra.Core.Common;
 using Quadruple;
 using TMPro;

@@ -1,4 +1,3 @@
-// The game's error popup: an answer popup of its own, so errors show beside other questions.
 using UnityEngine;
 
 public class ErrorAnswerPopup : AnswerPopup<ErrorAnswerPopup>

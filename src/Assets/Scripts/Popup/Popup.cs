@@ -1,4 +1,3 @@
-// The game's popup base: opening shows it, pushes the backdrop and makes it PopupManager's active popup; closing undoes that and hides it.
 using UnityEngine;
 
 public class Popup : MonoBehaviour

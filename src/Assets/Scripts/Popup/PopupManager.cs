@@ -1,4 +1,3 @@
-// The game's record of open popups: the active popup is the one opened last that is still open.
 using System.Collections.Generic;
 using JalraTra.Core.Common;
 

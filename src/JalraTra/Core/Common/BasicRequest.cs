@@ -1,4 +1,3 @@
-// JalraTra core: a request that also carries the status and reason code of a failure, and whether failures are resolved automatically.
 namespace JalraTra.Core.Common
 {
 	public abstract class BasicRequest : Request

@@ -1,4 +1,3 @@
-// JalraTra core: the base of everything that reads itself from, and writes itself to, LitJson.
 using LitJson;
 
 namespace JalraTra.Core.Common

@@ -1,4 +1,3 @@
-// JalraTra core: the studio's logging, written onto Unity's log with the level and the context it came from.
 using UnityEngine;
 
 namespace JalraTra.Core.Common

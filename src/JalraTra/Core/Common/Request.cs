@@ -1,4 +1,3 @@
-// JalraTra core: a request that is sent once and ends in success or error; its Send coroutine runs while it is active.
 namespace JalraTra.Core.Common
 {
 	public abstract class Request

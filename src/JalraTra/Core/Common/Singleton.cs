@@ -1,4 +1,3 @@
-// JalraTra core: the base of the studio's scene managers; Instance is the scene's one object, initialised once before anyone uses it.
 using UnityEngine;
 
 namespace JalraTra.Core.Common

@@ -1,4 +1,3 @@
-// JalraTra core: helpers for reading LitJson data (a missing key reads as false, numbers coerce across int/long/double) and for time.
 using System;
 using System.Collections.Generic;
 using LitJson;

@@ -1,4 +1,3 @@
-// JalraTra networking: builds the web requests the studio's services are sent with.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// JalraTra core: the base of every visual-scripting action: its parameters come from the script's JSON, it runs as a coroutine and leaves results for the transitions.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-// The game's Tenjin attribution: connects once, then hands each event, milestone and purchase on to the Tenjin SDK (event values are integers there).
 using System.Globalization;
 using JalraTra.Core.Common;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// The game's notification prompt: before a reminder is set, asks the player (with the shared answer popup) to allow notifications.
 using JalraTra.Core.Common;
 using JalraTra.Core.Notifications;
 
