@@ -17,6 +17,8 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => _GameObject.GetComponent<T>();
 
+		public Component GetComponent(Type type) => _GameObject.GetComponent(type);
+
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _GameObject.GetComponentsInChildren<T>(includeInactive);
 
 		public T GetComponentInParent<T>() => _GameObject.GetComponentInParent<T>();
