@@ -19,8 +19,6 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) => _GameObject.GetComponent(type);
 
-		public T[] GetComponents<T>() => _GameObject.GetComponents<T>();
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _GameObject.GetComponentsInChildren<T>(includeInactive);
 
 		public T GetComponentInParent<T>() => _GameObject.GetComponentInParent<T>();
