@@ -1,4 +1,4 @@
-// Stand-in for the Spine runtime (namespace Spine): no skeleton data; every animation is a named entry that completes after AnimationState.StandInDuration and raises Complete; skeletons, slots and skins hold the values set.
+// Stand-in for the Spine runtime (namespace Spine): no skeleton data; every animation is a named entry that completes after AnimationState.StandInDuration and raises Complete; skeletons and slots hold the values set (flip, colours); skins hold none.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,15 +8,11 @@ namespace Spine
 	public class Animation
 	{
 		public string name;
-		public float duration;
 
-		public Animation(string name, float duration)
+		public Animation(string name)
 		{
 			this.name = name;
-			this.duration = duration;
 		}
-
-		public string Name { get { return name; } }
 	}
 
 	public class TrackEntry
@@ -24,9 +20,7 @@ namespace Spine
 		public Animation animation;
 
 		public Animation Animation { get { return animation; } }
-		public int TrackIndex { get; internal set; }
 		public bool Loop { get; set; }
-		public float TimeScale { get; set; } = 1f;
 		public float TrackTime { get; set; }
 		public float AnimationEnd { get; set; }
 		public bool IsComplete { get { return TrackTime >= AnimationEnd; } }
@@ -47,7 +41,7 @@ namespace Spine
 
 		public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
 		{
-			TrackEntry entry = new TrackEntry { animation = new Animation(animationName, StandInDuration), Loop = loop, AnimationEnd = StandInDuration };
+			TrackEntry entry = new TrackEntry { animation = new Animation(animationName), Loop = loop, AnimationEnd = StandInDuration };
 			SetCurrent(trackIndex, entry, true);
 			return entry;
 		}
@@ -57,10 +51,6 @@ namespace Spine
 			while (_Tracks.Count <= index)
 			{
 				_Tracks.Add(null);
-			}
-			if (current != null)
-			{
-				current.TrackIndex = index;
 			}
 			_Tracks[index] = current;
 		}
@@ -82,7 +72,7 @@ namespace Spine
 					continue;
 				}
 				float before = entry.TrackTime;
-				entry.TrackTime += delta * entry.TimeScale;
+				entry.TrackTime += delta;
 				float end = entry.AnimationEnd;
 				bool completed = entry.Loop
 					? end > 0f && Math.Floor(entry.TrackTime / end) > Math.Floor(before / end)
@@ -142,9 +132,9 @@ namespace Spine
 
 	public class RegionAttachment : Attachment
 	{
-		public float width, height;
+		public float height;
 
-		public float Width { get { return width; } set { width = value; } }
+		public float Width { get; set; }
 
 		public void UpdateOffset()
 		{
@@ -154,15 +144,6 @@ namespace Spine
 	// No attachments: a skin lists no names and gives no attachment.
 	public class Skin
 	{
-		public string name;
-
-		public Skin(string name)
-		{
-			this.name = name;
-		}
-
-		public string Name { get { return name; } }
-
 		public void FindNamesForSlot(int slotIndex, List<string> names)
 		{
 		}
@@ -176,7 +157,7 @@ namespace Spine
 	// Skins and slots asked for by name exist: they are made on first request.
 	public class SkeletonData
 	{
-		public Skin defaultSkin = new Skin("default");
+		public Skin defaultSkin = new Skin();
 
 		private readonly List<SlotData> _Slots = new List<SlotData>();
 		private readonly Dictionary<string, Skin> _Skins = new Dictionary<string, Skin>();
@@ -188,7 +169,7 @@ namespace Spine
 			Skin skin;
 			if (!_Skins.TryGetValue(skinName, out skin))
 			{
-				skin = skinName == "default" ? defaultSkin : new Skin(skinName);
+				skin = skinName == "default" ? defaultSkin : new Skin();
 				_Skins.Add(skinName, skin);
 			}
 			return skin;
@@ -220,7 +201,6 @@ namespace Spine
 
 		public SkeletonData Data { get { return data; } }
 		public List<Slot> Slots { get { return slots; } }
-		public Skin Skin { get; private set; }
 		public bool FlipX { get { return flipX; } set { flipX = value; } }
 		public float R { get; set; } = 1f;
 		public float G { get; set; } = 1f;
@@ -229,12 +209,10 @@ namespace Spine
 
 		public void SetSkin(string skinName)
 		{
-			SetSkin(data.FindSkin(skinName));
 		}
 
 		public void SetSkin(Skin newSkin)
 		{
-			Skin = newSkin;
 		}
 
 		public void SetBonesToSetupPose()
@@ -268,7 +246,6 @@ namespace Spine
 
 	public class AtlasRegion
 	{
-		public string name;
 		public int width, height;
 	}
 
@@ -282,7 +259,7 @@ namespace Spine
 			AtlasRegion region;
 			if (!_Regions.TryGetValue(name, out region))
 			{
-				region = new AtlasRegion { name = name };
+				region = new AtlasRegion();
 				_Regions.Add(name, region);
 			}
 			return region;

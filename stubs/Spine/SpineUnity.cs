@@ -47,19 +47,17 @@ namespace Spine.Unity
 		public readonly Skeleton Skeleton;
 		public readonly AnimationState State = new AnimationState();
 
-		// With no starting animation set, a skeleton starts on a one-shot "animation", so waits on a scene's animation end.
-		public SkeletonRig(SkeletonDataAsset asset, string startingAnimation, bool startingLoop)
+		// A skeleton starts on a one-shot "animation", so waits on a scene's animation end.
+		public SkeletonRig(SkeletonDataAsset asset)
 		{
 			Skeleton = new Skeleton(asset != null ? asset.GetSkeletonData(false) : new SkeletonData());
-			State.SetAnimation(0, string.IsNullOrEmpty(startingAnimation) ? "animation" : startingAnimation, startingLoop);
+			State.SetAnimation(0, "animation", false);
 		}
 	}
 
 	public class SkeletonRenderer : MonoBehaviour
 	{
 		public SkeletonDataAsset skeletonDataAsset;
-		public string startingAnimation;
-		public bool startingLoop;
 
 		[NonSerialized]
 		private SkeletonRig _Rig;
@@ -81,7 +79,7 @@ namespace Spine.Unity
 		{
 			if (overwrite || _Rig == null)
 			{
-				_Rig = new SkeletonRig(skeletonDataAsset, startingAnimation, startingLoop);
+				_Rig = new SkeletonRig(skeletonDataAsset);
 			}
 		}
 	}
@@ -107,9 +105,6 @@ namespace Spine.Unity
 	public class SkeletonGraphic : MaskableGraphic
 	{
 		public SkeletonDataAsset skeletonDataAsset;
-		public string startingAnimation;
-		public bool startingLoop;
-		public float timeScale = 1f;
 
 		[NonSerialized]
 		private SkeletonRig _Rig;
@@ -131,7 +126,7 @@ namespace Spine.Unity
 		{
 			if (overwrite || _Rig == null)
 			{
-				_Rig = new SkeletonRig(skeletonDataAsset, startingAnimation, startingLoop);
+				_Rig = new SkeletonRig(skeletonDataAsset);
 			}
 		}
 
@@ -142,7 +137,7 @@ namespace Spine.Unity
 
 		public void Update(float deltaTime)
 		{
-			AnimationState.Update(deltaTime * timeScale);
+			AnimationState.Update(deltaTime);
 		}
 	}
 }
