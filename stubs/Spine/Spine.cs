@@ -28,8 +28,9 @@ namespace Spine
 
 	public class AnimationState
 	{
-		// Game seconds every stand-in animation lasts (per loop).
-		public const float StandInDuration = 0.5f;
+		// Game seconds every stand-in animation lasts (per loop): past the game's longest wait on one, TimeWarpProductItem's 1.75 s
+		// (and ScenarioView's tub entry, whose burst must start after the flybys are cleared at 0.9 s).
+		public const float StandInDuration = 2f;
 
 		public delegate void TrackEntryDelegate(TrackEntry trackEntry);
 
