@@ -1,4 +1,4 @@
-// The game's one-shot Spine effect: shows itself, plays its animation once, raises OnAnimationComplete, then hides (or destroys itself).
+// The game's one-shot Spine effect: shows itself, plays its animation once (on the SkeletonGraphic or SkeletonAnimation beside it), raises OnAnimationComplete when that animation completes, then hides (or destroys itself).
 using Spine;
 using Spine.Unity;
 using UnityEngine;
@@ -24,11 +24,11 @@ public class OneHitSpineAnimation : MonoBehaviour
 			_State.Complete -= AnimationComplete;
 		}
 
+		// Completes only when its animation does: with no skeleton nothing plays, so it never completes.
 		_State = FindAnimationState();
 		if (_State == null)
 		{
-			Debug.LogWarning("OneHitSpineAnimation.ShowAnimation(bool): no skeleton on [" + gameObject.name + "].");
-			AnimationComplete(null);
+			Debug.LogError("OneHitSpineAnimation.ShowAnimation(bool): no skeleton on [" + gameObject.name + "] to play [" + _AnimationName + "].");
 			return;
 		}
 
