@@ -50,7 +50,7 @@ public class TimeWarpProductItem : ProductItem
         }
 
         _UseAnimationOver = false;
-        (_Animation = animation).OnAnimationComplete += OnTimeWarpAnimationComplete;
+        animation.OnAnimationComplete += OnTimeWarpAnimationComplete;
         animation.ShowAnimation(false);
 
         Singleton<SFXController>.Instance.PlayOneShot("Store", "TimeWarp");
