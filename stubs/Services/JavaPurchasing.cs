@@ -1,5 +1,6 @@
-// Stand-in for the game's Java billing plugin com.jalratra.purchasing.PurchasingManager (the app store): answers through the native Purchasing library's callbacks; purchases fail as not paid unless a test lets the next one through.
+// Stand-in for the game's Java billing plugin com.jalratra.purchasing.PurchasingManager (the app store): answers through the native Purchasing library's callbacks, products from its catalog (JavaPurchasingCatalog.cs); purchases fail as not paid unless a test lets the next one through.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Json;
@@ -33,13 +34,23 @@ namespace StandIns
 			Native.Purchasing_FireInitializationSucceeded();
 		}
 
+		// Each product in the catalog is answered as the store gives it: its title followed by the app's name, its price in dollars; an ID not in the catalog is left out.
 		public void RequestProducts(object[] consumableIds, object[] nonConsumableIds)
 		{
+			int answered = 0;
 			foreach (string productId in consumableIds.Concat(nonConsumableIds))
 			{
-				Native.Purchasing_AddProduct(productId, productId, productId, "$0.99", 0.99f, "USD");
+				PurchasingCatalog.Product product;
+				if (!PurchasingCatalog.Products.TryGetValue(productId, out product))
+				{
+					Debug.Log("[Billing] No product [" + productId + "] in the store");
+					continue;
+				}
+				string price = "$" + product.Price.ToString("0.00", CultureInfo.InvariantCulture);
+				Native.Purchasing_AddProduct(productId, product.Title + " (PrideRix)", product.Description, price, product.Price, "USD");
+				answered++;
 			}
-			Debug.Log("[Billing] Products answered: " + (consumableIds.Length + nonConsumableIds.Length));
+			Debug.Log("[Billing] Products answered: " + answered);
 			Native.Purchasing_FireProductsReceived();
 		}
 
