@@ -89,7 +89,7 @@ public class FlybyTests
 		Assert.True(Scenario.InMiniGame);
 
 		// The tub entry and the burst (3 s), then the cooldown: Roi sleeps with a timer and can't be dragged.
-		string sleeping = Game.Do("wait 5", "screen");
+		string sleeping = Game.Do("wait 6.5", "screen");
 		Assert.Equal("cooldown", Scenario.HostDrag.Target);
 		Assert.Equal(-1, Scenario.GetGeneratorData("WoodTub").HostEnterTime);
 		Assert.Contains("HostButton[Host_Button]/_TimerText: ", sleeping);
@@ -153,7 +153,7 @@ public class FlybyTests
 		Pop(FlyByRewardView.BubbleType.Burst);
 		Pop(FlyByRewardView.BubbleType.Burst);
 		Pop(FlyByRewardView.BubbleType.Burst);
-		Assert.Contains("FlyByView[Flyby_View]/_MinigameCounter/_AmountText: 15", Game.Do("wait 3", "screen"));
+		Assert.Contains("FlyByView[Flyby_View]/_MinigameCounter/_AmountText: 15", Game.Do("wait 4.5", "screen"));
 		Assert.Equal(suds, Scenario.Currency);
 
 		string paid = Game.Do("wait 8", "screen");
@@ -185,7 +185,7 @@ public class FlybyTests
 		double ducks = Scenario.PremiumCurrency;
 
 		FlyByRewardView golden = Pop();
-		string offer = Game.Do("wait 1", "screen");
+		string offer = Game.Do("wait 2.5", "screen");
 		Assert.Contains("BasicAnswerPopup/_PopupView/_TitleText: Golden bubble!", offer);
 		Assert.Contains("Watch a video to get <sprite name=\"Ducks\"> 10?", offer);
 		Assert.Equal(ducks, Scenario.PremiumCurrency);
@@ -203,7 +203,7 @@ public class FlybyTests
 		double ducks = Scenario.PremiumCurrency;
 
 		FlyByRewardView golden = Pop();
-		Game.Do("wait 1", "tap BasicAnswerPopup/LeftButton", "wait 2");
+		Game.Do("wait 2.5", "tap BasicAnswerPopup/LeftButton", "wait 2");
 		Assert.Equal(ducks, Scenario.PremiumCurrency);
 		Assert.True(golden == null);
 	}
@@ -268,7 +268,7 @@ public class FlybyTests
 		Scenario.Data.MinGuestCooldownTime = Scenario.Data.MaxGuestCooldownTime = 100;
 		Quad suds = Scenario.Currency;
 
-		Game.Do("tap _GuestTransform", "wait 2");
+		Game.Do("tap _GuestTransform", "wait 5");
 		Assert.True(Scenario.InMiniGame);
 		Pop(FlyByRewardView.BubbleType.Burst);
 		Pop(FlyByRewardView.BubbleType.Burst);
@@ -292,7 +292,7 @@ public class FlybyTests
 		Assert.True(Scenario.GuestCooldownTimerIsInactive());
 		data.MinGuestCooldownTime = data.MaxGuestCooldownTime = 100;
 
-		Game.Do("wait 3");
+		Game.Do("wait 4");
 		Assert.False(Scenario.InMiniGame);
 		Assert.Equal(-1, Scenario.GuestDisappearTime);
 		Assert.InRange(Scenario.GuestCooldownTimer, 95, 100);

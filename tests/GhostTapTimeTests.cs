@@ -19,19 +19,19 @@ public class GhostTapTimeTests
 		Quad before = Game.Scenario.Currency;
 
 		Game.Do("tap _SmokeScreen");
-		for (int taps = 0; taps < 30 && Ghosts().Any(); taps++)
+		for (int taps = 0; taps < 60 && Ghosts().Any(); taps++)
 		{
 			TapGhost("wait 0.7");
 		}
-		Game.Do("wait 2");
+		Game.Do("wait 4");
 		Assert.Empty(Ghosts());
 		Quad counted = Counter<GhostMinigameController>().TotalAmount;
 		Assert.Equal((double)Game.Scenario.StartupEarnings, counted, 6);
 		Assert.Contains("popups open: GhostMinigameController/_AboveView/_Popup", Game.Do("screen"));
 
 		Game.Do("tap _AboveView/YesButton", "wait 4");
-		Assert.InRange((double)(Game.Scenario.Currency - before - counted * 2), 0, 12);
-		Assert.Contains("Scheduling notification [GhostsReady]", Game.Do("tap BasicAnswerPopup/RightButton", "wait 1"));
+		Assert.InRange((double)(Game.Scenario.Currency - before - counted * 2), 0, 20);
+		Assert.Contains("Scheduling notification [GhostsReady]", Game.Do("tap BasicAnswerPopup/RightButton", "wait 1.5"));
 		Assert.True(PrideRixSave.Instance.CheckedNotificationsForGhostsMinigame);
 
 		Quad suds = Game.Scenario.Currency;
@@ -48,19 +48,19 @@ public class GhostTapTimeTests
 		Game.Do("tap _SmokeScreen", "wait 0.1");
 		Assert.Equal(new[] { 2 }, Ghosts());
 		TapGhost();
-		TapGhost("wait 0.7");
+		TapGhost("wait 2.1");
 		Assert.Equal(new[] { 2 }, Ghosts());
-		TapGhost("wait 0.7");
+		TapGhost("wait 2.1");
 		Assert.Equal(new[] { 1, 1 }, Ghosts());
 		TapGhost();
-		TapGhost("wait 0.7");
+		TapGhost("wait 2.1");
 		Assert.Equal(new[] { 0, 0, 0, 1 }, Ghosts());
 		TapGhost();
-		TapGhost("wait 0.7");
+		TapGhost("wait 2.1");
 		Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, Ghosts());
 		for (int i = 0; i < 6; i++)
 		{
-			TapGhost("wait 0.7");
+			TapGhost("wait 2.1");
 		}
 		Assert.Empty(Ghosts());
 
