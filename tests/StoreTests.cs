@@ -20,17 +20,25 @@ public class StoreTests
 		Assert.DoesNotContain("Tab_duck/_Container/_Content", costumes);
 
 		string ducks = Game.Do("tap Tab_duck/_TabOffButton", "wait 0.5", "screen");
-		Assert.Contains("_DucksArea/Product_DucksSmall[Product_DucksSmall]/PriceText: $0.99", ducks);
+		Assert.Contains("_DucksArea/Product_DucksMedium[Product_DucksMedium]/TitleText: Bucket of Ducks", ducks);
+		Assert.Contains("_DucksArea/Product_DucksMedium[Product_DucksMedium]/PriceText: $4.99", ducks);
+		Assert.Contains("_DucksArea/Product_DuckyBank[Product_DuckyBank]/PriceText: $2.99", ducks);
+		Assert.Contains("_DucksArea/Product_DuckyBank[Product_DuckyBank]/SalePriceText: $0.99", ducks);
 		Assert.Contains("_GachaArea/Product_TimeWarp[Product_TimeWarp]/PriceText: <sprite name=\"Ducks\">25", ducks);
 		Assert.Contains("_GachaArea/Gacha_SuperBox[Gacha_SuperBox]/_CostPanel/_CostText: <sprite name=\"Ducks\"> 100", ducks);
 		Assert.DoesNotContain("CostumeTabView/_CostumeContainer", ducks);
 
-		string failed = Game.Do("tap Product_DucksSmall", "wait 0.5", "screen", "tap ErrorAnswerPopup/CenterButton", "tap Product_StarterPack", "wait 0.5", "quit");
+		string failed = Game.Do("tap Product_DucksSmall", "wait 0.5", "screen", "tap ErrorAnswerPopup/CenterButton", "tap Product_StarterPack", "wait 0.5",
+			"tap ErrorAnswerPopup/CenterButton", "tap Product_DuckyBank", "wait 0.5", "tap ErrorAnswerPopup/CenterButton", "tap _DucksArea", "wait 1", "quit");
 		Assert.Contains("ErrorAnswerPopup/_PopupView/_TitleText: Purchase failed", failed);
 		Assert.Contains("[Billing] Purchase of [com.jalratra.priderix.starterpack_sale] not paid", failed);
+		Assert.Contains("[Billing] Purchase of [com.jalratra.priderix.duckybank_appstoresale] not paid", failed);
+		Assert.Contains("tapped _DucksArea: nothing to press there", failed);
+		Assert.Contains("unknown command: call", Game.Do("call PurchasingManager AttemptReceiptVerification com.jalratra.priderix.ducks_1200 T1 {} sig"));
 		Assert.False(PrideRixSave.Instance.HasMadePurchase);
 		Assert.False(Game.Scenario.HasPurchasedBundle("StarterPack"));
 		Assert.Equal(0, Game.Scenario.GetInventoryAmount("GachaSuperBox"));
+		Assert.Equal(150, Game.Scenario.PremiumCurrency);
 		Assert.Equal(150, SavedScenario(save).GetProperty("PremiumCurrency").GetDouble());
 	}
 

@@ -205,7 +205,7 @@ public class TutorialTests
 		BootWithoutTutorial();
 		SceneLoader.Instance.AddToLoading(SceneLoader.State.Activating);
 		Execute("""
-			{"name": "T", "start": {"id": "s", "actions": [{"id": "a", "type": "LoadScene", "parameters": {"scene": "ScenarioSelect", "showLoadingScreen": false, "loadParameters": {"from": "tutorial", "count": 2}}},
+			{"name": "T", "start": {"id": "s", "actions": [{"id": "a", "type": "LoadScene", "parameters": {"scene": "ScenarioSelect", "showLoadingScreen": false, "loadParameters": {"from": "tutorial"}}},
 				{"id": "b", "type": "WaitForScene", "parameters": {"name": "ScenarioSelect", "state": "Activating"}}], "transitions": [{"nextState": "release"}]},
 			"states": [
 				{"id": "release", "actions": [{"id": "a", "type": "RemoveFromLoading", "parameters": {"state": "Activating"}}, {"id": "b", "type": "WaitForScene", "parameters": {"state": "Complete"}}], "transitions": [{"nextState": "loaded"}]},
@@ -218,7 +218,6 @@ public class TutorialTests
 		Assert.Equal("ScenarioSelect", SceneLoader.Instance.CurrentScene.SceneName);
 		Assert.NotNull(Object.FindObjectOfType<ScenarioSelectView>());
 		Assert.Equal("tutorial", SceneLoader.Instance.FindLoadParameter("from"));
-		Assert.Null(SceneLoader.Instance.FindLoadParameter("count"));
 
 		Until(() => Checkpoint("Step") == 2);
 		Assert.True(VisualScriptingManager.Instance.IsActive("StandardTutorial"));

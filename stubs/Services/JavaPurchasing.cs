@@ -23,6 +23,11 @@ namespace StandIns
 			_AllowNextPurchase = true;
 		}
 
+		internal static void Reset()
+		{
+			_AllowNextPurchase = false;
+		}
+
 		public static PurchasingStandIn GetInstance()
 		{
 			return _Instance ?? (_Instance = new PurchasingStandIn());

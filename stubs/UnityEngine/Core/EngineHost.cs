@@ -48,6 +48,7 @@ namespace UnityEngine
 			Social.Reset();
 			StandIns.NotificationsStandIn.Scheduled.Clear();
 			StandIns.NotificationsStandIn.Cancelled.Clear();
+			StandIns.PurchasingStandIn.Reset();
 		}
 
 		// One frame in Unity's order: due async work, Start, Update, coroutines, LateUpdate, end of frame, destroys.
