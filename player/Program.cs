@@ -54,6 +54,7 @@ public static class Program
 	{
 		string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		_Names = null;
+		_Ids = null;
 		if (words.Length == 0 || words[0].StartsWith("#"))
 		{
 			return true;
@@ -95,6 +96,7 @@ public static class Program
 	private static void Say(string text) => Console.WriteLine("> " + text);
 
 	private static Dictionary<Transform, string[]> _Names;
+	private static Dictionary<GameObject, string> _Ids;
 
 	private static IEnumerable<GameObject> Active() => EngineHost.AllGameObjects.Where(go => go.activeInHierarchy);
 
@@ -120,7 +122,21 @@ public static class Program
 		return next < 0 && Names(t).Contains(pattern[pattern.Length - 1]);
 	}
 
-	// What a path segment may call each active object: its ID (registered for visual scripting), its name with #k where same-named siblings are active, its name.
+	// The ID the object is registered under for visual scripting, if any.
+	private static string Id(Transform t)
+	{
+		if (_Ids == null)
+		{
+			_Ids = new Dictionary<GameObject, string>();
+			foreach (RegisterForVisualScripting r in EngineHost.AllGameObjects.SelectMany(go => go.GetComponents<RegisterForVisualScripting>()))
+			{
+				_Ids[r.GameObject != null ? r.GameObject : r.gameObject] = r.ID;
+			}
+		}
+		return _Ids.TryGetValue(t.gameObject, out string id) ? id : null;
+	}
+
+	// What a path segment may call each active object: its ID, its name with #k where same-named siblings are active, its name.
 	private static string[] Names(Transform t)
 	{
 		if (_Names == null)
@@ -130,9 +146,8 @@ public static class Program
 			{
 				for (int i = 0; i < same.Length; i++)
 				{
-					RegisterForVisualScripting id = same[i].GetComponent<RegisterForVisualScripting>();
-					string numbered = same.Length > 1 ? same[i].name + "#" + (i + 1) : same[i].name;
-					_Names[same[i]] = id != null ? new[] { id.ID, numbered, same[i].name } : new[] { numbered, same[i].name };
+					string id = Id(same[i]), numbered = same.Length > 1 ? same[i].name + "#" + (i + 1) : same[i].name;
+					_Names[same[i]] = id != null ? new[] { id, numbered, same[i].name } : new[] { numbered, same[i].name };
 				}
 			}
 		}
@@ -144,6 +159,7 @@ public static class Program
 	public static string Label(GameObject go)
 	{
 		_Names = null;
+		_Ids = null;
 		return LabelOf(go);
 	}
 
@@ -156,11 +172,11 @@ public static class Program
 		}
 		string own = path[path.Count - 1];
 		Transform owner = go.transform.parent;
-		while (owner != null && owner.GetComponent<RegisterForVisualScripting>() == null)
+		while (owner != null && Id(owner) == null)
 		{
 			owner = owner.parent;
 		}
-		IEnumerable<string> tries = (owner != null && go.GetComponent<RegisterForVisualScripting>() == null ? new[] { Names(owner)[0] + "/" + own } : new string[0]).Append(own)
+		IEnumerable<string> tries = (owner != null && Id(go.transform) == null ? new[] { Names(owner)[0] + "/" + own } : new string[0]).Append(own)
 			.Concat(path.Take(path.Count - 1).Reverse().Select(a => a + "/" + own));
 		return tries.FirstOrDefault(t => Active().Count(o => Matches(t.Split('/'), o.transform)) == 1) ?? string.Join("/", path);
 	}
@@ -237,8 +253,7 @@ public static class Program
 	// The object's path: names, with #k among same-named active siblings and the visual-scripting ID it is registered under.
 	private static string PathOf(Transform t)
 	{
-		RegisterForVisualScripting id = t.GetComponent<RegisterForVisualScripting>();
-		string name = t.gameObject.activeInHierarchy && id == null ? Names(t)[0] : t.name;
-		return (t.parent == null ? "" : PathOf(t.parent) + "/") + name + (id != null ? "[" + id.ID + "]" : "");
+		string id = Id(t), name = t.gameObject.activeInHierarchy && id == null ? Names(t)[0] : t.name;
+		return (t.parent == null ? "" : PathOf(t.parent) + "/") + name + (id != null ? "[" + id + "]" : "");
 	}
 }

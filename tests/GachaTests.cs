@@ -118,7 +118,7 @@ public class GachaTests
 		Assert.Equal(type == GachaDataObject.RewardType.TimeWarp ? quantity : 0, s.GetInventoryAmount("TimeWarp"));
 	}
 
-	private static GachaRewardView Cards
+	internal static GachaRewardView Cards
 	{
 		get { return EngineHost.AllGameObjects.Select(go => go.GetComponent<GachaRewardView>()).Single(c => c != null); }
 	}
@@ -135,7 +135,7 @@ public class GachaTests
 	}
 
 	// Taps through the reveal as a player would, each card once it is ready, until the summary shows; returns the screen then.
-	private static string Reveal()
+	internal static string Reveal()
 	{
 		GachaRewardView cards = Cards;
 		for (int frame = 0; frame < 30 * 60 && PopupManager.Instance.ActivePopup?.name != "_SummaryPopupView"; frame++)

@@ -16,7 +16,7 @@ public class StoreTests
 	{
 		string save = Game.Boot();
 		string costumes = Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "screen");
-		Assert.Contains("Tab_costume/_Container/CostumeTabView/_CostumeContainer/Costume(Clone)[Costume_costume_tier3_DinosaurOnesie]/_NameText: Dinosaur Onesie", costumes);
+		Assert.Matches(@"Tab_costume/_Container/CostumeTabView/_CostumeContainer/Costume\(Clone\)#\d/_NameText: Dinosaur Onesie", costumes);
 		Assert.DoesNotContain("Tab_duck/_Container/_Content", costumes);
 
 		string ducks = Game.Do("tap Tab_duck/_TabOffButton", "wait 0.5", "screen");
@@ -139,10 +139,10 @@ public class StoreTests
 		int swaps = 0;
 		Object.FindObjectOfType<RoiOutfitSwitcher>().OnChangedOutfit += () => swaps++;
 
-		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "tap Costume_costume_tier3_DinosaurOnesie/_Button");
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "tap Costume_costume_tier3_DinosaurOnesie");
 		Assert.True(s.CheckCostumeEquipped("costume_tier3_DinosaurOnesie"));
 		Assert.False(s.CheckCostumeOwned(GoldenRoi));
-		Game.Do("tap Costume_costume_tier2_Snorkel/_Button", "tap Costume_costume_tier1_ShowerCap/_Button", "tap GoldenRoiButton", "tap _StoreCloseButton", "wait 0.5", "quit");
+		Game.Do("tap Costume_costume_tier2_Snorkel", "tap Costume_costume_tier1_ShowerCap", "tap GoldenRoiButton", "tap _StoreCloseButton", "wait 0.5", "quit");
 		Assert.Equal(30, s.PremiumCurrency);
 		Assert.True(s.CheckCostumeOwned(GoldenRoi));
 		Assert.True(s.CheckCostumeEquipped(GoldenRoi));
@@ -157,9 +157,9 @@ public class StoreTests
 		Game.Boot();
 		ScenarioInstance s = Game.Scenario;
 		s.ChangePremiumCurrency(-100);
-		string shown = Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "tap Costume_costume_tier1_ShowerCap/_Button", "wait 0.5", "screen",
-			"tap Costume_costume_tier3_DinosaurOnesie/_Button", "wait 0.5", "screen");
-		Assert.Contains("Costume(Clone)[Costume_costume_tier1_ShowerCap]/_RequiredText: Tub rank required", shown);
+		string shown = Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_costume/_TabOffButton", "wait 0.5", "tap Costume_costume_tier1_ShowerCap", "wait 0.5", "screen",
+			"tap Costume_costume_tier3_DinosaurOnesie", "wait 0.5", "screen");
+		Assert.Matches(@"Costume\(Clone\)#\d/_RequiredText: Tub rank required", shown);
 		Assert.Contains("BasicAnswerPopup/_PopupView/_DescriptionText: You need 10 more ducks for this costume.", shown);
 		Assert.False(s.CheckCostumeOwned("costume_tier1_ShowerCap"));
 		Assert.False(s.CheckCostumeOwned("costume_tier3_DinosaurOnesie"));

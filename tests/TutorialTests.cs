@@ -22,18 +22,26 @@ public class TutorialTests
 		Assert.Equal(100, Checkpoint("NarrativeCheckpoint"));
 
 		Game.Boot(save);
-		shown = Game.Do("screen", "tap DialogueBox", "wait 6", "tap CompletionBar_WoodTub", "wait 1", "screen", "tap DialogueBox", "wait 0.5", "tap DialogueBox", "wait 0.5", "quit");
+		shown = Game.Do("screen", "tap DialogueBox", "wait 6", "tap CompletionBar_WoodTub", "wait 1", "screen", "tap DialogueBox", "wait 0.5", "tap DialogueBox", "wait 0.5",
+			"tap _NotNowButton", "wait 1", "quit");
 		Assert.DoesNotContain("Welcome", shown);
 		Assert.Contains("Container/Text: The tub fills with suds. Tap the bar to collect them!", shown);
 		Assert.Contains("Container/Text: Great job! Here's a gift box to get you started.", shown);
 		Assert.Equal(300, Checkpoint("NarrativeCheckpoint"));
 		Assert.Equal(1, Game.Scenario.GetInventoryAmount("GachaBasicBox"));
-		Assert.False(VisualScriptingManager.Instance.IsActive());
 
+		// Until the first box ranks the wood tub up, every box adds a 3-shard Wood Tub card.
 		Game.Boot(save);
 		Assert.Contains("popups open: none", Game.Do("wait 0.5", "screen"));
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Gacha_BasicBox", "tap GachaPreviewView/BuyButton");
+		Assert.Equal(3, GachaTests.Cards.TotalRewardSlots);
+		GachaTests.Reveal();
+		Game.Do("tap SummaryCloseButton", "tap _StoreCloseButton", "wait 1");
+		Assert.True(Game.Scenario.GetGeneratorData("WoodTub").Shards >= 3);
+		Assert.Equal(60, Checkpoint("RankCheckpoint"));
 		Assert.False(VisualScriptingManager.Instance.IsActive());
-		Assert.Equal(1, Game.Scenario.GetInventoryAmount("GachaBasicBox"));
+		Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Gacha_BasicBox", "tap GachaPreviewView/BuyButton");
+		Assert.Equal(2, GachaTests.Cards.TotalRewardSlots);
 	}
 
 	// The first transition whose conditions all hold wins; a condition on an unknown action fails, one on a result the action did not give is passed over;
