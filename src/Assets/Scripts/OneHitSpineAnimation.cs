@@ -1,4 +1,3 @@
-// The game's one-shot Spine effect: shows itself, plays its animation once (on the SkeletonGraphic or SkeletonAnimation beside it), raises OnAnimationComplete when that animation completes, then hides (or destroys itself).
 using Spine;
 using Spine.Unity;
 using UnityEngine;

@@ -97,7 +97,8 @@ namespace UnityEngine
 			}
 		}
 
-		public static void FillPlaceholders(GameObject root) => Serializer.FillPlaceholders(root);
+		public static void FillPlaceholders(GameObject[] roots, Func<FieldInfo, bool> isHolder, Func<Type, string, Transform, Component> make, ICollection<string> leaveEmpty)
+			=> Serializer.FillPlaceholders(roots, isHolder, make, leaveEmpty);
 
 		internal static List<GameObject> LiveObjects() => _Objects.FindAll(go => !go._Destroyed);
 

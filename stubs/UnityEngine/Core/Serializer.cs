@@ -305,23 +305,34 @@ namespace UnityEngine
 			}
 		}
 
-		// What a wired scene holds: blank engine objects, the scene's one object of each game behaviour type, empty arrays and lists.
-		internal static void FillPlaceholders(GameObject root)
+		// What a wired scene holds under each component: an unset reference gets a blank object that the builder's make creates under the component's holder
+		// (the field isHolder names, so its parts show and hide with it and clones carry their own) or the component itself; a game behaviour field gets
+		// the builder's one object of that type in the scene (holders excepted), else a part of its own; arrays and lists stay empty. The fields in
+		// leaveEmpty ("Type.field") stay unset, as a wired scene leaves them for the code.
+		internal static void FillPlaceholders(GameObject[] roots, Func<FieldInfo, bool> isHolder, Func<Type, string, Transform, Component> make, ICollection<string> leaveEmpty)
 		{
-			SceneData scene = root.SceneData;
-			Queue<(object, int)> pending = new Queue<(object, int)>();
-			foreach (Component c in root.GetComponentsInChildren<Component>(true))
-			{
-				pending.Enqueue((c, 0));
-			}
+			Component[] built = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
+			Queue<(object, Component, int)> pending = new Queue<(object, Component, int)>(built.Select(c => ((object)c, c, 0)));
 			while (pending.Count > 0)
 			{
-				(object target, int depth) = pending.Dequeue();
-				foreach (FieldInfo field in SerializedFields(target.GetType()))
+				(object target, Component owner, int depth) = pending.Dequeue();
+				foreach (FieldInfo field in SerializedFields(target.GetType()).OrderBy(f => isHolder(f) ? 0 : 1))
 				{
-					if (field.GetValue(target) == null)
+					object value = field.GetValue(target);
+					if (value is IList list)
 					{
-						object value = Placeholder(field, scene, depth, pending) ?? BlankValue(field.FieldType, MaxDepth);
+						foreach (object item in list)
+						{
+							if (item != null && IsPlainSerializable(item.GetType()))
+							{
+								pending.Enqueue((item, owner, depth));
+							}
+						}
+					}
+					else if (value == null && !leaveEmpty.Contains(target.GetType().Name + "." + field.Name))
+					{
+						Transform parent = Holder(target, isHolder) ?? Holder(owner, isHolder) ?? owner.transform;
+						value = Placeholder(field, parent, owner, built, isHolder, make, depth, pending) ?? BlankValue(field.FieldType, MaxDepth);
 						if (value != null)
 						{
 							field.SetValue(target, value);
@@ -331,25 +342,25 @@ namespace UnityEngine
 			}
 		}
 
-		private static object Placeholder(FieldInfo field, SceneData scene, int depth, Queue<(object, int)> pending)
+		private static object Placeholder(FieldInfo field, Transform parent, Component owner, Component[] built, Func<FieldInfo, bool> isHolder,
+			Func<Type, string, Transform, Component> make, int depth, Queue<(object, Component, int)> pending)
 		{
 			Type t = field.FieldType;
 			bool engineType = t.Assembly == typeof(Object).Assembly;
 			if (t == typeof(GameObject))
 			{
-				return NewObject(field.Name, scene);
-			}
-			if (typeof(Transform).IsAssignableFrom(t))
-			{
-				return NewObject(field.Name, scene).transform;
+				return make(typeof(Transform), field.Name, parent).gameObject;
 			}
 			if (typeof(Component).IsAssignableFrom(t))
 			{
-				Component found = engineType ? null : FindInScene(t, scene);
-				if (found == null && !t.IsAbstract && depth < 3)
+				Component found = engineType || isHolder(field) ? null : Array.Find(built, c => t.IsInstanceOfType(c));
+				if (found == null && !t.IsAbstract && (engineType || depth < 3))
 				{
-					found = NewObject(engineType ? field.Name : t.Name, scene).AddComponent(t);
-					pending.Enqueue((found, depth + 1));
+					found = make(t, field.Name, parent);
+					if (!engineType)
+					{
+						pending.Enqueue((found, found, depth + 1));
+					}
 				}
 				return found;
 			}
@@ -366,33 +377,16 @@ namespace UnityEngine
 			if (IsPlainSerializable(t) && depth < MaxDepth)
 			{
 				object value = NewShell(t);
-				pending.Enqueue((value, depth + 1));
+				pending.Enqueue((value, owner, depth + 1));
 				return value;
 			}
 			return null;
 		}
 
-		private static GameObject NewObject(string name, SceneData scene)
+		private static Transform Holder(object target, Func<FieldInfo, bool> isHolder)
 		{
-			GameObject go = new GameObject(name);
-			go._Scene = scene;
-			return go;
-		}
-
-		private static Component FindInScene(Type t, SceneData scene)
-		{
-			foreach (GameObject go in EngineHost.LiveObjects())
-			{
-				if (go.SceneData == scene)
-				{
-					Component c = go.GetComponent(t);
-					if (c != null)
-					{
-						return c;
-					}
-				}
-			}
-			return null;
+			object holder = SerializedFields(target.GetType()).Where(isHolder).Select(f => f.GetValue(target)).FirstOrDefault(v => v != null && v != target);
+			return holder is Component c ? c.transform : (holder as GameObject)?.transform;
 		}
 	}
 }
