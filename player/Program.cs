@@ -1,11 +1,10 @@
-// The start: does Unity's part of running PrideRix (see shared DESIGN and README): scenes, the player loop and a command line for taps.
+// The start: does Unity's part of running PrideRix (see shared DESIGN and README): scenes, the player loop, and a command line for a finger's taps and drags.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using JalraTra.Core.Common;
 using JalraTra.Core.SceneManagement;
 using JalraTra.Core.VisualScripting;
 using TMPro;

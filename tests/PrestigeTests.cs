@@ -71,6 +71,7 @@ public class PrestigeTests
 		Assert.Equal(1, S.GetUpgradeCount("WoodTub_Auto"));
 		Assert.Equal(993, (double)S.Currency);
 		Assert.True(Tub("WoodTub").AutoCompletes);
+		Assert.DoesNotMatch(@"\[Upgrade_WoodTub_Auto\].*/_CostText", Game.Do("screen"));
 
 		Game.Do("tap FocusedGeneratorView/CloseButton", "wait 1");
 		Assert.False(FindObject<ScenarioView>().GeneratorFocused);

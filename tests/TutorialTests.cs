@@ -15,9 +15,11 @@ public class TutorialTests
 	public void TutorialRunsFromTheBootAndALaterRunResumesAtItsCheckpoint()
 	{
 		string save = Game.Boot();
-		string shown = Game.Do("screen", "tap DialogueBox", "wait 0.5", "screen", "tap DialogueBox", "wait 0.5", "tap LevelView_WoodTub", "wait 0.5", "quit");
+		string shown = Game.Do("screen", "tap DialogueBox", "wait 0.5", "screen", "tap DialogueBox", "wait 0.5", "screen");
 		Assert.Contains("DialogueBox/Popup/Container/Text: Hi, I'm Roi! Welcome to my bath house.", shown);
 		Assert.Contains("DialogueBox/Popup/Container/Text: Let's get a tub going. Tap here to buy your first tub!", shown);
+		Assert.Contains("TutorialCanvas/LevelView(Clone)[LevelView_WoodTub]/ButtonBase/BuyPriceText", shown);
+		Assert.Contains("Generators/LevelView(Clone)[LevelView_WoodTub]/ButtonBase/LevelText: Level 1", Game.Do("tap LevelView_WoodTub", "wait 0.5", "screen", "quit"));
 		Assert.Equal(1, Game.Scenario.GetGeneratorData("WoodTub").Owned);
 		Assert.Equal(100, Checkpoint("NarrativeCheckpoint"));
 
