@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using JalraTra.Core.SceneManagement;
 using JalraTra.Core.VisualScripting;
 using TMPro;
@@ -14,6 +13,10 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
+	// What each active object is called, worked out once a command.
+	private static Dictionary<Transform, string[]> _Names;
+	private static Dictionary<GameObject, string> _Ids;
+
 	public static int Main(string[] args)
 	{
 		EngineHost.ResourcesRoot = FindResources();
@@ -86,16 +89,12 @@ public static class Program
 		}
 		catch (Exception e)
 		{
-			Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-			Say("error: " + line + ": " + (inner is IndexOutOfRangeException ? "missing argument" : inner.GetType().Name + ": " + inner.Message));
+			Say("error: " + line + ": " + (e is IndexOutOfRangeException ? "missing argument" : e.GetType().Name + ": " + e.Message));
 		}
 		return true;
 	}
 
 	private static void Say(string text) => Console.WriteLine("> " + text);
-
-	private static Dictionary<Transform, string[]> _Names;
-	private static Dictionary<GameObject, string> _Ids;
 
 	private static IEnumerable<GameObject> Active() => EngineHost.AllGameObjects.Where(go => go.activeInHierarchy);
 
