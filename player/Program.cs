@@ -190,18 +190,22 @@ public static class Program
 		return go.GetComponents<Component>().Where(c => c is T && (!(c is EventTrigger trigger) || trigger.triggers.Any(e => e.eventID == entry))).Cast<T>().ToArray();
 	}
 
+	// What a tap on the object presses: its pointer down, up and click handlers.
+	private static IEventSystemHandler[] Pressable(GameObject go)
+	{
+		return Handlers<IPointerDownHandler>(go, EventTriggerType.PointerDown).Union<IEventSystemHandler>(Handlers<IPointerUpHandler>(go, EventTriggerType.PointerUp))
+			.Union(Handlers<IPointerClickHandler>(go, EventTriggerType.PointerClick)).ToArray();
+	}
+
 	// A finger tap on the object: its own pointer handlers, EventTrigger entries and Button.onClick.
 	private static string Tap(GameObject target)
 	{
-		IPointerDownHandler[] down = Handlers<IPointerDownHandler>(target, EventTriggerType.PointerDown);
-		IPointerUpHandler[] up = Handlers<IPointerUpHandler>(target, EventTriggerType.PointerUp);
-		IPointerClickHandler[] click = Handlers<IPointerClickHandler>(target, EventTriggerType.PointerClick);
+		IEventSystemHandler[] pressed = Pressable(target);
 		PointerEventData data = Pointer(target);
-		Array.ForEach(down, h => h.OnPointerDown(data));
-		Array.ForEach(up, h => h.OnPointerUp(data));
-		Array.ForEach(click, h => h.OnPointerClick(data));
-		int pressed = down.Union<IEventSystemHandler>(up).Union(click).Count();
-		return pressed == 0 ? "nothing to press there" : pressed + " handlers";
+		pressed.OfType<IPointerDownHandler>().ToList().ForEach(h => h.OnPointerDown(data));
+		pressed.OfType<IPointerUpHandler>().ToList().ForEach(h => h.OnPointerUp(data));
+		pressed.OfType<IPointerClickHandler>().ToList().ForEach(h => h.OnPointerClick(data));
+		return pressed.Length == 0 ? "nothing to press there" : pressed.Length + " handlers";
 	}
 
 	// A finger drags FROM over TO and lets go: begin-drag on FROM, pointer-enter on TO, end-drag.
@@ -235,8 +239,7 @@ public static class Program
 		}
 		foreach (GameObject go in Active().ToArray())
 		{
-			bool tap = Handlers<IPointerDownHandler>(go, EventTriggerType.PointerDown).Length + Handlers<IPointerUpHandler>(go, EventTriggerType.PointerUp).Length
-				+ Handlers<IPointerClickHandler>(go, EventTriggerType.PointerClick).Length > 0;
+			bool tap = Pressable(go).Length > 0;
 			bool drag = Handlers<IBeginDragHandler>(go, EventTriggerType.BeginDrag).Length > 0;
 			if (tap || drag)
 			{
