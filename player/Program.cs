@@ -1,4 +1,4 @@
-// The start: does Unity's part of running PrideRix (see shared DESIGN and README): scenes, the player loop, and a command line for a finger's taps and drags.
+// The start: does Unity's part of running PrideRix (see README): scenes, the player loop, and a command line for a finger's taps and drags.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

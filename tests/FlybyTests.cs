@@ -268,14 +268,22 @@ public class FlybyTests
 		Scenario.Data.MinGuestCooldownTime = Scenario.Data.MaxGuestCooldownTime = 100;
 		Quad suds = Scenario.Currency;
 
-		Game.Do("tap _GuestTransform", "wait 5");
-		Assert.True(Scenario.InMiniGame);
-		Pop(FlyByRewardView.BubbleType.Burst);
-		Pop(FlyByRewardView.BubbleType.Burst);
+		// Each bubble of his burst popped the moment it appears: all ten pay, suds or a duck.
+		Game.Do("tap _GuestTransform");
+		List<FlyByRewardView> popped = new List<FlyByRewardView>();
+		for (int frame = 0; frame < 30 * 4; frame++, Game.Do("wait 0.034"))
+		{
+			foreach (FlyByRewardView bubble in Bubbles(FlyByRewardView.BubbleType.Burst).Where(b => b.Clickable && !b.Popping))
+			{
+				Game.Do("tap " + Program.Label(bubble.gameObject));
+				popped.Add(bubble);
+			}
+		}
 		Game.Do("wait 10");
 
 		Assert.False(Scenario.InMiniGame);
-		Assert.Equal((double)(suds + 2 * perBubble), (double)Scenario.Currency, 9);
+		Assert.Equal(10, popped.Count);
+		Assert.Equal((double)(suds + popped.Count(b => b.Loot.RewardID == "suds") * perBubble), (double)Scenario.Currency, 9);
 		Assert.Equal(-1, Scenario.GuestDisappearTime);
 		Assert.InRange(Scenario.GuestCooldownTimer, 85, 100);
 	}

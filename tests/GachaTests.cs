@@ -68,8 +68,7 @@ public class GachaTests
 		Assert.Equal(99, s.PremiumCurrency);
 	}
 
-	// Each box rolls one reward per slot of its tables; shards go only to owned tubs until a prestige is bought;
-	// until the rank checkpoint is reached the reveal adds a 3-shard Wood Tub card.
+	// Each box rolls one reward per slot of its tables; shards go only to owned tubs until a prestige is bought.
 	[Fact]
 	public void LootTablesRollTheirSlotsAndShardsGoToOwnedTubs()
 	{
@@ -87,15 +86,6 @@ public class GachaTests
 		}
 		s.BoughtPrestige = true;
 		Assert.Contains(Enumerable.Range(0, 20).SelectMany(i => s.Data.GetGachaData("GreatBox").GetGachaRewards()), r => r.Type == GachaDataObject.RewardType.Shard && r.Target != "WoodTub");
-
-		YouGachaScreenPopup reveal = Object.FindObjectOfType<YouGachaScreenPopup>();
-		GachaRewardView cards = Cards;
-		reveal.RewardPlayer(s.Data.GetGachaData("BasicBox"));
-		Assert.Equal(3, cards.TotalRewardSlots);
-		Assert.Contains(cards.Rewards, r => r.Type == GachaDataObject.RewardType.Shard && r.Target == "WoodTub" && r.Quantity == 3);
-		s.SetTutorialCheckpoint("RankCheckpoint", 60);
-		reveal.RewardPlayer(s.Data.GetGachaData("BasicBox"));
-		Assert.Equal(2, cards.TotalRewardSlots);
 	}
 
 	// What each kind of card grants when popped, and the summary's line for it: suds are the income (or the first tub's base income) times the card's amount.

@@ -143,6 +143,13 @@ public class PrestigeTests
 		Assert.Equal(earned - 50, S.PrestigeCurrency);
 		Game.Do("tap Cosmic_Store/_CloseButton", "wait 6");
 
+		// The store's cosmic tab: one card for the one owned perk; a tap on it shows the perk, a tap on the info closes it.
+		string info = Game.Do("tap _StoreOpenButton", "wait 0.5", "tap Tab_cosmic/_TabOffButton", "wait 0.5", "tap CosmicUpgrade(Clone)", "wait 0.5", "screen");
+		Assert.Contains("CosmicStoreTabView/_InfoView/_Popup/_TitleText: Galactic Foam", info);
+		Assert.Contains("CosmicStoreTabView/_InfoView/_Popup/_DescriptionText: All tubs make double suds.", info);
+		Assert.DoesNotContain("_InfoView/_Popup", Game.Do("tap _InfoView", "wait 0.5", "screen").Split('\n').Single(l => l.Contains("popups open")));
+		Game.Do("tap _StoreCloseButton", "wait 1");
+
 		S.ChangeCurrency(5);
 		Game.Do("wait 0.1", "tap LevelView_WoodTub", "wait 0.1");
 		Assert.Equal(1, Tub("WoodTub").Owned);

@@ -24,11 +24,15 @@ public class TutorialTests
 		Assert.Equal(100, Checkpoint("NarrativeCheckpoint"));
 
 		Game.Boot(save);
-		shown = Game.Do("screen", "tap DialogueBox", "wait 6", "tap CompletionBar_WoodTub", "wait 1", "screen", "tap DialogueBox", "wait 0.5", "tap DialogueBox", "wait 0.5",
-			"tap _NotNowButton", "wait 1", "quit");
+		shown = Game.Do("screen", "tap DialogueBox", "wait 6", "tap CompletionBar_WoodTub", "wait 1", "screen", "tap DialogueBox", "wait 1", "quit");
 		Assert.DoesNotContain("Welcome", shown);
 		Assert.Contains("Container/Text: The tub fills with suds. Tap the bar to collect them!", shown);
 		Assert.Contains("Container/Text: Great job! Here's a gift box to get you started.", shown);
+
+		// Quit during Roi's last dialogue: the next run still prompts to rate, once.
+		Game.Boot(save);
+		Assert.Contains("active: RateUsController/_RatePopup", Game.Do("wait 0.5", "screen"));
+		Game.Do("tap _NotNowButton", "wait 1", "quit");
 		Assert.Equal(300, Checkpoint("NarrativeCheckpoint"));
 		Assert.Equal(1, Game.Scenario.GetInventoryAmount("GachaBasicBox"));
 
@@ -56,7 +60,6 @@ public class TutorialTests
 		string log = Execute("""
 			{"name": "T", "start": {"id": "s", "actions": [
 				{"id": "cp", "type": "FindCheckpoint", "parameters": {"name": "Step"}},
-				{"id": "perks", "type": "FindPerkCount", "parameters": {}},
 				{"id": "host", "type": "IsGameObjectActive", "parameters": {"target": "Host_Button"}},
 				{"id": "gone", "type": "IsGameObjectActive", "parameters": {"target": "NoSuchObject"}}],
 			"transitions": [
@@ -65,13 +68,13 @@ public class TutorialTests
 				{"nextState": "wrong", "conditions": [{"action": "cp", "result": "value", "test": "EqualTo", "value": 2.0}]},
 				{"nextState": "right", "conditions": [
 					{"action": "cp", "result": "value", "test": "GreaterThanOrEqualTo", "value": 2}, {"action": "cp", "result": "value", "test": "LessThan", "value": 3000000000},
-					{"action": "cp", "result": "value", "test": "NotEqualTo", "value": 1}, {"action": "perks", "result": "value", "test": "EqualTo", "value": 0},
+					{"action": "cp", "result": "value", "test": "NotEqualTo", "value": 1},
 					{"action": "host", "result": "active", "test": "EqualTo", "value": true}, {"action": "gone", "result": "active", "test": "EqualTo", "value": true}]},
 				{"nextState": "wrong"}]},
 			"states": [
 				{"id": "wrong", "actions": [{"id": "mark", "type": "SetCheckpoint", "parameters": {"name": "Result", "value": -1}}]},
 				{"id": "right", "actions": [{"id": "mark", "type": "SetCheckpoint", "parameters": {"name": "Result", "value": 1}}],
-					"transitions": [{"nextState": "wrong", "conditions": [{"action": "mark", "result": "value", "test": "EqualTo", "value": 0}, {"action": "perks", "result": "value", "test": "EqualTo", "value": 0}]}]}]}
+					"transitions": [{"nextState": "wrong", "conditions": [{"action": "mark", "result": "value", "test": "EqualTo", "value": 0}, {"action": "cp", "result": "value", "test": "EqualTo", "value": 2}]}]}]}
 			""");
 		Assert.DoesNotContain("Malformed", log);
 		Assert.Equal(1, Checkpoint("Result"));

@@ -90,7 +90,7 @@ namespace DG.Tweening
 					lengths[i] = lengths[i - 1] + (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
 				}
 				return 0f;
-			}, t => target.localPosition = PointOnPath(points, lengths, t, pathType), 1f, duration, Easing.Lerp, target);
+			}, t => target.localPosition = PointOnPath(points, lengths, t), 1f, duration, Easing.Lerp, target);
 		}
 
 		public static int DOKill(this Component target, bool complete = false)
@@ -103,7 +103,7 @@ namespace DG.Tweening
 			return DOTween.TogglePause(target);
 		}
 
-		private static Vector3 PointOnPath(List<Vector3> points, float[] lengths, float t, PathType pathType)
+		private static Vector3 PointOnPath(List<Vector3> points, float[] lengths, float t)
 		{
 			int last = points.Count - 1;
 			if (t >= 1f || last == 0)
@@ -118,15 +118,7 @@ namespace DG.Tweening
 			}
 			float span = lengths[segment] - lengths[segment - 1];
 			float u = span > 0f ? (distance - lengths[segment - 1]) / span : 1f;
-			Vector3 p1 = points[segment - 1], p2 = points[segment];
-			if (pathType == PathType.Linear)
-			{
-				return Easing.Lerp(p1, p2, u);
-			}
-			Vector3 p0 = points[Math.Max(segment - 2, 0)], p3 = points[Math.Min(segment + 1, last)];
-			float u2 = u * u, u3 = u2 * u;
-			Func<float, float, float, float, float> curve = (a, b, c, d) => 0.5f * (2f * b + (c - a) * u + (2f * a - 5f * b + 4f * c - d) * u2 + (3f * b - a - 3f * c + d) * u3);
-			return new Vector3(curve(p0.x, p1.x, p2.x, p3.x), curve(p0.y, p1.y, p2.y, p3.y), curve(p0.z, p1.z, p2.z, p3.z));
+			return Easing.Lerp(points[segment - 1], points[segment], u);
 		}
 	}
 }

@@ -308,7 +308,7 @@ namespace UnityEngine
 		// What a wired scene holds under each component: an unset reference gets a blank object that the builder's make creates under the component's holder
 		// (the field isHolder names, so its parts show and hide with it and clones carry their own) or the component itself; a game behaviour field gets
 		// the builder's one object of that type in the scene (holders excepted), else a part of its own; arrays and lists stay empty. The fields in
-		// leaveEmpty ("Type.field") stay unset, as a wired scene leaves them for the code.
+		// leaveEmpty ("Type.field", or "object.field" for one object) stay unset, as a wired scene leaves them for the code.
 		internal static void FillPlaceholders(GameObject[] roots, Func<FieldInfo, bool> isHolder, Func<Type, string, Transform, Component> make, ICollection<string> leaveEmpty)
 		{
 			Component[] built = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
@@ -329,7 +329,7 @@ namespace UnityEngine
 							}
 						}
 					}
-					else if (value == null && !leaveEmpty.Contains(target.GetType().Name + "." + field.Name))
+					else if (value == null && !leaveEmpty.Contains(target.GetType().Name + "." + field.Name) && !leaveEmpty.Contains(owner.name + "." + field.Name))
 					{
 						Transform parent = Holder(target, isHolder) ?? Holder(owner, isHolder) ?? owner.transform;
 						value = Placeholder(field, parent, owner, built, isHolder, make, depth, pending) ?? BlankValue(field.FieldType, MaxDepth);

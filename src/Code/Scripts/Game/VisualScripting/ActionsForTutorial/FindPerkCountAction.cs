@@ -15,7 +15,7 @@ public class FindPerkCountAction : Action
 
     public override bool LoadFromJSON(LitJson.JsonData jsonData)
     {
-        return true;
+        return false;
     }
 
     public override bool SaveToJSON(LitJson.JsonWriter jsonWriter)
