@@ -271,13 +271,14 @@ public class FlybyTests
 		// Each bubble of his burst popped the moment it appears: all ten pay, suds or a duck.
 		Game.Do("tap _GuestTransform");
 		List<FlyByRewardView> popped = new List<FlyByRewardView>();
-		for (int frame = 0; frame < 30 * 4; frame++, Game.Do("wait 0.034"))
+		for (int frame = 0; frame < 30 * 4; frame++)
 		{
 			foreach (FlyByRewardView bubble in Bubbles(FlyByRewardView.BubbleType.Burst).Where(b => b.Clickable && !b.Popping))
 			{
 				Game.Do("tap " + Program.Label(bubble.gameObject));
 				popped.Add(bubble);
 			}
+			Game.Do("wait 0.034");
 		}
 		Game.Do("wait 10");
 
