@@ -85,6 +85,9 @@ public class CoreLoopTests
 
 		Game.Do("tap BasicAnswerPopup/LeftButton", "wait 0.2");
 		Assert.Equal(worth + (double)earnings, Worth(), 3);
+		// The game's event checks (tub ranks, the UFO reveal, sale popups) go on once the answer is given.
+		Game.Do("wait 1.5");
+		Assert.False(UnityEngine.Object.FindObjectOfType<ScenarioView>().CheckingEvents);
 
 		Game.Do("wait 1", "quit");
 		Assert.Equal(Game.Scenario.Currency.ToString(), (string)ReadSave(save)["Currency"]);

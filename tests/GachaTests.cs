@@ -58,6 +58,10 @@ public class GachaTests
 		Assert.InRange(freeAt, 3590, 3600);
 		Assert.Contains("BasicAnswerPopup/_PopupView/_DescriptionText: Your free box is ready in 1h 0m.", Open("GreatBox"));
 		Assert.Equal(freeAt, s.GetBoxFreeTime("GreatBox"), 1);
+		s.ChangeInventory("GachaGreatBox", 1);
+		Assert.Null(Open("GreatBox"));
+		Assert.Equal(0, s.GetInventoryAmount("GachaGreatBox"));
+		Assert.Equal(freeAt, s.GetBoxFreeTime("GreatBox"), 1);
 		s.ChangeBoxFreeTime(PrideRixSave.Instance.CurrentTime - 1, "GreatBox");
 		Assert.Null(Open("GreatBox"));
 		Assert.InRange(s.GetBoxFreeTime("GreatBox"), 3590, 3600);

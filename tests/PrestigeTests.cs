@@ -160,6 +160,7 @@ public class PrestigeTests
 	public void PerksMultiplyOnlyTheirTargets()
 	{
 		Game.Boot();
+		S.Upgrades.Remove("GoldTub"); // a tub with no perks of its own
 		Own("WoodTub", 10);
 		Own("CopperTub", 10);
 		Perks("WoodTub_Income1");

@@ -222,7 +222,7 @@ public class FormattingHelpers
             prefix = longIndex >= fPrefixes.Length ? "??" : fPrefixes[longIndex];
 
             modifiedCount = (count / Quadruple.Quad.Pow(10, (double)(Quadruple.Quad.Truncate(subVal / 3) * 3 + power)));
-            var remainder = count % Quadruple.Quad.Pow(10, (double)power);
+            var remainder = count % Quadruple.Quad.Pow(10, (double)(Quadruple.Quad.Truncate(subVal / 3) * 3 + power));
             clean = remainder == 0;
         }
         else if (count >= 10000)

@@ -52,7 +52,7 @@ public class Generators
         {
             for (int i = suffixes.Length - 1; i >= 0; i--)
             {
-                double threshold = Mathf.Pow(10, i * 3);
+                double threshold = System.Math.Pow(10, i * 3);
                 if (count >= threshold)
                 {
                     modifiedCount = count / threshold;

@@ -465,7 +465,7 @@ public class CostumeView : MonoBehaviour
         {
             Owned = CurrentScenario.CheckCostumeOwned(Data.ID);
             Equipped = CurrentScenario.CheckCostumeEquipped(Data.ID);
-            if (Data.Gates.Length > 0)
+            if (Data.Gates.Length > 0 && Data.Gates[0] != null)
             {
                 var shardTub = CurrentScenario.GetGeneratorData(Data.Gates[0].GeneratorID);
 

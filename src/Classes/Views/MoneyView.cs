@@ -24,7 +24,7 @@ public class MoneyView : MonoBehaviour
         {
             _ElapsedTime += Time.deltaTime;
 
-            _DisplayedAmount = _PreviousAmount + ( ( _NextAmount - _PreviousAmount ) * _ElapsedTime );
+            _DisplayedAmount = _PreviousAmount + ( ( _NextAmount - _PreviousAmount ) * ( _ElapsedTime / Singleton<PrideRixSave>.Instance.CurrentScenario.Data.DisplayedCurrencyIncreaseInterval ) );
         }
         else
         {

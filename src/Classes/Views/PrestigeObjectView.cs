@@ -150,11 +150,11 @@ public class PrestigeObjectView : MonoBehaviour
     public void Reset()
     {
         _PriceObject.gameObject.SetActive( false );
+        ShowHoverHighlight( false );
         _Skeleton.state.SetAnimation( 0, "Idle", true );
         _Revealed = false;
         gameObject.transform.position = _BaseLocation + ( Vector3.forward * HideOffset );
 
-        ShowHoverHighlight( false );
     }
 
     public void ShowHoverHighlight( bool show )

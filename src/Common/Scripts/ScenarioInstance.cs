@@ -457,7 +457,7 @@ public class ScenarioInstance
                     string key = boxTimerData.KeysList[i];
                     double time = -1;
                     Utils.ParseJson(boxTimerData, key, out time);
-                    _TimeUntilGachaBoxFree.Add(key, time);
+                    _TimeUntilGachaBoxFree[key] = time;
                 }
             }
 
@@ -469,7 +469,7 @@ public class ScenarioInstance
                     string key = bundleSaleTime.KeysList[i];
                     double time = -1;
                     Utils.ParseJson(bundleSaleTime, key, out time);
-                    _BundleStartSaleDate.Add(key, time);
+                    _BundleStartSaleDate[key] = time;
                 }
             }
 
@@ -577,6 +577,7 @@ public class ScenarioInstance
             }
             SaveData();
         }
+        Upgrades.Clear();
         Upgrades.Add("all", new List<UpgradeData>());
         Upgrades.Add("global", new List<UpgradeData>());
         Upgrades.Add("generators", new List<UpgradeData>());
@@ -1249,7 +1250,7 @@ public class ScenarioInstance
         {
             GeneratorInstance instance = new GeneratorInstance();
             instance.Info = Data.Generators[i];
-            _PlayerGenerators.Add(Data.Generators[i].ID, instance);
+            _PlayerGenerators[Data.Generators[i].ID] = instance;
         }
 
         foreach(CostumeDataObject costume in Data.Costumes)

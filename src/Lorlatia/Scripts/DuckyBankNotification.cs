@@ -59,6 +59,7 @@ public class DuckyBankNotification : MonoBehaviour
                         _Timer = 0.0f;
                         _State = State.Open;
                         _TextAnimator.SetTrigger("Play");
+                        TryShowPopup();
                     }
                     break;
                 }

@@ -50,12 +50,12 @@ public class GachaBoxView : MonoBehaviour {
     public void PurchaseBox()
     {
         if ((!CanBeFree && (Inventory > 0 || Singleton<PrideRixSave>.Instance.CurrentScenario.PremiumCurrency >= _GachaInfo.Price)) 
-            || (CanBeFree && IsFree))
+            || (CanBeFree && (IsFree || Inventory > 0)))
         {
             _StoreView.UseBox(this);
         }
         else if((!CanBeFree && (Inventory <= 0 && Singleton<PrideRixSave>.Instance.CurrentScenario.PremiumCurrency < _GachaInfo.Price))
-            || (CanBeFree && !IsFree))
+            || (CanBeFree && !IsFree && Inventory <= 0))
         {
             Singleton<BasicAnswerPopup>.Instance.OpenPopup(CanBeFree ? Singleton<StringLocalization>.Instance.GetString("string_Store_FreeTitle") : Singleton<StringLocalization>.Instance.GetString("string_Gacha_NotEnoughResources_Title"),
                                                 CanBeFree ? Singleton<StringLocalization>.Instance.GetStringWithStringReplacement("string_Store_FreeText", "{time}", FormattingHelpers.TimeToString(TimeUntilFree, false)) : Singleton<StringLocalization>.Instance.GetStringWithIntReplacement("string_Gacha_NotEnoughResources_Body", "{amount}", (int)(Price - Singleton<PrideRixSave>.Instance.CurrentScenario.PremiumCurrency)),

@@ -12,7 +12,7 @@ public abstract class StoreContentView : InteractableView
     public enum StoreContentType : int { Heading, Item }
     public enum StoreContentHorizontalAlignment : int { Left, Center, Right }
 
-    [SerializeField]
+    [field: SerializeField]
     public StoreContentType ContentType { get; protected set; }
     public string ContentName
     {
@@ -35,7 +35,7 @@ public abstract class StoreContentView : InteractableView
     {
         get
         {
-            StoreContentView heading = GetComponentInParent<StoreContentView>();
+            StoreContentView heading = transform.parent != null ? transform.parent.GetComponentInParent<StoreContentView>() : null;
             if (heading != null && heading.ContentType == StoreContentType.Heading)
             {
                 return heading;

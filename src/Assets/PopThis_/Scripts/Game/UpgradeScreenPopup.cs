@@ -60,6 +60,7 @@ public class UpgradeScreenPopup : MonoBehaviour
         }
 
         int timeWarps = PrideRixSave.Instance.CurrentScenario.GetInventoryAmount("TimeWarp");
+        _SpawnedIcon = Instantiate(generator.Info.IconPrefab, _GeneratorIconContainer).GetComponent<GeneratorIcon>();
 
         RefreshView();
     }

@@ -216,7 +216,7 @@ public class GeneratorInstance
 	public void UpdateUpgradeResetLevel()
 	{
 		int resetCount = 0;
-		var datas = Singleton<PrideRixSave>.Instance.CurrentScenario.Upgrades[Info.ID];
+		var datas = Singleton<PrideRixSave>.Instance.CurrentScenario.Upgrades.ContainsKey(Info.ID) ? Singleton<PrideRixSave>.Instance.CurrentScenario.Upgrades[Info.ID] : new List<UpgradeData>();
 		for (int i = 0; i < datas.Count; i++)
 		{
 			if (datas[i].Type == UpgradeData.UpgradeType.ResetUpgrades)

@@ -209,7 +209,7 @@ public class ScenarioView : MonoBehaviour
                     CurrentScenario.HostDrag.Button.SetToCooldown();
                 }
             }
-		} else {
+		} else if (CurrentScenario.HostDrag.Button != null) {
             CurrentScenario.HostDrag.Button.SetToIdle();
         }
         _CurrentCameraSlide = 0.0f;
@@ -487,11 +487,14 @@ public class ScenarioView : MonoBehaviour
 
 			if (_AdDisplayer != null) {
 				_AdDisplayer.ShowVideo ();
+			} else {
+				_StartUpAdShowing = false;
 			}
         }
         else
         {
 
+            _StartUpAdShowing = false;
             CurrentScenario.ChangeCurrency(CurrentScenario.StartupEarnings);
             PrideRixSave.Instance.SaveData();
 
@@ -927,13 +930,13 @@ public class ScenarioView : MonoBehaviour
 
 	private void OnPrestigeExited()
 	{
-		if (CurrentScenario.HostDrag != null) {
+		if (CurrentScenario.HostDrag.Button != null) {
 			CurrentScenario.HostDrag.Button.PrestigeExited (_PrestigeObject);
 		}
 	}
 	private void OnPrestigeEntered()
 	{
-		if (CurrentScenario.HostDrag != null) {
+		if (CurrentScenario.HostDrag.Button != null) {
 			CurrentScenario.HostDrag.Button.PrestigeEntered (_PrestigeObject);
 		}
 	}

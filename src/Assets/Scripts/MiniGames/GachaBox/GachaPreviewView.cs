@@ -73,7 +73,7 @@ public class GachaPreviewView : MonoBehaviour
         if (_SelectedGacha.CanBeFree)
             timeUntilFree = Singleton<PrideRixSave>.Instance.CurrentScenario.GetBoxFreeTime(_SelectedGacha.BoxID);
 
-        if ((!_SelectedGacha.CanBeFree && hasResources) || (_SelectedGacha.CanBeFree && timeUntilFree < 0))
+        if ((!_SelectedGacha.CanBeFree && hasResources) || (_SelectedGacha.CanBeFree && (timeUntilFree < 0 || amount > 0)))
         {
             bool bought = false;
             if (_SelectedGacha.Inventory > 0)
@@ -93,7 +93,7 @@ public class GachaPreviewView : MonoBehaviour
             }
 
         }
-        else if ((!_SelectedGacha.CanBeFree && !hasResources) || (_SelectedGacha.CanBeFree && timeUntilFree > 0))
+        else if ((!_SelectedGacha.CanBeFree && !hasResources) || (_SelectedGacha.CanBeFree && timeUntilFree > 0 && amount <= 0))
         {
             Singleton<BasicAnswerPopup>.Instance.OpenPopup(
                 _SelectedGacha.CanBeFree ? Singleton<StringLocalization>.Instance.GetString("string_Store_FreeTitle") : Singleton<StringLocalization>.Instance.GetString("string_Gacha_NotEnoughResources_Title"),
@@ -173,7 +173,7 @@ public class GachaPreviewView : MonoBehaviour
     {
         _YouGachaPopup.RewardPlayer(_SelectedGacha.GachaInfo);
         _YouGachaPopup.RevealPopup(_SelectedGacha, _IconContainer);
-        if (_SelectedGacha.CanBeFree)
+        if (_SelectedGacha.IsFree)
         {
             Singleton<PrideRixSave>.Instance.CurrentScenario.ChangeBoxFreeTime(Singleton<PrideRixSave>.Instance.CurrentTime + (_SelectedGacha.GachaInfo.FreeTimeInHours * 3600), _SelectedGacha.GachaInfo.ID);
 

@@ -72,7 +72,10 @@ public class TimeWarpProductItem : ProductItem
 
         yield return new WaitForSeconds(0.25f);
 
-        CurrencyCounter.CloseCounterAndGrantReward();
+        if (CurrencyCounter != null)
+        {
+            CurrencyCounter.CloseCounterAndGrantReward();
+        }
     }
 
     protected override void SetProduct(PurchasablesDataObject.PurchasableData data, PurchasingManager.MarketProduct product)
