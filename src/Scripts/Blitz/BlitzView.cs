@@ -64,7 +64,7 @@ public class BlitzView : MonoBehaviour
     {
         get
         {
-            return Singleton<PrideRixSave>.Instance.CurrentScenario.BlitzEnabled ? BlitzModeStatus.Disabled : BlitzModeStatus.Disabled;
+            return Singleton<PrideRixSave>.Instance.CurrentScenario.BlitzEnabled ? BlitzModeStatus.Active : BlitzModeStatus.Disabled;
         }
     }
     public bool HasGhost { get; private set; }
@@ -234,6 +234,7 @@ public class BlitzView : MonoBehaviour
                     SecondsToClick = scenario.Data.BlitzData.SecondsToClick,
                     AlertMovementSpeed = alertSpeed,
                     WorldMovementSpeed = worldSpeed,
+                    PathResolution = scenario.Data.BlitzData.PathResolution,
                     BeginStatus = BlitzEntityView.BlitzEntityStatus.World
                 };
                 {
@@ -271,15 +272,15 @@ public class BlitzView : MonoBehaviour
     public void ShowView(bool show, bool instant)
     {
         RectTransform view = (RectTransform)BlitzScreenView.transform;
-        if (show && instant)
+        if (instant)
         {
             _SlideElements.transform.localPosition = new Vector3(0f, !show ? -view.rect.height : 0f, 0f);
-            _SelectedController.Generator.GhostView.DisplayIntensity(true);
+            _SelectedController?.Generator.GhostView.DisplayIntensity(true);
             return;
         }
         _SlideElements.transform.DOLocalMoveY(!show ? -view.rect.height : 0f, 0.5f, false).SetEase(Ease.OutQuad).OnComplete(delegate
         {
-            _SelectedController.Generator.GhostView.DisplayIntensity(true);
+            _SelectedController?.Generator.GhostView.DisplayIntensity(true);
         });
     }
 
@@ -428,6 +429,11 @@ public class BlitzView : MonoBehaviour
         _StarBurst.gameObject.SetActive(false);
     }
 
+    private void OnEndAnimationTapSpark(Spine.TrackEntry track)
+    {
+        _TapSpark.gameObject.SetActive(false);
+    }
+
     #region Click
     private void HandleClick()
     {
@@ -443,10 +449,8 @@ public class BlitzView : MonoBehaviour
                     _TapSpark.transform.DORotate(Vector3.forward * Random.Range(0f, 270f), 0.125f);
                     _TapSpark.gameObject.SetActive(true);
                     _TapSpark.AnimationState.SetAnimation(0, "animation", false);
-                    _TapSpark.AnimationState.Complete += (Spine.TrackEntry track) => 
-                    {
-                        _TapSpark.gameObject.SetActive(false);
-                    };
+                    _TapSpark.AnimationState.Complete -= OnEndAnimationTapSpark;
+                    _TapSpark.AnimationState.Complete += OnEndAnimationTapSpark;
                 }
             }
         }

@@ -187,7 +187,7 @@ public class BlitzEntityView : MonoBehaviour, IPointerDownHandler
     public void SetPath(Vector3[] points)
     {
         float pathTime = EntityStatus == BlitzEntityStatus.Alarmed ? _AlertMovementSpeed : EntityStatus == BlitzEntityStatus.World ? _WorldMovementSpeed : 0.0f;
-        _PathTween = transform.DOLocalPath(points, pathTime, PathType.CatmullRom, PathMode.Ignore, PrideRixSave.Instance.CurrentScenario.Data.BlitzData.PathResolution)
+        _PathTween = transform.DOLocalPath(points, pathTime, PathType.CatmullRom, PathMode.Ignore, _PathResolution)
             .OnComplete(() =>
             {
                 if (this != null)
