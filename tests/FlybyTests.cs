@@ -178,6 +178,19 @@ public class FlybyTests
 	}
 
 	[Fact]
+	public void BurstWithNoEaseTimeFliesItsBubblesOffAndEnds()
+	{
+		BootWithWoodTub();
+		Scenario.Data.FlybyData.BurstEaseTime = 0;
+
+		DropRoi("Tub_WoodTub");
+		Game.Do("wait 12");
+
+		Assert.Empty(Bubbles(FlyByRewardView.BubbleType.Burst));
+		Assert.False(Scenario.InMiniGame);
+	}
+
+	[Fact]
 	public void GoldenFlybyOffersItsAdFirstAndPaysItsLootOnceWatched()
 	{
 		Game.Boot();
@@ -212,7 +225,10 @@ public class FlybyTests
 	[InlineData("suds", 30, null)]
 	[InlineData("ducks", 2, null)]
 	[InlineData("oogi", 1, null)]
+	[InlineData("snorkel", 1, null)]
 	[InlineData("basicbox", 1, "GachaBasicBox")]
+	[InlineData("BasicBox", 1, "GachaBasicBox")]
+	[InlineData("superbox", 1, "GachaSuperBox")]
 	public void PoppedFlybyPaysItsLoot(string loot, float quantity, string item)
 	{
 		BootWithWoodTub();
@@ -226,7 +242,7 @@ public class FlybyTests
 		Game.Do("wait 4");
 
 		Assert.Equal((double)(suds + (loot == "suds" ? quantity * pps : 0)), (double)Scenario.Currency, 9);
-		Assert.Equal(ducks + (loot == "ducks" ? quantity : loot == "oogi" ? 1 : 0), Scenario.PremiumCurrency);
+		Assert.Equal(ducks + (loot == "ducks" ? quantity : loot == "oogi" || loot == "snorkel" ? 1 : 0), Scenario.PremiumCurrency);
 		if (item != null)
 		{
 			Assert.Equal(items + (int)quantity, Scenario.GetInventoryAmount(item));

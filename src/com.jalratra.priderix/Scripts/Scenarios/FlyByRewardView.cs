@@ -346,10 +346,10 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
             {
                 case BubbleType.Burst:
                     transform.position += _Right * _FlyBySpeed * Time.deltaTime;
-                    _FlyBySpeed = Mathf.Lerp(_BurstSpeed, _FinalSpeed, _TimeElapsed / _BurstEaseTime);
+                    _FlyBySpeed = Mathf.Lerp(_BurstSpeed, _FinalSpeed, _BurstEaseTime > 0 ? _TimeElapsed / _BurstEaseTime : 1);
 
                     var scale = transform.localScale;
-                    scale.x = scale.y = scale.x < 1 ? Mathf.Lerp(scale.x, 1, _TimeElapsed / _BurstEaseTime) : (1);
+                    scale.x = scale.y = scale.x < 1 ? Mathf.Lerp(scale.x, 1, _BurstEaseTime > 0 ? _TimeElapsed / _BurstEaseTime : 1) : (1);
                     transform.localScale = scale;
                     break;
 
@@ -462,7 +462,7 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
     private bool _TweenStarted = false;
     private void CheckLoot()
     {
-        switch (_Loot.RewardID)
+        switch (_Loot.RewardID.ToLower())
         {
             //Suds
             case "suds":
@@ -522,6 +522,7 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
 
             //SugarBuddies
             case "oogi":
+            case "snorkel":
                 _Scenario.CurrentScenario.ChangePremiumCurrency(1);
                 break;
 
@@ -544,6 +545,9 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
                 break;
             case "basicbox":
                 _Scenario.CurrentScenario.ChangeInventory("GachaBasicBox", (int)_LootAmount);
+                break;
+            case "superbox":
+                _Scenario.CurrentScenario.ChangeInventory("GachaSuperBox", (int)_LootAmount);
                 break;
 
         }

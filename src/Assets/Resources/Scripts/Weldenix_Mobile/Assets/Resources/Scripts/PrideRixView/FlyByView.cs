@@ -320,7 +320,7 @@ public class FlyByView : MonoBehaviour
 		OnPaused += reward.HandlePause;
 
 		Sequence endTweenSequence = DOTween.Sequence();
-		switch (reward.Loot.RewardID)
+		switch (reward.Loot.RewardID.ToLower())
 		{
 			case "suds":
 				endTweenSequence.Append(reward.transform.DOScale(0, flybyData.EndTweenDuration / 2).SetEase(Ease.OutBack)).
@@ -447,7 +447,7 @@ public class FlyByView : MonoBehaviour
                 OnPaused += reward.HandlePause;
 
                 Sequence endTweenSequence = DOTween.Sequence();
-                switch (reward.Loot.RewardID)
+                switch (reward.Loot.RewardID.ToLower())
                 {
                     case "suds":
                         endTweenSequence.Append(reward.transform.DOScale(0, flybyData.EndTweenDuration / 2).SetEase(Ease.OutBack)).
