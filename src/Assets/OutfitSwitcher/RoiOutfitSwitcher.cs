@@ -56,7 +56,7 @@ public class RoiOutfitSwitcher : MonoBehaviour
 					{
 						var targetAttachment = attachmentLoader.FindRegion(slotName);
 						// check if exist on loaded atlas 
-						if (targetAttachment == null) break;
+						if (targetAttachment == null) continue;
 						var attachment = SkeletonData.defaultSkin.GetAttachment(slotIndex, slotName) as RegionAttachment;
 						if (attachment != null)
 						{
@@ -91,7 +91,7 @@ public class RoiOutfitSwitcher : MonoBehaviour
 					{
 						var targetAttachment = attachmentLoader.FindRegion(slotName);
 						// check if exist on loaded atlas 
-						if (targetAttachment == null) break;
+						if (targetAttachment == null) continue;
 						var attachment = SkeletonData.defaultSkin.GetAttachment(slotIndex, slotName) as RegionAttachment;
 						if (attachment != null)
 						{
