@@ -129,10 +129,10 @@ public class GuestHideAndSeekController : MonoBehaviour
             _GuestTransform.gameObject.SetActive(false);
             _UIIndictor.gameObject.SetActive(false);
         }
-        else if(_State != GuestState.Cooldown)
+        else if(_State != GuestState.Cooldown && _State != GuestState.Exiting)
         {
             _GuestTransform.gameObject.SetActive(true);
-            _UIIndictor.gameObject.SetActive(true);
+            _UIIndictor.gameObject.SetActive(_State == GuestState.Waiting);
         }
     }
 
