@@ -432,6 +432,7 @@ public class HostBonusButtonView : DragBonusButtonView
 
     private void StartIdling()
     {
+        _MakingBubbles = false;
         _ButtonHostSkeleton.gameObject.SetActive(true);
         ClearHostCallbacks();
         _ButtonHostSkeleton.AnimationState.Complete += IdleAnimationCompleted;
