@@ -162,11 +162,11 @@ public class BathBombView : MonoBehaviour
         SFXController.Instance.PlayOneShot("TapTime", "FireworkPop" + Random.Range(1,6));
 
         var skin = _Skins[_SkinIndex];
-        _FireworkSkeleton.SkeletonData.Slots.ForEach(x =>
+        _FireworkSkeleton.Skeleton.Slots.ForEach(x =>
         {
-            x.r = skin.TintColor.r;
-            x.g = skin.TintColor.g;
-            x.b = skin.TintColor.b;
+            x.R = skin.TintColor.r;
+            x.G = skin.TintColor.g;
+            x.B = skin.TintColor.b;
         });
 
         if (OnExplode != null)
