@@ -49,6 +49,17 @@ public class RewardedAdsTests
 		Assert.Equal(Game.Scenario.DailyBonusAdsMultiplierExpiryTime, (double)CoreLoopTests.ReadSave(save)["DailyBonusAdsMultiplierExpiryTime"], 3);
 	}
 
+	// A bonus that ran out while the next ad played: the ad's time counts from now.
+	[Fact]
+	public void ABonusThatRanOutDuringTheAdRestartsFromNow()
+	{
+		Game.Boot();
+		Game.Do("tap DailyBonusAdsButton", "wait 0.2", "tap DailyBonusAdsButton/YesButton");
+		Game.Scenario.DailyBonusAdsMultiplierExpiryTime = PrideRixSave.Instance.CurrentTime - 60;
+		Game.Do("wait 0.2");
+		Assert.InRange(Game.Scenario.DailyBonusAdsMultiplierExpiryTime - PrideRixSave.Instance.CurrentTime, 14399, 14400);
+	}
+
 	[Fact]
 	public void AWakeUpAdEndsRoisCooldown()
 	{

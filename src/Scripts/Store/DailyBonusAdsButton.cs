@@ -88,7 +88,7 @@ public class DailyBonusAdsButton : MonoBehaviour
 			{
 				case "BonusMultiplier":
 					{
-						if (Singleton<PrideRixSave>.Instance.CurrentScenario.DailyBonusAdsMultiplierExpiryTime > 0)
+						if (Singleton<PrideRixSave>.Instance.CurrentScenario.DailyBonusAdsMultiplierExpiryTime > Singleton<PrideRixSave>.Instance.CurrentTime)
 						{
 							Singleton<PrideRixSave>.Instance.CurrentScenario.DailyBonusAdsMultiplierExpiryTime += Singleton<PrideRixSave>.Instance.CurrentScenario.Data.BonusAdRewardTime;
 							var timeCap = (Singleton<PrideRixSave>.Instance.CurrentTime + Singleton<PrideRixSave>.Instance.CurrentScenario.Data.MaxBonusAdRewardTime);
