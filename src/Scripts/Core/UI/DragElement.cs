@@ -86,8 +86,7 @@ namespace JalraTra.Core.UI
 		// Called by Unity when this game object starts.
 		private void Start ()
 		{
-			if (AllowScrollRect)
-				_CachedParentScrollRect = GetComponentInParent<ScrollRect>();
+			_CachedParentScrollRect = GetComponentInParent<ScrollRect>();
 		}
 
 		public void OnBeginDrag (PointerEventData eventData) 
@@ -95,7 +94,7 @@ namespace JalraTra.Core.UI
 			_PassedMaxRange = false;
 			RectTransform rt = transform as RectTransform;
 			if (rt != null)
-				_DragBeganPosition = transform.TransformPoint(rt.rect.center);
+				_DragBeganPosition = RectTransformUtility.WorldToScreenPoint(eventData.pressEventCamera, transform.TransformPoint(rt.rect.center));
 			
 			if (CanDrag && TestValidClick(eventData))
 			{
@@ -105,7 +104,7 @@ namespace JalraTra.Core.UI
 				if (OnDragBegin != null)
 					OnDragBegin(Meta, eventData);
 			}
-			else if (AllowScrollRect)
+			else if (AllowScrollRect && _CachedParentScrollRect)
 			{
 				_CachedParentScrollRect.SendMessage("OnBeginDrag", eventData);
 				_AddedCanvasGroup = gameObject.AddComponent<CanvasGroup>();
@@ -129,7 +128,7 @@ namespace JalraTra.Core.UI
 				if (OnDragMove != null)
 					OnDragMove(Meta, eventData);
 			}
-			else if (AllowScrollRect)
+			else if (AllowScrollRect && _CachedParentScrollRect)
 			{
 				_CachedParentScrollRect.SendMessage("OnDrag", eventData);
 			}
@@ -145,7 +144,7 @@ namespace JalraTra.Core.UI
 				_DraggingObjects.Remove(eventData.pointerId);
 			}
 
-			if (AllowScrollRect)
+			if (AllowScrollRect && _CachedParentScrollRect)
 			{
 				_CachedParentScrollRect.SendMessage("OnEndDrag", eventData);
 				Destroy(_AddedCanvasGroup);
