@@ -99,7 +99,7 @@ public class GameUtils
             }, x =>
             {
                 internalAnimation.Skeleton.A = x;
-            }, endValue, tweenTime);
+            }, endValue, tweenTime).SetTarget(internalAnimation.Skeleton);
 
             if (tweenParams != null)
             {
@@ -126,7 +126,7 @@ public class GameUtils
             }, x =>
             {
                 internalGraphic.Skeleton.A = x;
-            }, endValue, tweenTime);
+            }, endValue, tweenTime).SetTarget(internalGraphic.Skeleton);
 
             if (tweenParams != null)
             {
@@ -163,7 +163,7 @@ public class GameUtils
             }, x =>
             {
                 internalTextMesh.color = x;
-            }, new Color(internalTextMesh.color.r, internalTextMesh.color.g, internalTextMesh.color.b, endValue), tweenTime);
+            }, new Color(internalTextMesh.color.r, internalTextMesh.color.g, internalTextMesh.color.b, endValue), tweenTime).SetTarget(internalTextMesh);
 
             if (tweenParams != null)
             {
@@ -189,7 +189,7 @@ public class GameUtils
             }, x =>
             {
                 internalGraphic.color = x;
-            }, new Color(internalGraphic.color.r, internalGraphic.color.g, internalGraphic.color.b, endValue), tweenTime);
+            }, new Color(internalGraphic.color.r, internalGraphic.color.g, internalGraphic.color.b, endValue), tweenTime).SetTarget(internalGraphic);
 
             if (tweenParams != null)
             {
@@ -293,7 +293,7 @@ public class GameUtils
             }, x =>
             {
                 internalTextMesh.color = x;
-            }, endValue, tweenTime);
+            }, endValue, tweenTime).SetTarget(internalTextMesh);
 
             if (tweenParams != null)
             {
@@ -321,7 +321,7 @@ public class GameUtils
             }, x =>
             {
                 internalGraphic.color = x;
-            }, endValue, tweenTime);
+            }, endValue, tweenTime).SetTarget(internalGraphic);
 
             if (tweenParams != null)
             {
