@@ -33,7 +33,7 @@ public class AnimatedPopupView : Popup
                 StopCoroutine(_ClosingCoroutine);
                 _ClosingCoroutine = null;
 
-                if (Backdrop && ShowBackdrop)
+                if (Backdrop)
                 {
                     Backdrop.PopState();
                 }
