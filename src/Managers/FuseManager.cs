@@ -250,7 +250,7 @@ public class FuseManager : Singleton<FuseManager> {
 			else
 			{
 				Logging.LogWarning ("FuseManager.GetGameConfigurationValue(string): Could not parse paramter with key [" + key + "] value [" + _GameConfiguration [key] + "].");
-				return 0;
+				return defaultValue;
 			}
 		}
 
