@@ -46,7 +46,7 @@ public class LeaderboardController : Singleton<LeaderboardController>
 
         if (success)
         {
-            _Highscore = (int)Leaderboard.localUserScore.value;
+            _Highscore = Leaderboard.localUserScore.value;
             Debug.Log("[GC] HighSore: " + _Highscore);
             Debug.Log("[GC] HighSore2: " + Leaderboard.localUserScore.formattedValue);
         }
