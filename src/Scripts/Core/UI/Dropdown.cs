@@ -76,7 +76,7 @@ namespace JalraTra.Core.UI
 
 		public void SelectValue (int newValue)
 		{
-			newValue = Mathf.Clamp(newValue, 1, _DropdownItems.Count + 1);
+			newValue = Mathf.Clamp(newValue, 1, _DropdownItems.Count);
 			int alternatingIndex = 0;
 			for (int i = 0; i < _DropdownItems.Count; i++)
 			{
