@@ -62,7 +62,7 @@ public class PrideRixLoadingController : LoadingController
         base.HandleSceneActivation();
 
         ActivateProgress = 0.0f;
-        DOTween.To(() => ActivateProgress, x => ActivateProgress = x, 1, 5).OnUpdate(delegate
+        DOTween.To(() => ActivateProgress, x => ActivateProgress = x, 1, 5).SetTarget(this).OnUpdate(delegate
         {
             SetLoadingProgress(0.5f + (ActivateProgress / 1f) * 0.5f);
         });
@@ -71,7 +71,7 @@ public class PrideRixLoadingController : LoadingController
     public override IEnumerator FinishLoadingScreen()
     {
         yield return base.FinishLoadingScreen();
-        DOTween.Kill(ActivateProgress, false);
+        DOTween.Kill(this, false);
         SetLoadingProgress(1.0f);
 
         yield return null;
