@@ -54,7 +54,7 @@ namespace JalraTra.Core.UI
 			if (dragGameObject)
 			{
 				var dragElement = dragGameObject.GetComponent<DragElement>();
-				if (OnElementEnter != null && dragElement != null && dragElement.CanDrag && dragElement.TestValidClick(eventData))
+				if (dragElement != null && dragElement.CanDrag && dragElement.TestValidClick(eventData))
 				{
 					_CanDrop = true;
 					if (OnElementEnter != null)
