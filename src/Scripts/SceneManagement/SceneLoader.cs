@@ -320,7 +320,7 @@ namespace JalraTra.Core.SceneManagement
 		
 		private IEnumerator UnloadSceneInternal(bool unloadCurrentScene)
 		{
-			for(int i = 0; i < SceneManager.sceneCount; i++)
+			for(int i = SceneManager.sceneCount - 1; i >= 0; i--)
 			{
 				Scene scene = SceneManager.GetSceneAt(i);
 				if(scene.isLoaded == true)
