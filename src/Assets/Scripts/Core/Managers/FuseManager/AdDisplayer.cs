@@ -44,6 +44,12 @@ public class AdDisplayer : MonoBehaviour {
         this.PreloadAd();
     }
 
+    void OnDestroy() {
+        if (FuseManager.Initialized) {
+            Singleton<FuseManager>.Instance.OnAdAvailablityResponse -= this.OnAdReady;
+        }
+    }
+
     private float _PollTime = 0f;
     private float _MaxPollTime = 30.0f;
     private void Update() {
