@@ -84,6 +84,8 @@ public class AdBackupManager : Singleton<AdBackupManager> {
             if (this.IsAdAvailableForZoneID(zoneID)) {
                 // success
                 Singleton<FuseManager>.Instance. HandleAdAvailabilityResponse(true, FuseError.NONE);
+                this._ZonePollCoroutines.Remove(zoneID);
+                yield break;
             }
         }
     }
