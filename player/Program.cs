@@ -89,7 +89,7 @@ public static class Program
 		}
 		catch (Exception e)
 		{
-			Say("error: " + line + ": " + (e is IndexOutOfRangeException ? "missing argument" : e.GetType().Name + ": " + e.Message));
+			Say("error: " + line + ": " + (e is IndexOutOfRangeException && words.Length < (words[0] == "drag" ? 3 : words[0] == "wait" || words[0] == "tap" ? 2 : 1) ? "missing argument" : e.GetType().Name + ": " + e.Message));
 		}
 		return true;
 	}
