@@ -50,13 +50,14 @@ public class TutorialTests
 		Assert.Equal(2, GachaTests.Cards.TotalRewardSlots);
 	}
 
-	// The first transition whose conditions all hold wins; a condition on an unknown action fails, one on a result the action did not give is passed over;
-	// int results compare with int or long values, never with doubles; when no transition holds the script ends.
+	// The first transition whose conditions all hold wins; a condition on an unknown action, or on a result the action did not give, fails;
+	// int results compare with int or long values, never with doubles; when no transition holds, or one names no state, the script ends; a script that did not load stops no other.
 	[Fact]
 	public void ResultsAndConditionsPickTheTransition()
 	{
 		BootWithoutTutorial();
 		Game.Scenario.SetTutorialCheckpoint("Step", 2);
+		Execute("""{"name": "NoStart"}""");
 		string log = Execute("""
 			{"name": "T", "start": {"id": "s", "actions": [
 				{"id": "cp", "type": "FindCheckpoint", "parameters": {"name": "Step"}},
@@ -65,16 +66,17 @@ public class TutorialTests
 			"transitions": [
 				{"nextState": "wrong", "conditions": [{"action": "cp", "result": "value", "test": "EqualTo", "value": 2}, {"action": "host", "result": "active", "test": "EqualTo", "value": false}]},
 				{"nextState": "wrong", "conditions": [{"action": "nobody", "result": "value", "test": "EqualTo", "value": 2}]},
+				{"nextState": "wrong", "conditions": [{"action": "gone", "result": "active", "test": "EqualTo", "value": true}]},
 				{"nextState": "wrong", "conditions": [{"action": "cp", "result": "value", "test": "EqualTo", "value": 2.0}]},
 				{"nextState": "right", "conditions": [
 					{"action": "cp", "result": "value", "test": "GreaterThanOrEqualTo", "value": 2}, {"action": "cp", "result": "value", "test": "LessThan", "value": 3000000000},
 					{"action": "cp", "result": "value", "test": "NotEqualTo", "value": 1},
-					{"action": "host", "result": "active", "test": "EqualTo", "value": true}, {"action": "gone", "result": "active", "test": "EqualTo", "value": true}]},
+					{"action": "host", "result": "active", "test": "EqualTo", "value": true}]},
 				{"nextState": "wrong"}]},
 			"states": [
 				{"id": "wrong", "actions": [{"id": "mark", "type": "SetCheckpoint", "parameters": {"name": "Result", "value": -1}}]},
 				{"id": "right", "actions": [{"id": "mark", "type": "SetCheckpoint", "parameters": {"name": "Result", "value": 1}}],
-					"transitions": [{"nextState": "wrong", "conditions": [{"action": "mark", "result": "value", "test": "EqualTo", "value": 0}, {"action": "cp", "result": "value", "test": "EqualTo", "value": 2}]}]}]}
+					"transitions": [{"nextState": "wrong", "conditions": [{"action": "mark", "result": "value", "test": "EqualTo", "value": 0}, {"action": "cp", "result": "value", "test": "EqualTo", "value": 2}]}, {"nextState": "nowhere"}]}]}
 			""");
 		Assert.DoesNotContain("Malformed", log);
 		Assert.Equal(1, Checkpoint("Result"));

@@ -34,9 +34,9 @@ namespace JalraTra.Core.VisualScripting
                 if (Start.LoadFromJSON(start))
                 {
                     LitJson.JsonData states = null;
+                    States = new List<State>();
                     if (Utils.GetJsonData(jsonData, "states", out states) && states.IsArray)
                     {
-                        States = new List<State>();
                         for (int stateCount = 0; stateCount < states.Count; ++stateCount)
                         {
                             State newState = new State();
@@ -128,6 +128,11 @@ namespace JalraTra.Core.VisualScripting
                                 break;
                             }
                         }
+                        else
+                        {
+                            allConditionsMet = false;
+                            break;
+                        }
                     }
 
                     if (allConditionsMet)
@@ -136,6 +141,7 @@ namespace JalraTra.Core.VisualScripting
                         if (CurrentState == null)
                         {
                             Logging.Log(Logging.Level.Error, this, "NextState could not be found [" + currentTransition.NextState + "].");
+                            CurrentState = beginningState;
                         }
 
                         break;

@@ -42,7 +42,7 @@ namespace JalraTra.Core.VisualScripting
 
         public bool IsActive(string name)
         {
-            StateMachine stateMachine = _StateMachines.Find(x => x.Name.Equals(name));
+            StateMachine stateMachine = _StateMachines.Find(x => x.Name == name);
             if (stateMachine == null)
             {
                 return false;
@@ -53,10 +53,11 @@ namespace JalraTra.Core.VisualScripting
 
         public void StopExecution(string name)
         {
-            StateMachine stateMachine = _StateMachines.Find(x => x.Name.Equals(name));
+            StateMachine stateMachine = _StateMachines.Find(x => x.Name == name);
             if (stateMachine)
             {
                 stateMachine.Stop();
+                Destroy(stateMachine);
                 _StateMachines.Remove(stateMachine);
             }
         }
@@ -66,6 +67,7 @@ namespace JalraTra.Core.VisualScripting
             for (int stateMachineIndex = 0; stateMachineIndex < _StateMachines.Count; ++stateMachineIndex)
             {
                 _StateMachines[stateMachineIndex].Stop();
+                Destroy(_StateMachines[stateMachineIndex]);
             }
 
             _StateMachines.Clear();
