@@ -93,6 +93,7 @@ public class TutorialTests
 		Transform generators = bar.parent;
 		Camera camera = Object.FindObjectOfType<Camera>();
 		Vector3 cameraStart = camera.transform.position;
+		Transform summary = Registered("Gacha_SummaryClose").transform.parent;
 		string log = Execute("""
 			{"name": "T", "start": {"id": "s", "actions": [
 				{"id": "a", "type": "ChangeGameObjectParent", "parameters": {"target": "HostTime_WoodTub", "parent": "Tub_WoodTub", "worldPositionStays": false}},
@@ -111,6 +112,7 @@ public class TutorialTests
 				{"id": "n", "type": "LogEvent", "parameters": {"eventName": "TutorialStep", "parameters": {"step": 3, "name": "buy", "skipped": false}}},
 				{"id": "o", "type": "Log", "parameters": {"message": "step three"}},
 				{"id": "p", "type": "PlaySoundEffect", "parameters": {"sound": "CollectBubbles"}},
+				{"id": "x", "type": "MoveGameObjectToTutorialCanvas", "parameters": {"target": "Gacha_SummaryClose"}},
 				{"id": "q", "type": "MoveGameObjectToTutorialCanvas", "parameters": {"target": "CompletionBar_WoodTub", "showVisibleBlock": true}},
 				{"id": "r", "type": "ShowPointerAtObject", "parameters": {"target": "Tub_WoodTub", "offsetY": 50, "lockRotation": true, "rotationToLock": 90}},
 				{"id": "t", "type": "ShowClickerAtObject", "parameters": {"target": "Host_Button", "speed": 2}},
@@ -139,6 +141,7 @@ public class TutorialTests
 		Assert.Contains("step three", log);
 		Assert.Contains("CollectBubbles", SFXController.Instance.GetComponent<AudioSource>().Played.Last().name);
 		Assert.Same(TutorialCanvas.Instance.transform, bar.parent);
+		Assert.Same(TutorialCanvas.Instance.transform, Registered("Gacha_SummaryClose").transform.parent);
 		Assert.True(Part(TutorialCanvas.Instance, "_VisibleInputBlock").activeSelf);
 		Assert.True(Part(TutorialPointer.Instance, "_Container").activeSelf);
 		Assert.True(Part(TutorialClicker.Instance, "_Down").activeSelf);
@@ -150,6 +153,7 @@ public class TutorialTests
 		Game.Do("wait 1");
 		Assert.False(Object.FindObjectOfType<FlyByView>().BubbleBurstEnabled);
 		Assert.Same(generators, bar.parent);
+		Assert.Same(summary, Registered("Gacha_SummaryClose").transform.parent);
 		Assert.False(Part(TutorialCanvas.Instance, "_VisibleInputBlock").activeSelf);
 		Assert.False(Part(TutorialCanvas.Instance, "_InvisibleInputBlock").activeSelf);
 		Assert.False(Part(TutorialPointer.Instance, "_Container").activeSelf);

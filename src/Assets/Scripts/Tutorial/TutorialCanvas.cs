@@ -111,7 +111,7 @@ public class TutorialCanvas : Singleton<TutorialCanvas>
                 gameObject.transform.SetParent(this.transform, worldPositionStays: false);
                 gameObject.transform.position = originalPosition;
                 gameObject.transform.localScale = new Vector3(gameObject.transform.localScale.x * newSizeScale.x,
-                                                                gameObject.transform.localScale.y * newSizeScale.x,
+                                                                gameObject.transform.localScale.y * newSizeScale.y,
                                                                 1f);
             }
             else
@@ -183,7 +183,7 @@ public class TutorialCanvas : Singleton<TutorialCanvas>
                 }
 
                 var parentCanvas = canvasedObject.OriginalParent.GetComponentInParent<Canvas>();
-                if (parentCanvas.renderMode == RenderMode.WorldSpace)
+                if (parentCanvas != null && parentCanvas.renderMode == RenderMode.WorldSpace)
                 {
                     canvasedObject.GameObject.transform.SetParent(canvasedObject.OriginalParent, worldPositionStays: true);
                     canvasedObject.GameObject.transform.position = canvasedObject.OriginalPosition;

@@ -75,6 +75,7 @@ public class TutorialDragger : Singleton<TutorialDragger>
         _Up.SetActive(false);
         _Down.SetActive(false);
         StopAllCoroutines();
+        transform.DOKill();
     }
 
     private IEnumerator AnimatePosition(Vector2 fromPosition, Vector2 toPosition, float duration)

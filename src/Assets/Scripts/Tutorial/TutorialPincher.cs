@@ -14,7 +14,7 @@ public class TutorialPincher : Singleton<TutorialPincher>
     {
         Hide();
 
-        transform.GetComponent<RectTransform>().anchoredPosition = position;
+        transform.GetComponent<RectTransform>().anchoredPosition = position + new Vector2(offset.x, offset.y);
         StartCoroutine(AnimateIn());
     }
 
@@ -22,7 +22,7 @@ public class TutorialPincher : Singleton<TutorialPincher>
     {
         Hide();
 
-        transform.GetComponent<RectTransform>().anchoredPosition = position;
+        transform.GetComponent<RectTransform>().anchoredPosition = position + new Vector2(offset.x, offset.y);
         StartCoroutine(AnimateOut());
     }
 
@@ -52,8 +52,8 @@ public class TutorialPincher : Singleton<TutorialPincher>
 
     private IEnumerator AnimateOut()
     {
-        _Out.SetActive(true);
-        _In.SetActive(false);
+        _Out.SetActive(false);
+        _In.SetActive(true);
 
         while (true)
         {

@@ -63,7 +63,8 @@ public class TutorialPointer : Singleton<TutorialPointer>
         }
         else
         {
-            Vector3 direction = (pointAt.position - transform.position).normalized;
+            Vector3 pointAtPosition = pointAt is RectTransform ? pointAt.position : (Vector3)RectTransformUtility.WorldToScreenPoint(Camera.main, pointAt.position);
+            Vector3 direction = (pointAtPosition - transform.position).normalized;
             rotation = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg - 90;
         }
 
