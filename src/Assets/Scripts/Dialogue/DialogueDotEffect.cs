@@ -25,6 +25,10 @@ public class DialogueDotEffect : MonoBehaviour
         }
 
         StopAllCoroutines();
+        if (gameObject.activeInHierarchy)
+        {
+            StartCoroutine(Loop());
+        }
     }
 
     private IEnumerator Loop()

@@ -71,7 +71,7 @@ public class OpenDialogueAction : Action
                     Singleton<DialogueBox>.Instance.OpenDialogue((string)dialogueData, dialogueLocation, true, true, true, characterName, characterEmotion);
                 }
 
-                if (closeType == CloseType.Delay)
+                if (closeType == CloseType.Delay && i + 1 == dialogueDatas.Count)
                 {
                     yield return new WaitForSeconds((float)FindDoubleParameter("delayTime"));
                     Singleton<DialogueBox>.Instance.EnableCloseOnClick();
