@@ -50,13 +50,14 @@ public class TutorialTests
 		Assert.Equal(2, GachaTests.Cards.TotalRewardSlots);
 	}
 
-	// The first transition whose conditions all hold wins; a condition on an unknown action fails, one on a result the action did not give is passed over;
-	// int results compare with int or long values, never with doubles; when no transition holds the script ends.
+	// The first transition whose conditions all hold wins; a condition on an unknown action, or on a result the action did not give, fails;
+	// int results compare with int or long values, never with doubles; when no transition holds, or one names no state, the script ends; a script that did not load stops no other.
 	[Fact]
 	public void ResultsAndConditionsPickTheTransition()
 	{
 		BootWithoutTutorial();
 		Game.Scenario.SetTutorialCheckpoint("Step", 2);
+		Execute("""{"name": "NoStart"}""");
 		string log = Execute("""
 			{"name": "T", "start": {"id": "s", "actions": [
 				{"id": "cp", "type": "FindCheckpoint", "parameters": {"name": "Step"}},
@@ -65,16 +66,17 @@ public class TutorialTests
 			"transitions": [
 				{"nextState": "wrong", "conditions": [{"action": "cp", "result": "value", "test": "EqualTo", "value": 2}, {"action": "host", "result": "active", "test": "EqualTo", "value": false}]},
 				{"nextState": "wrong", "conditions": [{"action": "nobody", "result": "value", "test": "EqualTo", "value": 2}]},
+				{"nextState": "wrong", "conditions": [{"action": "gone", "result": "active", "test": "EqualTo", "value": true}]},
 				{"nextState": "wrong", "conditions": [{"action": "cp", "result": "value", "test": "EqualTo", "value": 2.0}]},
 				{"nextState": "right", "conditions": [
 					{"action": "cp", "result": "value", "test": "GreaterThanOrEqualTo", "value": 2}, {"action": "cp", "result": "value", "test": "LessThan", "value": 3000000000},
 					{"action": "cp", "result": "value", "test": "NotEqualTo", "value": 1},
-					{"action": "host", "result": "active", "test": "EqualTo", "value": true}, {"action": "gone", "result": "active", "test": "EqualTo", "value": true}]},
+					{"action": "host", "result": "active", "test": "EqualTo", "value": true}]},
 				{"nextState": "wrong"}]},
 			"states": [
 				{"id": "wrong", "actions": [{"id": "mark", "type": "SetCheckpoint", "parameters": {"name": "Result", "value": -1}}]},
 				{"id": "right", "actions": [{"id": "mark", "type": "SetCheckpoint", "parameters": {"name": "Result", "value": 1}}],
-					"transitions": [{"nextState": "wrong", "conditions": [{"action": "mark", "result": "value", "test": "EqualTo", "value": 0}, {"action": "cp", "result": "value", "test": "EqualTo", "value": 2}]}]}]}
+					"transitions": [{"nextState": "wrong", "conditions": [{"action": "mark", "result": "value", "test": "EqualTo", "value": 0}, {"action": "cp", "result": "value", "test": "EqualTo", "value": 2}]}, {"nextState": "nowhere"}]}]}
 			""");
 		Assert.DoesNotContain("Malformed", log);
 		Assert.Equal(1, Checkpoint("Result"));
@@ -91,6 +93,7 @@ public class TutorialTests
 		Transform generators = bar.parent;
 		Camera camera = Object.FindObjectOfType<Camera>();
 		Vector3 cameraStart = camera.transform.position;
+		Transform summary = Registered("Gacha_SummaryClose").transform.parent;
 		string log = Execute("""
 			{"name": "T", "start": {"id": "s", "actions": [
 				{"id": "a", "type": "ChangeGameObjectParent", "parameters": {"target": "HostTime_WoodTub", "parent": "Tub_WoodTub", "worldPositionStays": false}},
@@ -109,6 +112,7 @@ public class TutorialTests
 				{"id": "n", "type": "LogEvent", "parameters": {"eventName": "TutorialStep", "parameters": {"step": 3, "name": "buy", "skipped": false}}},
 				{"id": "o", "type": "Log", "parameters": {"message": "step three"}},
 				{"id": "p", "type": "PlaySoundEffect", "parameters": {"sound": "CollectBubbles"}},
+				{"id": "x", "type": "MoveGameObjectToTutorialCanvas", "parameters": {"target": "Gacha_SummaryClose"}},
 				{"id": "q", "type": "MoveGameObjectToTutorialCanvas", "parameters": {"target": "CompletionBar_WoodTub", "showVisibleBlock": true}},
 				{"id": "r", "type": "ShowPointerAtObject", "parameters": {"target": "Tub_WoodTub", "offsetY": 50, "lockRotation": true, "rotationToLock": 90}},
 				{"id": "t", "type": "ShowClickerAtObject", "parameters": {"target": "Host_Button", "speed": 2}},
@@ -137,6 +141,7 @@ public class TutorialTests
 		Assert.Contains("step three", log);
 		Assert.Contains("CollectBubbles", SFXController.Instance.GetComponent<AudioSource>().Played.Last().name);
 		Assert.Same(TutorialCanvas.Instance.transform, bar.parent);
+		Assert.Same(TutorialCanvas.Instance.transform, Registered("Gacha_SummaryClose").transform.parent);
 		Assert.True(Part(TutorialCanvas.Instance, "_VisibleInputBlock").activeSelf);
 		Assert.True(Part(TutorialPointer.Instance, "_Container").activeSelf);
 		Assert.True(Part(TutorialClicker.Instance, "_Down").activeSelf);
@@ -148,6 +153,7 @@ public class TutorialTests
 		Game.Do("wait 1");
 		Assert.False(Object.FindObjectOfType<FlyByView>().BubbleBurstEnabled);
 		Assert.Same(generators, bar.parent);
+		Assert.Same(summary, Registered("Gacha_SummaryClose").transform.parent);
 		Assert.False(Part(TutorialCanvas.Instance, "_VisibleInputBlock").activeSelf);
 		Assert.False(Part(TutorialCanvas.Instance, "_InvisibleInputBlock").activeSelf);
 		Assert.False(Part(TutorialPointer.Instance, "_Container").activeSelf);
