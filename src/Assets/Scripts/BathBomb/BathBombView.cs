@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using JalraTra.Core.Common;
-using JalraTra.Event;
-using JalraTra.MenuSystem;
 using Spine.Unity;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using JalraTra.Core.Testing;
 using UnityEngine;
 
 public class AnimatedPopupView : Popup

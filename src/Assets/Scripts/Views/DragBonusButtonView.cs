@@ -1,6 +1,5 @@
 using JalraTra.Core.Common;
 using JalraTra.Core.UI;
-using JalraTra.Core.Util;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using JalraTra.Core.Common;
 using UnityEngine;
 using UnityEngine.UI;
-using JalraTra.App.Content;
-using JalraTra.Core.App.Content;
-using JalraTra.Core.App.Save;
-using JalraTra.Core.App.Events;
 using Quadruple;
 
 public class GachaStoreView : MonoBehaviour

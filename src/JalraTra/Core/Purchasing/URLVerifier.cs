@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using JalraTra.Core.Common;
 using JalraTra.Core.Networking;
-using ARPG;
 
 namespace JalraTra.Core.Purchasing
 {
