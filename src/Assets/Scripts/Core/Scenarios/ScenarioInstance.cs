@@ -93,7 +93,7 @@ public class ScenarioInstance
     {
         get { return _GuestDisappearTime; }
     }
-    private double _GuestCooldownTimer = -1000;
+    private double _GuestCooldownTimer = Constants.GuestCooldownTimerInactive;
     public double GuestCooldownTimer
     {
         get { return _GuestCooldownTimer; }
@@ -223,7 +223,7 @@ public class ScenarioInstance
 
         PermanentGuestFrequencyMultiplier = 1;
 
-        _DuckyBankReward = 600;
+        _DuckyBankReward = Constants.DuckyBankDefaultReward;
 
         TapTimeMeterFillAmount = 0;
         _SaveTimer = 0;
@@ -233,7 +233,7 @@ public class ScenarioInstance
 
 
         PermanentAutoGenerators = new List<string>();
-        _GuestCooldownTimer = -1000;
+        _GuestCooldownTimer = Constants.GuestCooldownTimerInactive;
     }
 
     public void Update()
@@ -254,8 +254,8 @@ public class ScenarioInstance
 
         if(DailyBonusAdsMultiplierNextResetTime < PrideRixSave.Instance.CurrentTime)
         {
-            int absoluteDays = (int)(PrideRixSave.Instance.CurrentTime / 86400.0);
-            DailyBonusAdsMultiplierNextResetTime = (absoluteDays + 1) * 86400.0;
+            int absoluteDays = (int)(PrideRixSave.Instance.CurrentTime / Constants.DayLength);
+            DailyBonusAdsMultiplierNextResetTime = (absoluteDays + 1) * Constants.DayLength;
             SaveData();
         }
         if(DailyBonusAdsMultiplierExpiryTime < PrideRixSave.Instance.CurrentTime)
@@ -537,7 +537,7 @@ public class ScenarioInstance
             SetBundleSaleStartTime(PrideRixSave.Instance.CurrentTime, "StarterPack");
             SaveData();
         }
-        if (LastSaveTime > PrideRixSave.Instance.CurrentTime + 3600)
+        if (LastSaveTime > PrideRixSave.Instance.CurrentTime + Constants.HourLength)
         {
             LastSaveTime = PrideRixSave.Instance.CurrentTime;
             DailyBonusAdsMultiplierExpiryTime = -1;
@@ -558,11 +558,11 @@ public class ScenarioInstance
                 GachaDataObject gachaData = Data.GetGachaData(keysToUpdate[i]);
                 if (gachaData != null)
                 {
-                    _TimeUntilGachaBoxFree[keysToUpdate[i]] = LastSaveTime + gachaData.FreeTimeInHours * 3600;
+                    _TimeUntilGachaBoxFree[keysToUpdate[i]] = LastSaveTime + gachaData.FreeTimeInHours * Constants.HourLength;
                 }
                 else
                 {
-                    _TimeUntilGachaBoxFree[keysToUpdate[i]] = LastSaveTime + 3600 * 3;
+                    _TimeUntilGachaBoxFree[keysToUpdate[i]] = LastSaveTime + Constants.HourLength * 3;
                 }
             }
             keysToUpdate.Clear();
@@ -570,7 +570,7 @@ public class ScenarioInstance
             {
                 keysToUpdate.Add(item.Key);
             }
-            double old = LastSaveTime - 3600 * 72;
+            double old = LastSaveTime - Constants.HourLength * 72;
             for (int i = 0; i < keysToUpdate.Count; ++i)
             {
                 _BundleStartSaleDate[keysToUpdate[i]] = old;
@@ -1524,7 +1524,7 @@ public class ScenarioInstance
 
     public void SetGuestDisappearTime()
     {
-        _GuestCooldownTimer = -1000;
+        _GuestCooldownTimer = Constants.GuestCooldownTimerInactive;
         _GuestDisappearTime = PrideRixSave.Instance.CurrentTime + UnityEngine.Random.Range((float)Data.MinGuestAppearTime, (float)Data.MaxGuestAppearTime);
     }
 
@@ -1550,7 +1550,7 @@ public class ScenarioInstance
 
     public bool GuestCooldownTimerIsInactive()
     {
-        return _GuestCooldownTimer == -1000;
+        return _GuestCooldownTimer == Constants.GuestCooldownTimerInactive;
     }
 
 

@@ -42,7 +42,7 @@ public class GachaBoxView : MonoBehaviour {
     {
         if (CanBeFree)
         {
-            Singleton<PrideRixSave>.Instance.CurrentScenario.ChangeBoxFreeTime(Singleton<PrideRixSave>.Instance.CurrentTime + (_GachaInfo.FreeTimeInHours * 3600.0d), _GachaInfo.ID);
+            Singleton<PrideRixSave>.Instance.CurrentScenario.ChangeBoxFreeTime(Singleton<PrideRixSave>.Instance.CurrentTime + (_GachaInfo.FreeTimeInHours * Constants.HourLength), _GachaInfo.ID);
             Singleton<PrideRixSave>.Instance.CurrentScenario.SaveData();
         }
     }

@@ -175,7 +175,7 @@ public class GachaPreviewView : MonoBehaviour
         _YouGachaPopup.RevealPopup(_SelectedGacha, _IconContainer);
         if (_SelectedGacha.IsFree)
         {
-            Singleton<PrideRixSave>.Instance.CurrentScenario.ChangeBoxFreeTime(Singleton<PrideRixSave>.Instance.CurrentTime + (_SelectedGacha.GachaInfo.FreeTimeInHours * 3600), _SelectedGacha.GachaInfo.ID);
+            Singleton<PrideRixSave>.Instance.CurrentScenario.ChangeBoxFreeTime(Singleton<PrideRixSave>.Instance.CurrentTime + (_SelectedGacha.GachaInfo.FreeTimeInHours * Constants.HourLength), _SelectedGacha.GachaInfo.ID);
 
             Singleton<PrideRixSave>.Instance.CurrentScenario.SaveData();
         }
