@@ -402,11 +402,11 @@ public class ScenarioView : MonoBehaviour
             string suffix;
             string sudsName;
             Quad currentPPS = CurrentScenario.GetGeneratorsPPS (!ShowAllPPS, false);
-            _ClickPPSForFrame /= 0.1f;
+            _ClickPPSForFrame /= Constants.PPSUpdateTime;
             _PPSAmount = (_PPSAmount * 0.8f) + (currentPPS + _ClickPPSForFrame) * 0.2f;
             _ClickPPSForFrame = 0;
             _PPSText.text = "<sprite name=\"Suds\"> " + FormattingHelpers.SudCountToString (_PPSAmount, out sudsName, out suffix, true) + sudsName + "/s";
-            _PPSUpdateTime += 0.1f;
+            _PPSUpdateTime += Constants.PPSUpdateTime;
             if (_PPSFill != null && !_TweeningPPSMeter) {
                 double amount = 0;
                 if (_AllUnlocked) {
@@ -711,7 +711,7 @@ public class ScenarioView : MonoBehaviour
             if (totalPurchasesSince >= generator.DataObject.PurchasesPerDuckyBankIncrease)
             {
                 generator.Data.AddPurchasesSinceLastDuckyBankIncrease(-generator.Data.PurchasesSinceLastDuckyBankIncrease);
-                amtToAdd = 1 * numBought;
+                amtToAdd = Constants.DuckyBankRewardInc * numBought;
             }
             else
             {
