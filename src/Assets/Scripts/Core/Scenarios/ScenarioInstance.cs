@@ -1032,7 +1032,7 @@ public class ScenarioInstance
 
     public Quad GetHostTapAmount()
     {
-        Quad totalAmount = (Quad)((Quad)Data.HostBaseTapCurrency + PermanentHostFlatIncrease) * HostTapMultiplier * GlobalCurrencyMultiplier * PermanentHostTapMultiplier;
+        Quad totalAmount = ((Quad)Data.HostBaseTapCurrency + PermanentHostFlatIncrease) * HostTapMultiplier * GlobalCurrencyMultiplier * PermanentHostTapMultiplier;
         if (DailyBonusAdsMultiplierExpiryTime > PrideRixSave.Instance.CurrentTime)
         {
             totalAmount *= PrideRixSave.Instance.CurrentScenario.Data.BonusAdRewardMultiplier;
