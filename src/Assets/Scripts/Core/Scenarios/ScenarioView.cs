@@ -843,8 +843,7 @@ public class ScenarioView : MonoBehaviour
 
 			_SpawnedGenerators [i].ShowUI (!enable);
 			if (_SpawnedGenerators [i].Data.Owned > 0) {
-				var enableInput = enable;
-				_SpawnedGenerators [i].EnableDropDetection (enableInput, id);
+				_SpawnedGenerators [i].EnableDropDetection (enable, id);
 			}
 		}
 	}
