@@ -63,11 +63,11 @@ public class PrestigeObjectView : MonoBehaviour
         else
         {
 
-            var ugoly = "";
-            var uglyTwo = "";
+            var name = "";
+            var symbol = "";
 
             _PriceObject.gameObject.SetActive( Singleton<PrideRixSave>.Instance.CurrentScenario.CanPrestige );
-            _PriceText.text = FormattingHelpers.SudCountToString( Singleton<PrideRixSave>.Instance.CurrentScenario.Data.GetPrestigeCost( Singleton<PrideRixSave>.Instance.CurrentScenario.PrestigeCurrency ), out uglyTwo, out ugoly)+uglyTwo;
+            _PriceText.text = FormattingHelpers.SudCountToString( Singleton<PrideRixSave>.Instance.CurrentScenario.Data.GetPrestigeCost( Singleton<PrideRixSave>.Instance.CurrentScenario.PrestigeCurrency ), out symbol, out name)+symbol;
         }
 
     }
@@ -124,10 +124,10 @@ public class PrestigeObjectView : MonoBehaviour
         _PriceObject.gameObject.SetActive( true );
 
 
-        var ugoly = "";
-        var uglyTwo = "";
+        var name = "";
+        var symbol = "";
         
-        _PriceText.text = FormattingHelpers.SudCountToString( Singleton<PrideRixSave>.Instance.CurrentScenario.Data.GetPrestigeCost( Singleton<PrideRixSave>.Instance.CurrentScenario.PrestigeCurrency ) , out uglyTwo, out ugoly)+uglyTwo;
+        _PriceText.text = FormattingHelpers.SudCountToString( Singleton<PrideRixSave>.Instance.CurrentScenario.Data.GetPrestigeCost( Singleton<PrideRixSave>.Instance.CurrentScenario.PrestigeCurrency ) , out symbol, out name)+symbol;
     }
 
 

@@ -399,13 +399,13 @@ public class ScenarioView : MonoBehaviour
         _PPSUpdateTime -= Time.deltaTime;
         if (_PPSUpdateTime < 0.0f)
         {
-            string suffix;
-            string sudsName;
+            string name;
+            string symbol;
             Quad currentPPS = CurrentScenario.GetGeneratorsPPS (!ShowAllPPS, false);
             _ClickPPSForFrame /= Constants.PPSUpdateTime;
             _PPSAmount = (_PPSAmount * 0.8f) + (currentPPS + _ClickPPSForFrame) * 0.2f;
             _ClickPPSForFrame = 0;
-            _PPSText.text = "<sprite name=\"Suds\"> " + FormattingHelpers.SudCountToString (_PPSAmount, out sudsName, out suffix, true) + sudsName + "/s";
+            _PPSText.text = "<sprite name=\"Suds\"> " + FormattingHelpers.SudCountToString (_PPSAmount, out symbol, out name, true) + symbol + "/s";
             _PPSUpdateTime += Constants.PPSUpdateTime;
             if (_PPSFill != null && !_TweeningPPSMeter) {
                 double amount = 0;
@@ -478,9 +478,9 @@ public class ScenarioView : MonoBehaviour
 
     public IEnumerator PromptForDoubleMoney()
     {
-        String sudsCount;
-		String sudsCountSign;
-		yield return BasicAnswerPopup.Instance.OpenLocalizedPopupAndWait ("string_ReturnBonusPopup_Title", StringLocalization.Instance.GetStringWithStringReplacement ("string_ReturnBonusPopup_Body", "{value}", FormattingHelpers.SudCountToString (CurrentScenario.StartupEarnings, out sudsCount, out sudsCountSign, false)+sudsCount), "string_Generic_NoButton", "string_Generic_YesButton");
+        String symbol;
+		String name;
+		yield return BasicAnswerPopup.Instance.OpenLocalizedPopupAndWait ("string_ReturnBonusPopup_Title", StringLocalization.Instance.GetStringWithStringReplacement ("string_ReturnBonusPopup_Body", "{value}", FormattingHelpers.SudCountToString (CurrentScenario.StartupEarnings, out symbol, out name, false)+symbol), "string_Generic_NoButton", "string_Generic_YesButton");
 
         if (BasicAnswerPopup.Instance.SelectedButton == AnswerPopup<BasicAnswerPopup>.Button.Right)
         {

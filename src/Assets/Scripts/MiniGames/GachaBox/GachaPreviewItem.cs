@@ -55,9 +55,9 @@ public class GachaPreviewItem : MonoBehaviour
                 if (preview.MinRewarded == preview.MaxRewarded)
                 {
                     string suffix;
-                    string amount;
+                    string name;
 
-                    string result = FormattingHelpers.SudCountToString((Quadruple.Quad)(double)preview.MinRewarded * pps, out suffix, out amount);
+                    string result = FormattingHelpers.SudCountToString((Quadruple.Quad)(double)preview.MinRewarded * pps, out suffix, out name);
 
                     _Amount.text = result + suffix;
 
@@ -65,12 +65,12 @@ public class GachaPreviewItem : MonoBehaviour
                 else
                 {
                     string suffix1;
-                    string amount1;
-                    string result1 = FormattingHelpers.SudCountToString((Quadruple.Quad)(double)preview.MinRewarded * pps, out suffix1, out amount1);
+                    string name1;
+                    string result1 = FormattingHelpers.SudCountToString((Quadruple.Quad)(double)preview.MinRewarded * pps, out suffix1, out name1);
 
                     string suffix2;
-                    string amount2;
-                    string result2 = FormattingHelpers.SudCountToString((Quadruple.Quad)(double)preview.MaxRewarded * pps, out suffix2, out amount2);
+                    string name2;
+                    string result2 = FormattingHelpers.SudCountToString((Quadruple.Quad)(double)preview.MaxRewarded * pps, out suffix2, out name2);
                     _Amount.text = result1 + suffix1 + "-" + result2 + suffix2;
                 }
                 break;

@@ -237,8 +237,8 @@ public class YouGachaScreenPopup : MonoBehaviour
         {
             Quad total = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(false, true) * (Quad)totalSwus;
             string suffix = string.Empty;
-            string praticle = string.Empty;
-            string value = FormattingHelpers.SudCountToString(total, out suffix, out praticle); 
+            string name = string.Empty;
+            string value = FormattingHelpers.SudCountToString(total, out suffix, out name); 
             GameObject obj = GameObject.Instantiate(_GachaSummaryItemPrefab, _GachaSummaryItemContainer);
             obj.transform.localPosition = Vector3.zero;
             obj.transform.localScale = Vector3.one;

@@ -189,10 +189,10 @@ public class UpgradeData
 
                 tapMultiplierReplacements["{Value}"] = Value.ToString();
 
-                string amountStr;
-                string suffix;
-                tapMultiplierReplacements["{Value2}"] = FormattingHelpers.SudCountToString(tapCurrency, out amountStr, out suffix) + amountStr;
-                tapMultiplierReplacements["{Value3}"] = FormattingHelpers.SudCountToString(finalPPS, out amountStr, out suffix) + amountStr;
+                string symbol;
+                string name;
+                tapMultiplierReplacements["{Value2}"] = FormattingHelpers.SudCountToString(tapCurrency, out symbol, out name) + symbol;
+                tapMultiplierReplacements["{Value3}"] = FormattingHelpers.SudCountToString(finalPPS, out symbol, out name) + symbol;
 
                 if (owned)
                 {
@@ -222,9 +222,9 @@ public class UpgradeData
 
                 tapPPSReplacements["{Value}"] = Value.ToString();
 
-                string amountStr2;
-                string suffix2;
-                tapPPSReplacements["{Value2}"] = FormattingHelpers.SudCountToString(finalPPS2 - tapCurrency2, out amountStr2, out suffix2) + amountStr2;
+                string symbol2;
+                string name2;
+                tapPPSReplacements["{Value2}"] = FormattingHelpers.SudCountToString(finalPPS2 - tapCurrency2, out symbol2, out name2) + symbol2;
 
                 if (owned)
                 {

@@ -86,15 +86,15 @@ public class UpgradeScreenPopup : MonoBehaviour
         _GeneratorName.text = StringLocalization.Instance.GetString(_Generator.Info.DisplayName);
         _GeneratorQuantity.text = "x" + _Generator.Owned;
         
-        string suffix = null;
-        string suffixVerbose = null;
+        string name = null;
+        string symbol = null;
         if (_Generator.GetCompletionTime() < 0.1d)
         {
-            _GeneratorPPS.text = FormattingHelpers.SudCountToString(_Generator.GetProductionPerSecond(), out suffixVerbose, out suffix) + " /s";
+            _GeneratorPPS.text = FormattingHelpers.SudCountToString(_Generator.GetProductionPerSecond(), out symbol, out name) + " /s";
         }
         else
         {
-            _GeneratorPPS.text = FormattingHelpers.SudCountToString(PrideRixSave.Instance.CurrentScenario.GetProductionAmount(_Generator.Info.ID), out suffixVerbose, out suffix);
+            _GeneratorPPS.text = FormattingHelpers.SudCountToString(PrideRixSave.Instance.CurrentScenario.GetProductionAmount(_Generator.Info.ID), out symbol, out name);
         }
         
         _GeneratorCompletionTime.text = FormattingHelpers.TimeToString(_Generator.GetCompletionTime());

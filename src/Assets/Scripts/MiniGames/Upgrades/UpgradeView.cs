@@ -27,12 +27,12 @@ public class UpgradeView : MonoBehaviour
     public void SetData(UpgradeData upgrade, GeneratorInstance generator)
     {
         string suffix = null;
-        string concat = null;
+        string name = null;
 
         _UpgradeInfo = upgrade;
         _Generator = generator;
         // Name and description
-        _CostText.text = "<sprite name=\"Suds\"> " + FormattingHelpers.SudCountToString(_Generator.GetUpgradeCost(_UpgradeInfo, _Generator.UpgradeResetLevel), out suffix, out concat, false) + suffix;
+        _CostText.text = "<sprite name=\"Suds\"> " + FormattingHelpers.SudCountToString(_Generator.GetUpgradeCost(_UpgradeInfo, _Generator.UpgradeResetLevel), out suffix, out name, false) + suffix;
         _Title.text = Singleton<StringLocalization>.Instance.GetString(_UpgradeInfo.Title);
         if (_Generator.UpgradeResetLevel > 0)
         {
@@ -77,7 +77,7 @@ public class UpgradeView : MonoBehaviour
     public void RefreshView()
     {
         string suffix = null;
-        string concat = null;
+        string name = null;
         IsNextUpgrade = false;
         if (IsOwned())
         {
@@ -97,7 +97,7 @@ public class UpgradeView : MonoBehaviour
         {
             _Checkmark.gameObject.SetActive(false);
             _Cost.SetActive(true);
-            _CostText.text = "<sprite name=\"Suds\"> " + FormattingHelpers.SudCountToString(_Generator.GetUpgradeCost(_UpgradeInfo, _Generator.UpgradeResetLevel), out suffix, out concat, false) + suffix;
+            _CostText.text = "<sprite name=\"Suds\"> " + FormattingHelpers.SudCountToString(_Generator.GetUpgradeCost(_UpgradeInfo, _Generator.UpgradeResetLevel), out suffix, out name, false) + suffix;
             _Button.interactable = _Generator.GetUpgradeCost(_UpgradeInfo, _Generator.UpgradeResetLevel) <= Singleton<PrideRixSave>.Instance.CurrentScenario.Currency;
             IsNextUpgrade = true;
         }
