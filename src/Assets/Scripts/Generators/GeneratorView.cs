@@ -113,8 +113,8 @@ public class GeneratorView : MonoBehaviour
 
     void Start()
     {
-        EventTrigger trigger2 = _SkeletonBack.GetComponent<EventTrigger>();
-        foreach (EventTrigger.Entry entry in trigger2.triggers)
+        EventTrigger trigger = _SkeletonBack.GetComponent<EventTrigger>();
+        foreach (EventTrigger.Entry entry in trigger.triggers)
         {
             switch (entry.eventID)
             {

@@ -687,9 +687,9 @@ public class ScenarioView : MonoBehaviour
         }
         else
         {
-            float nextUpgradeLevel;
+            float lastUpgradeLevel;
 			float tierLevel;
-			generator.Data.GetAvailableUpgradeTargets (out nextUpgradeLevel, out tierLevel);
+			generator.Data.GetAvailableUpgradeTargets (out lastUpgradeLevel, out tierLevel);
 			switch (CurrentScenario.CurrentBuyMode) {
 			case BuyModeView.GeneratorBuyMode.One:
 				numBought = 1;
@@ -728,8 +728,8 @@ public class ScenarioView : MonoBehaviour
             CurrentScenario.ChangeCurrency(-cost);
             CurrentScenario.IncreaseOwnedGenerators(generator.Data.Info.ID, numBought);
             generator.Data.ResetCheckingUpgrades();
-            Quad warren;
-            generator.ShowGlitter(generator.Data.UpgradeAvailable(out warren));
+            Quad upgradeCost;
+            generator.ShowGlitter(generator.Data.UpgradeAvailable(out upgradeCost));
             CurrentScenario.SaveData();
 			generator.LevelView.PlaySpentSuds ();
         }
