@@ -103,7 +103,7 @@ public class GachaDataObject : ScriptableObject
             totalChance += this.Rewards[i].Chance;
         }
 
-        int o = 0;
+        int rerolls = 0;
 
         for (i = 0; i < amount; i++)
         {
@@ -127,9 +127,9 @@ public class GachaDataObject : ScriptableObject
                             var gen = JalraTra.Core.Common.Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorData(results[i].Target);
                             if (gen.Owned <= 0)
                             {
-                                o++;
+                                rerolls++;
 
-                                if (o < 30)
+                                if (rerolls < 30)
                                 {
                                     i--;
                                 }

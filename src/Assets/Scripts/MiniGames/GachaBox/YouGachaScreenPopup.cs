@@ -192,7 +192,7 @@ public class YouGachaScreenPopup : MonoBehaviour
     private void ShowSummaryPopup()
     {
         _ShowingSummary = true;
-        double totalSwus = 0;
+        double totalSuds = 0;
         double totalDucks = 0;
         double totalWarps = 0;
         Dictionary<string, double> shardSummary = new Dictionary<string, double>();
@@ -202,7 +202,7 @@ public class YouGachaScreenPopup : MonoBehaviour
             switch(reward.Type)
             {
                 case GachaDataObject.RewardType.Currency:
-                    totalSwus += reward.Quantity;
+                    totalSuds += reward.Quantity;
                     break;
                 case GachaDataObject.RewardType.Shard:
                     if(shardSummary.ContainsKey(reward.Target))
@@ -233,9 +233,9 @@ public class YouGachaScreenPopup : MonoBehaviour
                 item.SetShardData(pair.Key,"x" + pair.Value);
             }
         }
-        if(totalSwus > 0)
+        if(totalSuds > 0)
         {
-            Quad total = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(false, true) * (Quad)totalSwus;
+            Quad total = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(false, true) * (Quad)totalSuds;
             string suffix = string.Empty;
             string name = string.Empty;
             string value = FormattingHelpers.SudCountToString(total, out suffix, out name); 
