@@ -259,10 +259,10 @@ public class FormattingHelpers
             }
             else
             {
-                var ceilVal = Mathf.FloorToInt((float)finalVal);
+                var floorVal = Mathf.FloorToInt((float)finalVal);
                 name = string.Empty;
                 symbol = string.Empty;
-                return ceilVal.ToString("N0");
+                return floorVal.ToString("N0");
             }
         }
 
