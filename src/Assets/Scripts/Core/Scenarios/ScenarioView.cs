@@ -293,7 +293,7 @@ public class ScenarioView : MonoBehaviour
                     comparisonPrestigeRequirement = (double)generatorsEarned;
                 }
                 double generatorsEarnedInLog = ((Quad.Log(generatorsEarned) / Quad.Log(10)));
-                _MaxScoll = (float)(1.0 + 0.1 * (double)(comparisonPrestigeRequirement / CurrentScenario.Data.PrestigePPSRequirement));
+                _MaxScoll = (float)(1.0 + 0.1 * (comparisonPrestigeRequirement / CurrentScenario.Data.PrestigePPSRequirement));
             }
         }
         return _MaxScoll;
