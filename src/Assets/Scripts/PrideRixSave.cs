@@ -26,9 +26,9 @@ public class PrideRixSave : Singleton<PrideRixSave>
 
 	private bool _SoundEnabled = true;
 
-	private int _NotificationsStatus = 1;	//Allow
+	private int _NotificationsStatus = NotificationsStatuses.On;
 	private int _RateStatus = 1;
-	private double _RatingsPromptLastTime = 2147483646+1; //Max Int
+	private double _RatingsPromptLastTime = int.MaxValue;
 	public bool CheckedNotificationsForGhostsMinigame = false;
 	public bool CheckedNotificationsForFreeBox = false;
 
