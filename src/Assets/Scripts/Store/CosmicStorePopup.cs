@@ -46,11 +46,11 @@ public class CosmicStorePopup : MonoBehaviour
         Vector3 vec = _Content.localPosition;
         vec.y = 0;
         _Content.localPosition = vec;
-        string charString;
-        string amountToString;
-        var valStr = FormattingHelpers.SudCountToString((Quad)earnedPrestigeCurrency, out charString, out amountToString);
+        string symbol;
+        string name;
+        var valStr = FormattingHelpers.SudCountToString((Quad)earnedPrestigeCurrency, out symbol, out name);
 
-        _EarnedPrestige.text = Singleton<StringLocalization>.Instance.GetStringWithStringReplacement(!_Earned ? "string_PrestigePreview_YoullEarn" : "string_CosmicPopup_EarnedAmount", "{value}", "<sprite name=\"Golden\">" + valStr + charString);
+        _EarnedPrestige.text = Singleton<StringLocalization>.Instance.GetStringWithStringReplacement(!_Earned ? "string_PrestigePreview_YoullEarn" : "string_CosmicPopup_EarnedAmount", "{value}", "<sprite name=\"Golden\">" + valStr + symbol);
         _EarnedAmount = earnedPrestigeCurrency;
 
         _PopupView.OpenPopup();
@@ -100,11 +100,11 @@ public class CosmicStorePopup : MonoBehaviour
 
     public void RefreshView()
     {
-        string charString;
-        string amountToString;
-        string currencyAmount = "<sprite name=\"Golden\">" + FormattingHelpers.SudCountToString((Quad)Singleton<PrideRixSave>.Instance.CurrentScenario.PrestigeCurrency, out charString, out amountToString);
+        string symbol;
+        string name;
+        string currencyAmount = "<sprite name=\"Golden\">" + FormattingHelpers.SudCountToString((Quad)Singleton<PrideRixSave>.Instance.CurrentScenario.PrestigeCurrency, out symbol, out name);
 
-        _TotalPrestige.text = currencyAmount + charString;
+        _TotalPrestige.text = currencyAmount + symbol;
 
         foreach (var upgrade in _SpawnedUpgrades)
         {

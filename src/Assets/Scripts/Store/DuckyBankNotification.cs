@@ -116,10 +116,10 @@ public class DuckyBankNotification : MonoBehaviour
 
         _Timer = 0;
 
-        string charString;
-        string amountToString;
-        var duckyValue = "<sprite name=\"Ducks\">" + FormattingHelpers.SudCountToString((Quad)Singleton<PrideRixSave>.Instance.CurrentScenario.DuckyBankReward, out charString, out amountToString);
-        _DisplayText.SetText(duckyValue + string.Empty + charString);
+        string symbol;
+        string name;
+        var duckyValue = "<sprite name=\"Ducks\">" + FormattingHelpers.SudCountToString((Quad)Singleton<PrideRixSave>.Instance.CurrentScenario.DuckyBankReward, out symbol, out name);
+        _DisplayText.SetText(duckyValue + string.Empty + symbol);
     }
 
     public void TryShowPopup()

@@ -503,10 +503,10 @@ public class StoreScreenPopup : MonoBehaviour
         Debug.Log("[StoreScreenPopup] OnPurchase : 604");
 
         // Additional play state info as to how the purchase influenced progression/engagement
-        string s0 = string.Empty, s1 = string.Empty;
+        string symbol = string.Empty, name = string.Empty;
 
         eventParamList.Add("Playtime", PrideRixSave.Instance.TotalPlayTime / 60d);
-        eventParamList.Add("SudsPerSeconds", FormattingHelpers.SudCountToString(PrideRixSave.Instance.CurrentScenario.GetGeneratorsPPS(true, false), out s0, out s1, true));
+        eventParamList.Add("SudsPerSeconds", FormattingHelpers.SudCountToString(PrideRixSave.Instance.CurrentScenario.GetGeneratorsPPS(true, false), out symbol, out name, true));
 
  		//hand out rewards
         foreach(PurchasablesDataObject.Reward reward in pd.Rewards)

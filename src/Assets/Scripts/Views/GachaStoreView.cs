@@ -115,10 +115,10 @@ public class GachaStoreView : MonoBehaviour
 
                 Quad amount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS() * 3600d * item.Quantity;
 
+                string name = null;
                 string symbol = null;
-                string prefix = null;
-                string sudCount = FormattingHelpers.SudCountToString(amount, out prefix, out symbol);
-                string desc = Singleton<StringLocalization>.Instance.GetStringWithStringReplacement("string_Store_TimeWarpBody", "{sudsAmount}", sudCount + " " + prefix);
+                string sudCount = FormattingHelpers.SudCountToString(amount, out symbol, out name);
+                string desc = Singleton<StringLocalization>.Instance.GetStringWithStringReplacement("string_Store_TimeWarpBody", "{sudsAmount}", sudCount + " " + symbol);
 
                 StartCoroutine(PromptForTimewarpPurchase(item, amount, "Do the Timewarp", desc, "Yes", "Cancel"));
                 break;

@@ -98,10 +98,10 @@ public class TimeWarpProductItem : ProductItem
     {
         _RewardSudsQuad = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true, true) * (Quadruple.Quad)3600.0 * (Quadruple.Quad)8L;
 
-        string amountStr;
-        string suffix;
-        string sudCount = FormattingHelpers.SudCountToString(_RewardSudsQuad, out amountStr, out suffix);
-        _RewardSuds = string.Concat("<sprite name=\"Suds\">", sudCount, amountStr);
+        string symbol;
+        string name;
+        string sudCount = FormattingHelpers.SudCountToString(_RewardSudsQuad, out symbol, out name);
+        _RewardSuds = string.Concat("<sprite name=\"Suds\">", sudCount, symbol);
 
         SudCountText.text = _RewardSuds;
 
