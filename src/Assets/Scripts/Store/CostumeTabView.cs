@@ -470,8 +470,8 @@ public class CostumeView : MonoBehaviour
 
                 if (Data.Gates[0].TubRank == 0)
                 {
-                    var hasPrestmige = CurrentScenario.HasPrestigePerks || CurrentScenario.PrestigeCurrency > 0;
-                    Gated = !Owned && shardTub != null && shardTub.Owned == 0 && !hasPrestmige;
+                    var hasPrestige = CurrentScenario.HasPrestigePerks || CurrentScenario.PrestigeCurrency > 0;
+                    Gated = !Owned && shardTub != null && shardTub.Owned == 0 && !hasPrestige;
                 }
                 else if (shardTub != null)
                 {

@@ -278,7 +278,7 @@ public class StoreScreenPopup : MonoBehaviour
 
 	public bool ShouldShowNotification()
 	{
-		return _GachaStoreView.GatchAvailable() && !PrideRixSave.Instance.CurrentScenario.InMiniGame;
+		return _GachaStoreView.GachaAvailable() && !PrideRixSave.Instance.CurrentScenario.InMiniGame;
 	}
 
     public PurchasablesDataObject.PurchasableData GetPurchaseData(string id)

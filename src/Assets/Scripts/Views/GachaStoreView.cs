@@ -130,7 +130,7 @@ public class GachaStoreView : MonoBehaviour
         }
     }
 
-    public bool GatchAvailable()
+    public bool GachaAvailable()
     {
         for (int i = 0; i < this._Boxes.Length; i++)
         {
