@@ -113,7 +113,7 @@ public class GachaStoreView : MonoBehaviour
         {
             case "TimeWarp":
 
-                Quad amount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS() * 3600d * item.Quantity;
+                Quad amount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS() * Constants.HourLength * item.Quantity;
 
                 string name = null;
                 string symbol = null;

@@ -96,7 +96,7 @@ public class TimeWarpProductItem : ProductItem
 
     private void Update()
     {
-        _RewardSudsQuad = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true, true) * (Quadruple.Quad)3600.0 * (Quadruple.Quad)8L;
+        _RewardSudsQuad = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true, true) * (Quadruple.Quad)Constants.HourLength * (Quadruple.Quad)8L;
 
         string symbol;
         string name;
