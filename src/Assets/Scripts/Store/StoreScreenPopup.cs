@@ -527,21 +527,21 @@ public class StoreScreenPopup : MonoBehaviour
 						}
                         break;
                 case "ducks":
-                        PrideRixSave.Instance.CurrentScenario.ChangePremiumCurrency((int)reward.Quantity);
+                        PrideRixSave.Instance.CurrentScenario.ChangePremiumCurrency(reward.Quantity);
 
                         // Tracking the reward
                         eventParamList.Add("Reward:Ducks", reward.Quantity);
                     	TenjinManager.Instance.SendEvent("reward_ducks", reward.Quantity);
                         break;
                 case "SuperBox":
-                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("GachaSuperBox", (int)reward.Quantity);
+                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("GachaSuperBox", reward.Quantity);
 
                         // Tracking the reward
                         eventParamList.Add("Reward:SuperBox", reward.Quantity);
                     	TenjinManager.Instance.SendEvent("reward_gacha_superbox", reward.Quantity);
                         break;
                 case "TimeWarp":
-                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("TimeWarp", (int)reward.Quantity);
+                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("TimeWarp", reward.Quantity);
 
                         // Tracking the reward
                         eventParamList.Add("Reward:TimeWarp", reward.Quantity);
