@@ -278,7 +278,7 @@ public class StoreScreenPopup : MonoBehaviour
 
 	public bool ShouldShowNotification()
 	{
-		return _GachaStoreView.GatchAvailable() && !PrideRixSave.Instance.CurrentScenario.InMiniGame;
+		return _GachaStoreView.GachaAvailable() && !PrideRixSave.Instance.CurrentScenario.InMiniGame;
 	}
 
     public PurchasablesDataObject.PurchasableData GetPurchaseData(string id)
@@ -503,10 +503,10 @@ public class StoreScreenPopup : MonoBehaviour
         Debug.Log("[StoreScreenPopup] OnPurchase : 604");
 
         // Additional play state info as to how the purchase influenced progression/engagement
-        string s0 = string.Empty, s1 = string.Empty;
+        string symbol = string.Empty, name = string.Empty;
 
         eventParamList.Add("Playtime", PrideRixSave.Instance.TotalPlayTime / 60d);
-        eventParamList.Add("SudsPerSeconds", FormattingHelpers.SudCountToString(PrideRixSave.Instance.CurrentScenario.GetGeneratorsPPS(true, false), out s0, out s1, true));
+        eventParamList.Add("SudsPerSeconds", FormattingHelpers.SudCountToString(PrideRixSave.Instance.CurrentScenario.GetGeneratorsPPS(true, false), out symbol, out name, true));
 
  		//hand out rewards
         foreach(PurchasablesDataObject.Reward reward in pd.Rewards)
@@ -527,21 +527,21 @@ public class StoreScreenPopup : MonoBehaviour
 						}
                         break;
                 case "ducks":
-                        PrideRixSave.Instance.CurrentScenario.ChangePremiumCurrency((int)reward.Quantity);
+                        PrideRixSave.Instance.CurrentScenario.ChangePremiumCurrency(reward.Quantity);
 
                         // Tracking the reward
                         eventParamList.Add("Reward:Ducks", reward.Quantity);
                     	TenjinManager.Instance.SendEvent("reward_ducks", reward.Quantity);
                         break;
                 case "SuperBox":
-                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("GachaSuperBox", (int)reward.Quantity);
+                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("GachaSuperBox", reward.Quantity);
 
                         // Tracking the reward
                         eventParamList.Add("Reward:SuperBox", reward.Quantity);
                     	TenjinManager.Instance.SendEvent("reward_gacha_superbox", reward.Quantity);
                         break;
                 case "TimeWarp":
-                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("TimeWarp", (int)reward.Quantity);
+                        PrideRixSave.Instance.CurrentScenario.ChangeInventory("TimeWarp", reward.Quantity);
 
                         // Tracking the reward
                         eventParamList.Add("Reward:TimeWarp", reward.Quantity);

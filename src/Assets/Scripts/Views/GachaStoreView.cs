@@ -113,12 +113,12 @@ public class GachaStoreView : MonoBehaviour
         {
             case "TimeWarp":
 
-                Quad amount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS() * 3600d * item.Quantity;
+                Quad amount = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS() * Constants.HourLength * item.Quantity;
 
+                string name = null;
                 string symbol = null;
-                string prefix = null;
-                string sudCount = FormattingHelpers.SudCountToString(amount, out prefix, out symbol);
-                string desc = Singleton<StringLocalization>.Instance.GetStringWithStringReplacement("string_Store_TimeWarpBody", "{sudsAmount}", sudCount + " " + prefix);
+                string sudCount = FormattingHelpers.SudCountToString(amount, out symbol, out name);
+                string desc = Singleton<StringLocalization>.Instance.GetStringWithStringReplacement("string_Store_TimeWarpBody", "{sudsAmount}", sudCount + " " + symbol);
 
                 StartCoroutine(PromptForTimewarpPurchase(item, amount, "Do the Timewarp", desc, "Yes", "Cancel"));
                 break;
@@ -130,7 +130,7 @@ public class GachaStoreView : MonoBehaviour
         }
     }
 
-    public bool GatchAvailable()
+    public bool GachaAvailable()
     {
         for (int i = 0; i < this._Boxes.Length; i++)
         {

@@ -96,12 +96,12 @@ public class TimeWarpProductItem : ProductItem
 
     private void Update()
     {
-        _RewardSudsQuad = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true, true) * (Quadruple.Quad)3600.0 * (Quadruple.Quad)8L;
+        _RewardSudsQuad = Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true, true) * (Quadruple.Quad)Constants.HourLength * (Quadruple.Quad)8L;
 
-        string amountStr;
-        string suffix;
-        string sudCount = FormattingHelpers.SudCountToString(_RewardSudsQuad, out amountStr, out suffix);
-        _RewardSuds = string.Concat("<sprite name=\"Suds\">", sudCount, amountStr);
+        string symbol;
+        string name;
+        string sudCount = FormattingHelpers.SudCountToString(_RewardSudsQuad, out symbol, out name);
+        _RewardSuds = string.Concat("<sprite name=\"Suds\">", sudCount, symbol);
 
         SudCountText.text = _RewardSuds;
 
