@@ -87,9 +87,9 @@ namespace JalraTra.Core.VisualScripting
             CurrentState = Start;
             for (; ; )
             {
-                for (int stateCount = 0; stateCount < CurrentState.Actions.Count; ++stateCount)
+                for (int actionCount = 0; actionCount < CurrentState.Actions.Count; ++actionCount)
                 {
-                    Action action = CurrentState.Actions[stateCount];
+                    Action action = CurrentState.Actions[actionCount];
                     action.Reset();
                     StartCoroutine(action.Execute());
                 }
