@@ -94,7 +94,7 @@ public class DialogueBox : JalraTra.Core.Common.Singleton<DialogueBox>
             _Dialogues[i].Container.SetActive(false);
         }
 
-        Dialogue diag = FindDialogues(dialogueLocation);
+        Dialogue diag = FindDialogue(dialogueLocation);
         diag.Text.text = StringLocalization.Instance.GetString(dialogueText);
         diag.Container.SetActive(true);
         diag.ButtonContainer.SetActive(false);
@@ -161,7 +161,7 @@ public class DialogueBox : JalraTra.Core.Common.Singleton<DialogueBox>
         OpenDialogue(dialogueText, dialogueLocation, true, false, false, characterName, characterEmotion);
 
         // Set the text and show the button
-        Dialogue diag = FindDialogues(dialogueLocation);
+        Dialogue diag = FindDialogue(dialogueLocation);
         diag.ButtonContainer.SetActive(true);
         diag.ButtonText.text = buttonText;
     }
@@ -195,7 +195,7 @@ public class DialogueBox : JalraTra.Core.Common.Singleton<DialogueBox>
         }
     }
 
-    private Dialogue FindDialogues(Location dialogueLocation)
+    private Dialogue FindDialogue(Location dialogueLocation)
     {
         return _Dialogues.Find(x => x.Location == dialogueLocation);
     }
