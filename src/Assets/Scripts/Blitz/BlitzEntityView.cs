@@ -158,28 +158,26 @@ public class BlitzEntityView : MonoBehaviour, IPointerDownHandler
 
     public void RefreshView()
     {
-        var transform = gameObject;
-
         if (EntityStatus == BlitzEntityStatus.Alarmed || EntityStatus == BlitzEntityStatus.World)
         {
-            float scale = Mathf.Abs(transform.transform.localScale.x);
+            float scale = Mathf.Abs(transform.localScale.x);
 
-            if (Vector3.Dot(transform.transform.position - _PreviousPosition, Vector3.right) >= 0)
+            if (Vector3.Dot(transform.position - _PreviousPosition, Vector3.right) >= 0)
             {
-                if (transform.transform.localScale.x < 0)
+                if (transform.localScale.x < 0)
                 {
-                    transform.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f) * scale;
+                    transform.localScale = new Vector3(1.0f, 1.0f, 1.0f) * scale;
                 }
             }
             else if (Vector3.Dot(this.transform.position - _PreviousPosition, Vector3.right) <= 0)
             {
                 if (this.transform.localScale.x > 0)
                 {
-                    transform.transform.localScale = new Vector3(-1.0f, 1.0f, 1.0f) * scale;
+                    transform.localScale = new Vector3(-1.0f, 1.0f, 1.0f) * scale;
                 }
             }
 
-            _PreviousPosition = transform.transform.position;
+            _PreviousPosition = transform.position;
         }
     }
     
