@@ -120,12 +120,12 @@ public class BlitzView : MonoBehaviour
             if (_Initialized)
             {
                 RefreshViews();
-                int currentHostGhosts = (int)Singleton<PrideRixSave>.Instance.CurrentScenario.GetTutorialCheckpoint("NarrativeCheckpoint");
+                int narrativeCheckpoint = (int)Singleton<PrideRixSave>.Instance.CurrentScenario.GetTutorialCheckpoint("NarrativeCheckpoint");
                 if (Singleton<PrideRixSave>.Instance.CurrentScenario.NextGhostSpawnTime > -1 && Singleton<PrideRixSave>.Instance.CurrentTime >= Singleton<PrideRixSave>.Instance.CurrentScenario.NextGhostSpawnTime)
                 {
                     HandleEntityAppear();
                 }
-                else if(currentHostGhosts >= 300 && Singleton<PrideRixSave>.Instance.CurrentScenario.NextGhostSpawnTime < 0)
+                else if(narrativeCheckpoint >= 300 && Singleton<PrideRixSave>.Instance.CurrentScenario.NextGhostSpawnTime < 0)
                 {
                     Singleton<PrideRixSave>.Instance.CurrentScenario.NextGhostSpawnTime = Singleton<PrideRixSave>.Instance.CurrentTime + UnityEngine.Random.Range(
                     Singleton<PrideRixSave>.Instance.CurrentScenario.Data.BlitzData.SpawnRateMinSeconds,
@@ -372,15 +372,15 @@ public class BlitzView : MonoBehaviour
             info.ShowGhosts(true);
         }
         Quad totalGhostCurrency = Quad.Zero;
-        BlitzInfo info1 = _BlitzControllerLookup[entity.Info.Generator.Data.Info.ID];
+        BlitzInfo entityInfo = _BlitzControllerLookup[entity.Info.Generator.Data.Info.ID];
         BlitzScreenView.transform.parent.gameObject.SetActive(false);
-        foreach (BlitzEntityView entityView in info1.Entities)
+        foreach (BlitzEntityView entityView in entityInfo.Entities)
         {
             totalGhostCurrency += entityView.SaveData.StoredCurrency;
-            info1.DestroyGhostData(entityView);
+            entityInfo.DestroyGhostData(entityView);
             Destroy(entityView.gameObject);
         }
-        info1.Entities.Clear();
+        entityInfo.Entities.Clear();
         Singleton<PrideRixSave>.Instance.CurrentScenario.SaveData();
 
         OnViewExit?.Invoke();
@@ -389,8 +389,8 @@ public class BlitzView : MonoBehaviour
 
         Quad reward = totalGhostCurrency * (Quad)(1d + (_CurrentTapBracket * entity.BonusMultiplier));
         Singleton<PrideRixSave>.Instance.CurrentScenario.ChangeCurrency(reward);
-        string amount = FormattingHelpers.SudCountToString(reward, out string count, out string title, false);
-        Debug.Log($"{amount}{count}");
+        string amount = FormattingHelpers.SudCountToString(reward, out string symbol, out string name, false);
+        Debug.Log($"{amount}{symbol}");
 
         GeneratorFocused = false;
         _SelectedController.Generator.GhostView.DisplayIntensity(false);
