@@ -67,12 +67,12 @@ public class BubblesPickup : MonoBehaviour
         Vector3 pos = transform.position;
 
         float dot = Vector2.Dot(vectorToTarget, Velocity);
-        bool assert = dot > 0;
+        bool headingToTarget = dot > 0;
 
-        _MovingTowards = _MovingTowards ? true : assert;
+        _MovingTowards = _MovingTowards ? true : headingToTarget;
 
         // Check if object is past the target
-        if ((_MovingTowards && !assert) || _ReachedLocation)
+        if ((_MovingTowards && !headingToTarget) || _ReachedLocation)
         {
             transform.position = _TargetLocation;
 

@@ -173,10 +173,10 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
 
                         _LootAmount = Loot.Quantity * Singleton<PrideRixSave>.Instance.CurrentScenario.GetGeneratorsPPS(true) * sudsMultiplier;
                         
-                        string currentStringCheck = null;
-                        string nextStringCheck = null;
+                        string sudsSymbol = null;
+                        string sudsName = null;
                         _QuantityText.gameObject.SetActive(false);
-                        _QuantityText.SetText(FormattingHelpers.SudCountToString(_LootAmount, out currentStringCheck, out nextStringCheck, false) + currentStringCheck);
+                        _QuantityText.SetText(FormattingHelpers.SudCountToString(_LootAmount, out sudsSymbol, out sudsName, false) + sudsSymbol);
                         break;
 
                     //General Boxes
@@ -187,10 +187,10 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
                         _CurrentAnimationIdentifier = "Box";
 
                         _LootAmount = Loot.Quantity;
-                        string currentStringCheck2 = null;
-                        string nextStringCheck2 = null;
+                        string boxSymbol = null;
+                        string boxName = null;
                         _QuantityText.gameObject.SetActive(false);
-                        _QuantityText.SetText(FormattingHelpers.SudCountToString(_LootAmount, out currentStringCheck2, out nextStringCheck2, false) + currentStringCheck2);
+                        _QuantityText.SetText(FormattingHelpers.SudCountToString(_LootAmount, out boxSymbol, out boxName, false) + boxSymbol);
                         break;
 
                     //Ducks
@@ -198,9 +198,9 @@ public class FlyByRewardView : MonoBehaviour, IPointerDownHandler
                         _CurrentAnimationIdentifier = "Duck";
 
                         _LootAmount = Loot.Quantity;
-                        string currentStringCheck3 = null;
-                        string nextStringCheck3 = null;
-                        _QuantityText.SetText(FormattingHelpers.SudCountToString(_LootAmount, out currentStringCheck3, out nextStringCheck3, false) + currentStringCheck3);
+                        string duckSymbol = null;
+                        string duckName = null;
+                        _QuantityText.SetText(FormattingHelpers.SudCountToString(_LootAmount, out duckSymbol, out duckName, false) + duckSymbol);
                         break;
 
                     //SugarBuddies
