@@ -378,13 +378,13 @@ public class FlyByView : MonoBehaviour
 			if (NotAtMaxRewardsOnScreen && !Paused)
 			{
                 #region tween initialization
-                FlyByRewardView reward = Instantiate(flybyData.RewardPrefab, (Transform)_Rect, false);
+                FlyByRewardView reward = Instantiate(flybyData.RewardPrefab, _Rect, false);
                 reward.TryShowAd += ShowAdForReward;
                 Rect bounds = RectTransformUtility.PixelAdjustRect((RectTransform)reward.transform, _Scenario.GetComponent<Canvas>());
                 //This is the distance that the prefab must travel off screen
                 float rewardHorizontalRadius = bounds.width / (100.0f);
-                float rewardVerticalRadius = (float)CurrentScenario.Data.FlybyData.TopPadding / 100.0f - ((bounds.height / 100.0f) / 100.0f);
-                float rewardBottomPadding = (float)CurrentScenario.Data.FlybyData.BottomPadding / 100.0f + ((bounds.height / 100.0f) / 100.0f);
+                float rewardVerticalRadius = CurrentScenario.Data.FlybyData.TopPadding / 100.0f - ((bounds.height / 100.0f) / 100.0f);
+                float rewardBottomPadding = CurrentScenario.Data.FlybyData.BottomPadding / 100.0f + ((bounds.height / 100.0f) / 100.0f);
                 //This is the distance from one side and other side of the pop rect in world units
                 float horizontalDistance = (_Rect.rect.size.x + (rewardHorizontalRadius * 2));
                 //We want it to take the same amount of time to go from one side to other, so we're lerping at a speed based on width + reward width and height
@@ -398,7 +398,7 @@ public class FlyByView : MonoBehaviour
                 float lowerLimit = rewardBottomPadding * UnityEngine.Camera.main.pixelHeight;
                 float upperLimit = UnityEngine.Camera.main.pixelHeight - rewardVerticalRadius * UnityEngine.Camera.main.pixelHeight;
                 float startHorizontalPosition = (phase <= 0) ? _Rect.rect.min.x - (rewardHorizontalRadius + bounds.width) : _Rect.rect.max.x + (rewardHorizontalRadius + bounds.width);
-                float startVerticalPosition = UnityEngine.Random.Range((float)lowerLimit, (float)upperLimit);
+                float startVerticalPosition = UnityEngine.Random.Range(lowerLimit, upperLimit);
                 reward.transform.position = new Vector3(startHorizontalPosition, startVerticalPosition, 0.0f);
                 reward.transform.localScale = Vector3.one;
                 reward.transform.localRotation = Quaternion.identity;

@@ -110,7 +110,7 @@ public class GhostMinigameController : MonoBehaviour
         if (_GiveDouble)
         {
             _MinigameCounter.AddCurrency(_MinigameCounter.TotalAmount);
-            yield return new WaitForSeconds((float)_MinigameCounter.MaxTimeToCountUp + 0.3f);
+            yield return new WaitForSeconds(_MinigameCounter.MaxTimeToCountUp + 0.3f);
         }
 
         _MinigameCounter.CloseCounterAndGrantReward();
