@@ -371,30 +371,30 @@ public class GuestHideAndSeekController : MonoBehaviour
 
     private void SetGuestLayerAndOrder(string layer, int order)
     {
-        Renderer render = _GuestSkeleton.GetComponent<Renderer>();
-        Renderer render1 = _GuestLightrays.GetComponent<Renderer>();
-        if (render != null)
+        Renderer guestRenderer = _GuestSkeleton.GetComponent<Renderer>();
+        Renderer lightraysRenderer = _GuestLightrays.GetComponent<Renderer>();
+        if (guestRenderer != null)
         {
             if (!string.IsNullOrEmpty(layer))
             {
-                render.sortingLayerName = layer;
-                render1.sortingLayerName = layer;
+                guestRenderer.sortingLayerName = layer;
+                lightraysRenderer.sortingLayerName = layer;
             }
-            render.sortingOrder = order;
-            render1.sortingOrder = order - 1;
+            guestRenderer.sortingOrder = order;
+            lightraysRenderer.sortingOrder = order - 1;
         }
 
-        UnityEngine.Rendering.SortingGroup group = _GuestSkeleton.GetComponent<UnityEngine.Rendering.SortingGroup>();
-        UnityEngine.Rendering.SortingGroup group1 = _GuestLightrays.GetComponent<UnityEngine.Rendering.SortingGroup>();
-        if (group != null)
+        UnityEngine.Rendering.SortingGroup guestGroup = _GuestSkeleton.GetComponent<UnityEngine.Rendering.SortingGroup>();
+        UnityEngine.Rendering.SortingGroup lightraysGroup = _GuestLightrays.GetComponent<UnityEngine.Rendering.SortingGroup>();
+        if (guestGroup != null)
         {
             if (!string.IsNullOrEmpty(layer))
             {
-                group.sortingLayerName = layer;
-                group1.sortingLayerName = layer;
+                guestGroup.sortingLayerName = layer;
+                lightraysGroup.sortingLayerName = layer;
             }
-            group.sortingOrder = order;
-            group1.sortingOrder = order - 1;
+            guestGroup.sortingOrder = order;
+            lightraysGroup.sortingOrder = order - 1;
         }
     }
 }
