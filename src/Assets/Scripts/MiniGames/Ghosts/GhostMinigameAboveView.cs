@@ -3,13 +3,13 @@ using UnityEngine.EventSystems;
 
 public class GhostMinigameAboveView : MonoBehaviour
 {
-    public delegate void BasicDelegateDelegate();
+    public delegate void BasicDelegate();
 
-    public event BasicDelegateDelegate OnStartPressed;
+    public event BasicDelegate OnStartPressed;
 
-    public event BasicDelegateDelegate OnNoPressed;
+    public event BasicDelegate OnNoPressed;
 
-    public event BasicDelegateDelegate OnYesPressed;
+    public event BasicDelegate OnYesPressed;
 
     [SerializeField] private GameObject _SmokeScreen;
 
