@@ -239,8 +239,8 @@ public class HostBonusButtonView : DragBonusButtonView
 					if(_State == State.Idle && _MakingBubbles == false && _WakingUp == false && Random.value < 0.2f)
 					{
 						_MakingBubbles = true;
-						bool backgroundDetails = Random.value < 0.5;
-						_ButtonHostSkeleton.AnimationState.SetAnimation(0, backgroundDetails ? "Bubble_Gen" : "Bubble_Gen2", false);
+						bool firstBubbleGen = Random.value < 0.5;
+						_ButtonHostSkeleton.AnimationState.SetAnimation(0, firstBubbleGen ? "Bubble_Gen" : "Bubble_Gen2", false);
 						ClearHostCallbacks();
 						_ButtonHostSkeleton.AnimationState.Complete += CreateBubbleFinished;
 					}

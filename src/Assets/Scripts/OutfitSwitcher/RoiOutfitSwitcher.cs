@@ -45,19 +45,19 @@ public class RoiOutfitSwitcher : MonoBehaviour
 					RoiSpine[i].AnimationState.SetCurrent(0, currentState.GetCurrent(0), true);
 
 				var attachmentLoader = new AtlasAttachmentLoader(new Atlas[] { atlas.GetAtlas() });
-				var SkeletonData = RoiSpine[i].SkeletonData;
-				foreach (var slot in SkeletonData.Slots)
+				var skeletonData = RoiSpine[i].SkeletonData;
+				foreach (var slot in skeletonData.Slots)
 				{
 					int slotIndex = RoiSpine[i].Skeleton.FindSlotIndex(slot.Name);
 					Slot actualSlot = RoiSpine[i].Skeleton.FindSlot(slot.Name);					
 					List<string> slotNames = new List<string>();
-					SkeletonData.defaultSkin.FindNamesForSlot(slotIndex, slotNames);
+					skeletonData.defaultSkin.FindNamesForSlot(slotIndex, slotNames);
 					foreach (var slotName in slotNames)
 					{
 						var targetAttachment = attachmentLoader.FindRegion(slotName);
 						// check if exist on loaded atlas 
 						if (targetAttachment == null) continue;
-						var attachment = SkeletonData.defaultSkin.GetAttachment(slotIndex, slotName) as RegionAttachment;
+						var attachment = skeletonData.defaultSkin.GetAttachment(slotIndex, slotName) as RegionAttachment;
 						if (attachment != null)
 						{
 							attachment.Width = targetAttachment.width * RoiSpine[i].skeletonDataAsset.scale;
@@ -80,19 +80,19 @@ public class RoiOutfitSwitcher : MonoBehaviour
 					RoiSpineAnimations[j].AnimationState.SetCurrent(0, currentState.GetCurrent(0), true);
 
 				var attachmentLoader = new AtlasAttachmentLoader(new Atlas[] { atlas.GetAtlas() });
-				var SkeletonData = RoiSpineAnimations[j].SkeletonDataAsset.GetSkeletonData(false);
-				foreach (var slot in SkeletonData.Slots)
+				var skeletonData = RoiSpineAnimations[j].SkeletonDataAsset.GetSkeletonData(false);
+				foreach (var slot in skeletonData.Slots)
 				{
 					int slotIndex = RoiSpineAnimations[j].Skeleton.FindSlotIndex(slot.Name);
 					Slot actualSlot = RoiSpineAnimations[j].Skeleton.FindSlot(slot.Name);					
 					List<string> slotNames = new List<string>();
-					SkeletonData.defaultSkin.FindNamesForSlot(slotIndex, slotNames);
+					skeletonData.defaultSkin.FindNamesForSlot(slotIndex, slotNames);
 					foreach (var slotName in slotNames)
 					{
 						var targetAttachment = attachmentLoader.FindRegion(slotName);
 						// check if exist on loaded atlas 
 						if (targetAttachment == null) continue;
-						var attachment = SkeletonData.defaultSkin.GetAttachment(slotIndex, slotName) as RegionAttachment;
+						var attachment = skeletonData.defaultSkin.GetAttachment(slotIndex, slotName) as RegionAttachment;
 						if (attachment != null)
 						{
 							attachment.Width = targetAttachment.width * RoiSpineAnimations[j].skeletonDataAsset.scale;
