@@ -206,7 +206,7 @@ public class BathBombView : MonoBehaviour
     private void UpdateTrail()
     {
         Vector3 lastPosition = this.transform.position;
-        int poolsesToPosition = (_TrailSprites.Length - _SkippedTrail);
+        int spritesToPosition = (_TrailSprites.Length - _SkippedTrail);
 
         //Iterate watching for when we should collect another positon based of distance.
         //Then when we have positions we need, exit.
@@ -232,7 +232,7 @@ public class BathBombView : MonoBehaviour
                 newPositions.Add(lastPosition + delta * distTraveled);
                 distanceSinceLastPosition = _TailSpacing;
 
-                if (newPositions.Count >= poolsesToPosition)
+                if (newPositions.Count >= spritesToPosition)
                 {
                     foundAllPositions = true;
                 }
