@@ -84,20 +84,20 @@ public abstract class AnswerPopup<T> : Singleton<T> where T : Singleton<T>
         _TitleText.text = titleText;
         _DescriptionText.text = descriptionText;
 
-        bool hasFirstText = string.IsNullOrEmpty(firstText);
-        bool hasSecondText = string.IsNullOrEmpty(secondText);
+        bool noFirstText = string.IsNullOrEmpty(firstText);
+        bool noSecondText = string.IsNullOrEmpty(secondText);
 
-        if (hasFirstText)
+        if (noFirstText)
         {
             _TwoButtons.SetActive(false);
             _OneButton.SetActive(false);
         }
         else
         {
-            _TwoButtons.SetActive(!hasSecondText);
-            _OneButton.SetActive(hasSecondText);
+            _TwoButtons.SetActive(!noSecondText);
+            _OneButton.SetActive(noSecondText);
 
-            if (hasSecondText)
+            if (noSecondText)
             {
                 _CenterButtonText.text = firstText;
             }
