@@ -17,8 +17,6 @@ public class LeaderboardController : Singleton<LeaderboardController>
 
     public void Initialize()
     {
-        string[] user = {Social.localUser.id};
-
         Debug.Log("[GC] User ID: " + Social.localUser.id);
 
         Leaderboard = Social.CreateLeaderboard();

@@ -61,7 +61,6 @@ public class AnimatedPopupView : Popup
 
         while (_PopupAnimationController.IsInTransition(0) || _PopupAnimationController.GetCurrentAnimatorStateInfo(0).normalizedTime < 1.0f)
         {
-            bool transition = _PopupAnimationController.IsInTransition(0);
             yield return null;
         }
 

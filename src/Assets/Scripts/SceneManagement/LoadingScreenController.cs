@@ -30,12 +30,9 @@ public class LoadingScreenController : MonoBehaviour
 
     private IEnumerator FidgetSpin()
     {
-        float time = 0.1f;
-
         while (true)
         {
             _Time += Time.deltaTime;
-            float offsetTime = _Time / _FidgetSpinner.AnimationState.GetCurrent(0).AnimationEnd;
             _FidgetSpinner.AnimationState.GetCurrent(0).TrackTime = _Time;
             _FidgetSpinner.Update(0f);
             yield return null;

@@ -60,7 +60,6 @@ public class BonusTimeAdPopup : MonoBehaviour
             {
                 fillAmount = 1;
             }
-            RectTransform rect = _FillBar.rectTransform;
             _FillBar.fillAmount = fillAmount;
 
             // Determines colour.
