@@ -36,10 +36,10 @@ public class StateButtonChanger : MonoBehaviour
 	///////////////////////////////////////
 	private void Awake()
 	{
-		StateButton tmp = gameObject.GetComponent<StateButton>();
-		if (tmp != null)
+		StateButton stateButton = gameObject.GetComponent<StateButton>();
+		if (stateButton != null)
 		{
-			tmp.OnStateChange += ButtonStateChanged;
+			stateButton.OnStateChange += ButtonStateChanged;
 		}
 	}
 
@@ -47,24 +47,24 @@ public class StateButtonChanger : MonoBehaviour
 	{
 		if (state == StateButton.StateButtonStates.Disabled)
 		{
-			foreach (ButtonColorElement tmp in _ColorButtonElements)
+			foreach (ButtonColorElement colorElement in _ColorButtonElements)
 			{
-				tmp.image.color = tmp.DisabledColor;
+				colorElement.image.color = colorElement.DisabledColor;
 			}
-			foreach (ButtonSpriteElement tmp in _SpriteButtonElements)
+			foreach (ButtonSpriteElement spriteElement in _SpriteButtonElements)
 			{
-				tmp.image.sprite = tmp.DisabledSprite;
+				spriteElement.image.sprite = spriteElement.DisabledSprite;
 			}
 		}
 		else
 		{
-			foreach (ButtonColorElement tmp in _ColorButtonElements)
+			foreach (ButtonColorElement colorElement in _ColorButtonElements)
 			{
-				tmp.image.color = tmp.NormalColor;
+				colorElement.image.color = colorElement.NormalColor;
 			}
-			foreach (ButtonSpriteElement tmp in _SpriteButtonElements)
+			foreach (ButtonSpriteElement spriteElement in _SpriteButtonElements)
 			{
-				tmp.image.sprite = tmp.NormalSprite;
+				spriteElement.image.sprite = spriteElement.NormalSprite;
 			}
 		}
 	}
