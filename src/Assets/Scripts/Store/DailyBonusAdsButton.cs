@@ -79,10 +79,10 @@ public class DailyBonusAdsButton : MonoBehaviour
 		yield return _Popup.OpenPopupAndWait();
 	}
 
-	private void HandleRewardedAdComplete(AdDisplayer displayer, Dictionary<string, float> rewardedInfo)
+	private void HandleRewardedAdComplete(AdDisplayer displayer, Dictionary<string, float> rewards)
 	{
 		var shortenTime = false;
-		foreach (var kvp in rewardedInfo)
+		foreach (var kvp in rewards)
 		{
 			switch (kvp.Key)
 			{

@@ -67,8 +67,8 @@ public class AdBackupManager : Singleton<AdBackupManager> {
 
     #region EVENT HANDLERS ####################################################################################
 
-    private void OnFuseConnectError(FuseError obj) {
-        Debug.Log("[AdBackupManager] Could not connect to Fuse, using backup ad system: " + obj.ToString());
+    private void OnFuseConnectError(FuseError fuseError) {
+        Debug.Log("[AdBackupManager] Could not connect to Fuse, using backup ad system: " + fuseError.ToString());
         this.Initialize();
     }
     #endregion
@@ -172,8 +172,8 @@ public class AdBackupManager : Singleton<AdBackupManager> {
         Advertisement.Show(id, options);
     }
 
-    private void OnShowAdUnity( ShowResult sr) {
-        if (sr == ShowResult.Finished) {
+    private void OnShowAdUnity( ShowResult result) {
+        if (result == ShowResult.Finished) {
             Debug.Log("[AdBackupManager] Reward awarded!");
 
             RewardedInfo data = new RewardedInfo();
@@ -184,9 +184,9 @@ public class AdBackupManager : Singleton<AdBackupManager> {
             Singleton<FuseManager>.Instance.HandleRewardedAdCompletedWithObject( data );
             Singleton<FuseManager>.Instance.HandleAdWillClose();
 
-        } else if (sr == ShowResult.Skipped) {
+        } else if (result == ShowResult.Skipped) {
             Singleton<FuseManager>.Instance.HandleAdWillClose();
-        } else if (sr == ShowResult.Failed) {
+        } else if (result == ShowResult.Failed) {
             Singleton<FuseManager>.Instance.HandleAdFailedToDisplay();
             Singleton<FuseManager>.Instance.HandleAdWillClose();
         }
