@@ -3,7 +3,7 @@ using JalraTra.Core.Common;
 
 public class ScenarioSelectButton : MonoBehaviour
 {
-    public delegate void OnClickedDelegate(ScenarioSelectButton generator);
+    public delegate void OnClickedDelegate(ScenarioSelectButton button);
     public event OnClickedDelegate OnClicked;
 
     public ScenarioDataObject Data { get; private set; }
