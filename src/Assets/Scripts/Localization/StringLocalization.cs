@@ -94,9 +94,7 @@ public class StringLocalization : Singleton<StringLocalization>
         }
         if(_LocalizedStrings.ContainsKey(key))
         {
-            var value = _LocalizedStrings[key];
-
-            return value;
+            return _LocalizedStrings[key];
         }
         else
         {

@@ -132,9 +132,7 @@ public class AdBackupManager : Singleton<AdBackupManager> {
             return false;
 
         FuseManager.Zone zone = this._UnityAdService.AdPlacements.First(q => q.Name.Equals(zoneID));
-        string id = string.Empty;
-        
-        id = zone.AndroidIdentifier;
+        string id = zone.AndroidIdentifier;
 
         return Advertisement.IsReady(id);
     }
@@ -163,9 +161,7 @@ public class AdBackupManager : Singleton<AdBackupManager> {
         options.resultCallback = this.OnShowAdUnity;
 
         FuseManager.Zone zone = this._UnityAdService.AdPlacements.First(q => q.Name.Equals(placementKey));
-        string id = string.Empty;
-
-        id = zone.AndroidIdentifier;
+        string id = zone.AndroidIdentifier;
 
         this._ActiveZone = zone;
 
