@@ -101,7 +101,7 @@ namespace JalraTra.Core.UI
 
 		private void SpawnItem (int value, string text)
 		{
-			GameObject newDropdownItemObject = (GameObject)Instantiate(Template.gameObject);
+			GameObject newDropdownItemObject = Instantiate(Template.gameObject);
 			newDropdownItemObject.transform.SetParent(Grid.transform, false);
 			newDropdownItemObject.transform.localScale = Vector3.one;
 
