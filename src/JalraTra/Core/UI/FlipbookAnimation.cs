@@ -18,7 +18,7 @@ namespace JalraTra.Core.UI
 		
 		private int _FramesPerSecond;
 		private int _CurrentFrame;
-		private float _FrameRate;
+		private float _FrameDuration;
 		private float _CurrentTime;
 		private SpriteRenderer _SpriteRenderer;
 		private Image _Image;
@@ -48,9 +48,9 @@ namespace JalraTra.Core.UI
 				SetFrameRate(FramesPerSecond);
 			_CurrentTime += Time.deltaTime;
 
-			if (_CurrentTime >= _FrameRate)
+			if (_CurrentTime >= _FrameDuration)
 			{
-				_CurrentTime -= _FrameRate;
+				_CurrentTime -= _FrameDuration;
 				_CurrentFrame++;
 
 				if (_CurrentFrame >= Sprites.Length)
@@ -91,7 +91,7 @@ namespace JalraTra.Core.UI
 		private void SetFrameRate (int newFramesPerSecond)
 		{
 			_FramesPerSecond = newFramesPerSecond;
-			_FrameRate = 1.0f / _FramesPerSecond;
+			_FrameDuration = 1.0f / _FramesPerSecond;
 		}
 	}
 }
