@@ -345,9 +345,9 @@ public class GameUtils
         var localPoint = Vector2.zero;
         var offset = new Vector2(from.rect.width * from.pivot.x + from.rect.xMin, from.rect.height * from.pivot.y + from.rect.yMin);
         {
-            var temp = RectTransformUtility.WorldToScreenPoint(null, (from.position));
-            temp += offset;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(to, temp, null, out localPoint);
+            var screenPoint = RectTransformUtility.WorldToScreenPoint(null, (from.position));
+            screenPoint += offset;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(to, screenPoint, null, out localPoint);
             var toOffset = new Vector2(to.rect.width * to.pivot.x + to.rect.xMin, to.rect.height * to.pivot.y + to.rect.yMin);
             return localPoint - toOffset;
         }
