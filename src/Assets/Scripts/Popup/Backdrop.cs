@@ -52,10 +52,10 @@ public class Backdrop : MonoBehaviour
     {
         if (_States.Count > 0)
         {
-            var peek = _States.Peek();
-            if (peek.OnClick != null)
+            var topState = _States.Peek();
+            if (topState.OnClick != null)
             {
-                peek.OnClick();
+                topState.OnClick();
             }
         }
     }
