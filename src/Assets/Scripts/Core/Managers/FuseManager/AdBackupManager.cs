@@ -67,8 +67,8 @@ public class AdBackupManager : Singleton<AdBackupManager> {
 
     #region EVENT HANDLERS ####################################################################################
 
-    private void OnFuseConnectError(FuseError obj) {
-        Debug.Log("[AdBackupManager] Could not connect to Fuse, using backup ad system: " + obj.ToString());
+    private void OnFuseConnectError(FuseError fuseError) {
+        Debug.Log("[AdBackupManager] Could not connect to Fuse, using backup ad system: " + fuseError.ToString());
         this.Initialize();
     }
     #endregion
@@ -132,9 +132,7 @@ public class AdBackupManager : Singleton<AdBackupManager> {
             return false;
 
         FuseManager.Zone zone = this._UnityAdService.AdPlacements.First(q => q.Name.Equals(zoneID));
-        string id = string.Empty;
-        
-        id = zone.AndroidIdentifier;
+        string id = zone.AndroidIdentifier;
 
         return Advertisement.IsReady(id);
     }
@@ -163,17 +161,15 @@ public class AdBackupManager : Singleton<AdBackupManager> {
         options.resultCallback = this.OnShowAdUnity;
 
         FuseManager.Zone zone = this._UnityAdService.AdPlacements.First(q => q.Name.Equals(placementKey));
-        string id = string.Empty;
-
-        id = zone.AndroidIdentifier;
+        string id = zone.AndroidIdentifier;
 
         this._ActiveZone = zone;
 
         Advertisement.Show(id, options);
     }
 
-    private void OnShowAdUnity( ShowResult sr) {
-        if (sr == ShowResult.Finished) {
+    private void OnShowAdUnity( ShowResult result) {
+        if (result == ShowResult.Finished) {
             Debug.Log("[AdBackupManager] Reward awarded!");
 
             RewardedInfo data = new RewardedInfo();
@@ -184,9 +180,9 @@ public class AdBackupManager : Singleton<AdBackupManager> {
             Singleton<FuseManager>.Instance.HandleRewardedAdCompletedWithObject( data );
             Singleton<FuseManager>.Instance.HandleAdWillClose();
 
-        } else if (sr == ShowResult.Skipped) {
+        } else if (result == ShowResult.Skipped) {
             Singleton<FuseManager>.Instance.HandleAdWillClose();
-        } else if (sr == ShowResult.Failed) {
+        } else if (result == ShowResult.Failed) {
             Singleton<FuseManager>.Instance.HandleAdFailedToDisplay();
             Singleton<FuseManager>.Instance.HandleAdWillClose();
         }
